@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using RaldaLor.Modules;
+using RaldaLor.ViewModels;
+using static RaldaLor.Modules.ArchiverExtractor;
+using System.Net.Http;
+using Newtonsoft.Json;
+using RaldaLor.Utils;
+using RaldaLor.Controls;
+
+namespace RaldaLor.Views
+{
+    /// <summary>
+    /// FeatureIAPWindow.xaml 的交互逻辑
+    /// </summary>
+
+    public partial class FeatureIAPWindow
+    {
+        public FeatureIAPWindowViewModel VM
+        {
+            get => DataContext as FeatureIAPWindowViewModel;
+        }
+        public FeatureIAPWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
