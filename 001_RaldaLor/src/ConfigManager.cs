@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System;
 using System.Windows;
 using Windows.Storage;
-using RaldaLor.SevenZip;
 using Newtonsoft.Json.Linq;
 using RaldaLor.Models;
 using NLog;
@@ -1413,6 +1412,21 @@ namespace RaldaLor
             return "https://appres.vendor.example/AdConfig.6.json";
         }
 
+        /// <summary>
+        /// Base address of the feedback and push-token server, from HKCU\SOFTWARE\RaldaLor\Settings
+        /// "RequestServerUrl"; empty when unset, and then nothing is posted.
+        /// </summary>
+        public static string GetRequestServerUrl()
+        {
+            using (RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
+            {
+                using (RegistryKey Subrk = rk.OpenSubKey("SOFTWARE\\RaldaLor\\Settings"))
+                {
+                    return Subrk?.GetValue("RequestServerUrl") as string ?? "";
+                }
+            }
+        }
+
         public static string GetConfigUrl()
         {
             string regtag = "ConfigUrl";
@@ -1725,7 +1739,7 @@ namespace RaldaLor
 
         #region ShowFenmeNexAd
 
-        public static long GetStartupShowFenmeNexAdOneDayCount()
+        public static long GetStartupShowCymevexAIAdOneDayCount()
         {
             string key = "StartupShowFenmeNexAdOneDayCount";
             if (!settings.Values.ContainsKey(key))
@@ -1735,19 +1749,19 @@ namespace RaldaLor
             return Convert.ToInt64(settings.Values[key]);
         }
 
-        public static void SetStartupShowFenmeNexAdOneDayCount(long count)
+        public static void SetStartupShowCymevexAIAdOneDayCount(long count)
         {
             string key = "StartupShowFenmeNexAdOneDayCount";
             settings.Values[key] = count;
         }
 
-        public static void SetNotShowFenmeNexStartupAdFlag(bool flag)
+        public static void SetNotShowCymevexAIStartupAdFlag(bool flag)
         {
             string regtag = "NotShowFenmeNexStartupAdFlag";
             ApplicationData.Current.LocalSettings.Values[regtag] = flag;
         }
 
-        public static bool GetNotShowFenmeNexStartupAdFlag()
+        public static bool GetNotShowCymevexAIStartupAdFlag()
         {
             string regtag = "NotShowFenmeNexStartupAdFlag";
             if (!ApplicationData.Current.LocalSettings.Values.ContainsKey(regtag))

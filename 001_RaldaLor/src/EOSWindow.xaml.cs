@@ -31,7 +31,7 @@ namespace RaldaLor
             if (Uri.TryCreate(ad.strUrl, UriKind.Absolute, out link)
                 && (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
             {
-                Process.Start(link.AbsoluteUri);
+                Process.Start(new ProcessStartInfo(link.AbsoluteUri) { UseShellExecute = true });
             }
             removeAdsCheckBox.Visibility = Visibility.Visible;
         }

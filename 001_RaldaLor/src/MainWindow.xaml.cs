@@ -332,7 +332,12 @@ namespace RaldaLor
         public MainWindow()
         {
             InitializeComponent();
+            this.DataContext = new Locator().MainWindowVM;
+            fvheadName.Header = VM.FileNameHeader;
+            fvheadSize.Header = VM.FileSizeHeader;
+            fvheadDateM.Header = VM.FileDateHeader;
             WSUtils.LoadWindowInfo();
+            LoadLayOutInfo();
 
             // Picks the 7z.dll that matches the process bitness; pointer size 4 means a 32-bit
             // process. The DLL must be present under zlib\x86 or zlib\x64 beside the executable.
@@ -455,7 +460,7 @@ namespace RaldaLor
                         {
                             string errorShow = "";
                             int type = -1;
-                            if (ArchiveHelps.isArchiveFile(ConfigManager.initFileName, ref type))
+                            if (ArchiveHelps.isArchiveFile(ConfigManager.initFileName, out type))
                             {
                                 GAManager.SendEvent("MainWin",
                                  "LaunchArchive",
@@ -684,6 +689,14 @@ namespace RaldaLor
             }
         }
 
+        /// <summary>
+        /// Type-ahead needs the key, so the event args go to the command.
+        /// </summary>
+        private void fileView_KeyUp(object sender, KeyEventArgs e)
+        {
+            VM.FVKeyUpCmd.Execute(e);
+        }
+
         private void MinBtn_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
@@ -749,7 +762,7 @@ namespace RaldaLor
         {
             try
             {
-                System.Diagnostics.Process.Start("https://support.microsoft.com/windows/uninstall-or-remove-apps-and-programs-in-windows-4b55f974-2cc6-2d2b-d092-5905080eaf98");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://support.microsoft.com/windows/uninstall-or-remove-apps-and-programs-in-windows-4b55f974-2cc6-2d2b-d092-5905080eaf98") { UseShellExecute = true });
                 GAManager.SendEvent("MainWindow",
                    "UninstallBtnClick",
                        "Count",
@@ -987,7 +1000,7 @@ namespace RaldaLor
                 (Keyboard.Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift)
             {
                 FileItemModel item = (e.Source as FrameworkElement).DataContext as FileItemModel;
-                leftButtonDownIndex = item.Index;
+                leftButtonDownIndex = fileView.Items.IndexOf(item);
                 e.Handled = true;
             }
 

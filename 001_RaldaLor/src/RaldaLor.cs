@@ -1,4 +1,4 @@
-using DesktopNotifications;
+using Microsoft.Toolkit.Uwp.Notifications;
 using GalaSoft.MvvmLight.Views;
 using GoogleAnalyticsTracker.Core;
 using GoogleAnalyticsTracker.Core.TrackerParameters;
@@ -323,7 +323,7 @@ namespace RaldaLor
         /// bSendGA4 false limits the event to the SimpleTracker path; nothing is sent either way
         /// when isGAEnabledMem is false.
         /// </summary>
-        public static void SendEvent(string strCategory, string strAction, string strLabel, long value, bool bSendGA4 = true)
+        public static void SendEvent(string strCategory, string strAction, string strLabel, long value = 1, bool bSendGA4 = true)
         {
             if (ConfigManager.isGAEnabledMem)
             {

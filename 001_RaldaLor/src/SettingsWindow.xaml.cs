@@ -84,6 +84,7 @@ namespace RaldaLor
             // The resource text carries an "XXX" placeholder that is replaced with the product
             // name each time it is used.
             creatDesktopShortcutBtn.Content = RaldaLor.Properties.Resources.ShortcutWinTitle.Replace("XXX", UtilManager.GetProductName());
+            await GetDefaultExtentions();
             // The reminder checkbox is set only after the observer has refreshed, so it shows the
             // refreshed state and not a stale one.
             await this.ArchiveObserverHelper.RefreshAsync();
@@ -111,8 +112,24 @@ namespace RaldaLor
             });
         }
 
+        /// <summary>
+        /// Fills the file-type list: one item per extension, ticked when this app is its default.
+        /// </summary>
         private async Task GetDefaultExtentions()
         {
+            var items = await Task.Run(() => FileExtensionsHelper.compressExtArray_ExtDefaultApp_All.Select(ext =>
+            {
+                var item = new DefaultAppExtention() { ExtName = ext };
+                item.SetCheckedInBatch(DefaultAppManager.IsDefaultAppForExt(ext));
+                return item;
+            }).ToList());
+            Exts.Clear();
+            foreach (var item in items)
+            {
+                item.checkedChange = ItmsCheckedChange;
+                Exts.Add(item);
+            }
+            extList.ItemsSource = Exts;
         }
 
         private async void ItmsCheckedChange(DefaultAppExtention sender)

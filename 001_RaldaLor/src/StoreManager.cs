@@ -62,9 +62,8 @@ namespace RaldaLor
 
         public async Task<bool> PurchaseProduct(string storeID)
         {
-			IInitializeWithWindow initWindow = context as IInitializeWithWindow;
             nint mw_handle = Process.GetCurrentProcess().MainWindowHandle;
-            initWindow.Initialize(mw_handle);
+            WinRT.Interop.InitializeWithWindow.Initialize(context, mw_handle);
 			StorePurchaseResult result = await context.RequestPurchaseAsync(storeID).AsTask().ConfigureAwait(false);
            
             bool res = false;
@@ -235,9 +234,8 @@ namespace RaldaLor
 				if (tokenResp == null || !tokenResp.success)
 					return false;
 
-				IInitializeWithWindow initWindow = context as IInitializeWithWindow;
 				nint mw_handle = Process.GetCurrentProcess().MainWindowHandle;
-				initWindow.Initialize(mw_handle);
+				WinRT.Interop.InitializeWithWindow.Initialize(context, mw_handle);
 
 				string collId = await context.GetCustomerCollectionsIdAsync(tokenResp.token, "123");
 				if (string.IsNullOrEmpty(collId))

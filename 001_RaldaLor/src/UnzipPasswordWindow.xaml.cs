@@ -22,6 +22,7 @@ namespace RaldaLor
         public UnzipPasswordWindow()
         {
             InitializeComponent();
+            this.DataContext = new ArchivePasswordInfoViewModel();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -26,6 +26,7 @@ namespace RaldaLor
         public UnzipWindow()
         {
             this.InitializeComponent();
+            this.DataContext = new UnzipWindowViewModel();
             GAManager.SendEvent("UnzipWin", "show", "Times", 1);
         }
 

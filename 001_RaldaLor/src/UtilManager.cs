@@ -139,7 +139,7 @@ namespace RaldaLor
             // StoreContext in a desktop process needs an owner window handle before it can show
             // Store UI.
             var context = Windows.Services.Store.StoreContext.GetDefault();
-            ((IInitializeWithWindow)(object)context).Initialize(Process.GetCurrentProcess().MainWindowHandle);
+            WinRT.Interop.InitializeWithWindow.Initialize(context, Process.GetCurrentProcess().MainWindowHandle);
             var r = await Windows.Services.Store.StoreRequestHelper.SendRequestAsync(context, 16, string.Empty);
             if (r.ExtendedError == null)
             {
@@ -405,9 +405,9 @@ namespace RaldaLor
             }
             try
             {
-                // On .NET Framework this goes through the shell, so the file opens with its
-                // associated program. A missing file or missing association is ignored.
-                Process.Start(file);
+                // Goes through the shell, so the file opens with its associated program. A missing
+                // file or missing association is ignored.
+                Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
             }
             catch
             {

@@ -19,6 +19,7 @@ namespace RaldaLor
         public ZipPasswordWindow()
         {
             this.InitializeComponent();
+            this.DataContext = new ArchivePasswordInfoViewModel();
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using RaldaLor.Properties;
 using RaldaLor.Utils;
 using RaldaLor.ViewModels;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Taskbar;
 using SevenZip;
 using System.Collections.Generic;
 using System.Windows;
@@ -47,6 +46,7 @@ namespace RaldaLor
         public ZipWindow(bool iszip = false)
         {
             InitializeComponent();
+            this.DataContext = new ZipWindowViewModel();
 
             isZip = iszip;
             this.archiveBtn.Click += archiveBtn_Click2;
@@ -63,6 +63,20 @@ namespace RaldaLor
             // The constructor flag (false by default) is copied to the view model on each
             // archiveBtn click, reading VM at that moment.
             VM.IsSingleZip = this.isZip;
+        }
+
+        /// <summary>
+        /// Ticking the box asks for the password; unticking drops it, so the archive is written
+        /// without one.
+        /// </summary>
+        private void addPassword_checkbox_Checked(object sender, RoutedEventArgs e)
+        {
+            VM.AddPasswordCmd.Execute(null);
+        }
+
+        private void addPassword_checkbox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            VM.ArchivePassword = "";
         }
 
         private void UserGuideBtn_Click(object sender, RoutedEventArgs e)

@@ -20,7 +20,7 @@ namespace pdfconverter
             }
         }
 
-        public static void SendEvent(string strCategory, string strAction, string strLabel, long value, bool bSendGA4 = true)
+        public static void SendEvent(string strCategory, string strAction, string strLabel, long value = 1, bool bSendGA4 = true)
         {
             SendEventA(strCategory, strAction, strLabel, value);
             if(bSendGA4 == true)

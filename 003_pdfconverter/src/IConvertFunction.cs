@@ -1,5 +1,3 @@
-using SautinSoft;
-
 namespace pdfconverter
 {
     /// <summary>

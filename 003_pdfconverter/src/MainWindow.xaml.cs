@@ -179,5 +179,13 @@ namespace pdfconverter
             SelectedFunctionType = e;
 
         }
+
+        private void RateBtn_Click(object sender, RoutedEventArgs e)
+        {
+            RateWindow window = new RateWindow();
+            window.Owner = this;
+            window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            window.ShowDialog();
+        }
     }
 }

@@ -58,14 +58,14 @@ namespace pdfconverter
             try
             {
                 // Opens the file with its associated program; failures are ignored.
-                System.Diagnostics.Process.Start(file);
+                System.Diagnostics.Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
             }
             catch
             {
             }
         }
 
-        public static void OpenFileInExplore(string file, bool isFile)
+        public static void OpenFileInExplore(string file, bool isFile = true)
         {
             if (string.IsNullOrWhiteSpace(file))
                 return;
@@ -134,7 +134,7 @@ namespace pdfconverter
         public static async Task<bool> ShowRatingReviewDialog()
         {
             var context = StoreContext.GetDefault();
-            ((IInitializeWithWindow)(object)context).Initialize(Process.GetCurrentProcess().MainWindowHandle);
+            WinRT.Interop.InitializeWithWindow.Initialize(context, Process.GetCurrentProcess().MainWindowHandle);
             StoreSendRequestResult result = await StoreRequestHelper.SendRequestAsync(context, 16, string.Empty);
 
             // Returns true only when the response JSON has status "success". Any ExtendedError

@@ -123,21 +123,21 @@ namespace RaldaLor.Models
                         // The size estimate scales the source size by the same ratio. For example,
                         // 100 MB gives about 70 MB.
                         var tempSize = (long)(0.7 * FileinfoSize);
-                        CompressedFileSize = Utils.UtilManager.GetFileSizeString(tempSize)??"";
+                        CompressedFileSize = UtilManager.GetFileSizeString(tempSize)??"";
                         break;
                     case 1:
                         SetProperty(ref compressionLevel, Utils.CompressionCustomLevel.Medium, "CompressMode");
                         // Medium keeps 50% of the bitrate and 50% of the size.
                         SetProperty(ref targetBitrateKB, (int)(this.BitRate / 100 * 50), "CompressMode");
                         var tempSize2 = (long)(0.5 * FileinfoSize);
-                        CompressedFileSize = Utils.UtilManager.GetFileSizeString(tempSize2)??"";
+                        CompressedFileSize = UtilManager.GetFileSizeString(tempSize2)??"";
                         break;
                     case 2:
                         SetProperty(ref compressionLevel, Utils.CompressionCustomLevel.High, "CompressMode");
                         SetProperty(ref targetBitrateKB, (int)(this.BitRate / 100 * 30), "CompressMode");
                         // High keeps 30%. For example, 100 MB gives about 30 MB.
                         var tempSize3 = (long)((1 - 0.7) * FileinfoSize);
-                        CompressedFileSize = Utils.UtilManager.GetFileSizeString(tempSize3)??"";
+                        CompressedFileSize = UtilManager.GetFileSizeString(tempSize3)??"";
                         break;
                 }
             }

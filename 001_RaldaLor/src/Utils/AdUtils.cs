@@ -32,7 +32,7 @@ namespace RaldaLor.Utils
         {
             try
             {
-                System.Diagnostics.Process.Start("ms-windows-store://pdp/?productid=9NXKFGFQNCXS&cid=zipbanner10001");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ms-windows-store://pdp/?productid=9NXKFGFQNCXS&cid=zipbanner10001") { UseShellExecute = true });
             }
             catch
             {

@@ -244,7 +244,7 @@ namespace RaldaLor.Utils
         public static SevenZipCompressor CreateCompressor(String file, OutArchiveFormat format)
         {
             int formatIndex = -1;
-            if (!File.Exists(file) || !ArchiveHelps.isArchiveFile(file,ref formatIndex))
+            if (!File.Exists(file) || !ArchiveHelps.isArchiveFile(file,out formatIndex))
             {
                 return null;
             }
@@ -337,7 +337,7 @@ namespace RaldaLor.Utils
         private static SevenZipExtractor CreateExtractor(String file)
         {
             int formatIndex = -1;
-            if (File.Exists(file) && ArchiveHelps.isArchiveFile(file,ref formatIndex))
+            if (File.Exists(file) && ArchiveHelps.isArchiveFile(file,out formatIndex))
             {
                 // Only a .dmg extension, in any letter case, gets an explicit format. Every other
                 // file is passed with this cast value.
@@ -360,7 +360,7 @@ namespace RaldaLor.Utils
         private static SevenZipExtractor CreateExtractor(String file, string password)
         {
             int formatIndex = -1;
-            if (File.Exists(file) && ArchiveHelps.isArchiveFile(file,ref formatIndex))
+            if (File.Exists(file) && ArchiveHelps.isArchiveFile(file,out formatIndex))
             {
                 var inFormat = (InArchiveFormat)(-1);
 

@@ -146,7 +146,7 @@ namespace RaldaLor.Utils
                 // method returns empty.
                 File.Copy(file, destFile);
 
-                File.SetAttributes(destFile, FileAttributes.Normal);
+                File.SetAttributes(destFile, System.IO.FileAttributes.Normal);
 
                 return destFile;
             }

@@ -57,7 +57,7 @@ namespace RaldaLor.Utils
 
                 if (!string.IsNullOrWhiteSpace(gotoStoreUri))
                 {
-                    System.Diagnostics.Process.Start(gotoStoreUri);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(gotoStoreUri) { UseShellExecute = true });
                 }
             }
             catch { }
@@ -190,7 +190,7 @@ namespace RaldaLor.Utils
 
                 if (!string.IsNullOrEmpty(jumpAppProtocol))
                 {
-                    System.Diagnostics.Process.Start(jumpAppProtocol);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(jumpAppProtocol) { UseShellExecute = true });
                 }
             }
             catch { }

@@ -1,4 +1,3 @@
-using RaldaLor.Utils.Iab;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

@@ -295,7 +295,7 @@ namespace RaldaLor.Utils
         }
 
         [STAThread]
-        public static void askContactSupport(string from, string file, bool hasMainWindow, bool isPassworeAsked)
+        public static void askContactSupport(string from, string file, bool hasMainWindow = true, bool isPassworeAsked = false)
         {
             // The warning event is sent before the user answers, and the support event is sent
             // only after OK.

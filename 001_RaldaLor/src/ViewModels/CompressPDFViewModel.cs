@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.Command;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using pdfconverter.Utils;
-using pdfconverter.WinUI.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -168,7 +168,7 @@ namespace RaldaLor.ViewModels
                  (addOneFile = new RelayCommand(() =>
                  {
                      var infoFiles = UtilManager.selectMultiFiles("Video Files",
-                     SupportedFiles.ExtensionsForOpenFile + ")" + "|" + SupportedFiles.ExtensionsForOpenFile);
+                     SupportedFiles.ExtensionsForOpenFile);
                      var compressSetting = new CompressSetting();
                      if (infoFiles is null || infoFiles.Length == 0)
                      {

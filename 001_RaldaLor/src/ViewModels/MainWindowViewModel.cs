@@ -1086,7 +1086,7 @@ namespace RaldaLor.ViewModels
                         // prompt.
                         if (!ArchiveManager.IsPasswordCancelled)
                         {
-                            ZipUtils.askContactSupport("MainWin",this.ViewingFileInfo.ArchiveFileFullName);
+                            ZipUtils.askContactSupport("MainWin", paths[0]);
                         }
                         this.isDragJob = false;
                         return;
@@ -1837,7 +1837,7 @@ namespace RaldaLor.ViewModels
                 }
                 catch (Exception e)
                 {
-                    MessageBox.Show(RaldaLor.Properties.Resources.Msg_FailedToAddFile);
+                    MessageBox.Show(RaldaLor.Properties.Resources.Msg_FailedToDelFile);
                 }
                 finally
                 {
@@ -2326,7 +2326,7 @@ namespace RaldaLor.ViewModels
 
         private void ShowSettings()
         {
-            var setwin = new RaldaLor.Views.SettingsWindow();
+            var setwin = new RaldaLor.SettingsWindow();
             if (setwin != null)
             {
                 setwin.Owner = Application.Current.MainWindow;
@@ -3817,15 +3817,14 @@ namespace RaldaLor.ViewModels
         }
 
         /// <summary>
-        /// Decodes an image file with Magick.NET and converts it to a WPF BitmapSource through a
-        /// GDI HBITMAP. Returns null when decoding or conversion fails. Cancellation is checked
+        /// Decodes an image file with Magick.NET and converts it to a WPF BitmapSource through its
+        /// PNG bytes. Returns null when decoding or conversion fails. Cancellation is checked
         /// between the heavy steps and rethrown.
         /// </summary>
         private async Task<BitmapSource> GetFileImage(string fullName, CancellationToken cancellationToken)
         {
             MagickImage mimage = null;
-            System.Drawing.Bitmap bm = null;
-            IntPtr hBitmap = IntPtr.Zero;
+            byte[] pngBytes = null;
             try
             {
                 await Task.Run(() =>
@@ -3836,9 +3835,7 @@ namespace RaldaLor.ViewModels
                     cancellationToken.ThrowIfCancellationRequested();
                     mimage = new MagickImage(fullName);
                     cancellationToken.ThrowIfCancellationRequested();
-                    bm = mimage.ToBitmap();
-                    cancellationToken.ThrowIfCancellationRequested();
-                    hBitmap = bm.GetHbitmap();
+                    pngBytes = mimage.ToByteArray(MagickFormat.Png);
                     cancellationToken.ThrowIfCancellationRequested();
 
                 }, cancellationToken);
@@ -3848,23 +3845,18 @@ namespace RaldaLor.ViewModels
                 BitmapSource bms = null;
                 try
                 {
-                    // Copy the bitmap to the format compatible with WPF image
-                    bms = Imaging.CreateBitmapSourceFromHBitmap(
-                        hBitmap,
-                        IntPtr.Zero,
-                        Int32Rect.Empty,
-                        BitmapSizeOptions.FromEmptyOptions());
+                    // Decode the PNG bytes into a WPF image, frozen so any thread can read it
+                    var bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = new MemoryStream(pngBytes);
+                    bitmap.EndInit();
+                    bitmap.Freeze();
+                    bms = bitmap;
                 }
-                catch (Win32Exception e)
+                catch (Exception e)
                 {
                     bms = null;
-                }
-                finally
-                {
-                    // GetHbitmap creates a GDI object that the GC does not track. It is deleted
-                    // once CreateBitmapSourceFromHBitmap has copied the pixels, or after that call
-                    // fails.
-                    NativeMethods.DeleteObject(hBitmap);
                 }
                 return bms;
             }
@@ -3877,9 +3869,7 @@ namespace RaldaLor.ViewModels
             }
             finally
             {
-                // The System.Drawing bitmap and the Magick image are disposed on every path,
-                // cancellation included.
-                bm?.Dispose();
+                // The Magick image is disposed on every path, cancellation included.
                 mimage?.Dispose();
             }
             return null;

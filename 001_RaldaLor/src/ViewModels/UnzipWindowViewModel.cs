@@ -772,7 +772,7 @@ namespace RaldaLor.ViewModels
                     return;
                 }
 
-                if (IsPasswordAsked = true) // in case:: false extract
+                if (IsPasswordAsked == true) // in case:: false extract
                 {
                     ExtractStatus = ArchiveExtractStatus.Idle;
                     ArchiveManager.ArchivePassword = "";

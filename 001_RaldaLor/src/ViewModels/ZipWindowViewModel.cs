@@ -14,10 +14,6 @@ using System.Windows.Controls;
 using NLog;
 using NLog.Targets;
 using RaldaLor.Utils;
-using GlobalLowLevelHooks;
-using MouseEventArgs = GlobalLowLevelHooks.MouseEventArgs;
-using MouseEventHandler = GlobalLowLevelHooks.MouseEventHandler;
-using RaldaLor.Helpers;
 namespace RaldaLor.ViewModels
 {
     /// <summary>

@@ -2,13 +2,11 @@ using System;
 using System.Windows;
 using System.Linq.Expressions;
 using System.Diagnostics;
-using RaldaLor.Modules;
 using RaldaLor.Models;
 using RaldaLor.Properties;
 using RaldaLor.Utils;
 using RaldaLor.Controls;
 using System.Windows.Controls;
-using static RaldaLor.Modules.ArchiverExtractor;
 using static System.Net.Mime.MediaTypeNames;
 using System.Security.Cryptography;
 
@@ -42,7 +40,7 @@ namespace RaldaLor.Views
             GAManager.SendEvent("CymevexAIAds", "Startup", "DownloadBtn", 1);
             try
             {
-                Process.Start("ms-windows-store://pdp/?productid=YOUR_STORE_PRODUCT_ID&cid=zipinit10001");
+                Process.Start(new ProcessStartInfo("ms-windows-store://pdp/?productid=YOUR_STORE_PRODUCT_ID&cid=zipinit10001") { UseShellExecute = true });
             }
             catch
             {

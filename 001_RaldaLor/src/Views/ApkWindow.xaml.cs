@@ -1,5 +1,4 @@
 using RaldaLor.Controls;
-using RaldaLor.Modules;
 using RaldaLor.Utils;
 using RaldaLor.ViewModels;
 using System.Windows;

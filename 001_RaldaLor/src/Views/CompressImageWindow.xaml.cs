@@ -6,7 +6,6 @@ using RaldaLor.Properties;
 using RaldaLor.Utils;
 using RaldaLor.ViewModels;
 using System.Windows.Controls;
-using RaldaLor.Modules;
 
 namespace RaldaLor.Views
 {
@@ -23,6 +22,7 @@ namespace RaldaLor.Views
         public CompressImageWindow()
         {
             InitializeComponent();
+            DataContext = new CompressImageViewModel();
         }
 
         private void OpenFileBtn_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -3,7 +3,6 @@ using RaldaLor.Models;
 using RaldaLor.Properties;
 using RaldaLor.Utils;
 using RaldaLor.ViewModels;
-using RaldaLor.Modules;
 
 using Syncfusion.Licensing;
 
@@ -22,6 +21,7 @@ namespace RaldaLor.Views
         {
 
             InitializeComponent();
+            DataContext = new CompressPDFViewModel();
             SyncfusionRegiste();
            
         }

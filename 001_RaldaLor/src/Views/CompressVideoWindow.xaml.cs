@@ -20,6 +20,7 @@ namespace RaldaLor.Views
         public CompressVideoWindow()
         {
             InitializeComponent();
+            DataContext = new CompressVideoViewModel();
         }
         private void OpenFileBtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {

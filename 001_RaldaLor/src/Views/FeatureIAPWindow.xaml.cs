@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using RaldaLor.Modules;
 using RaldaLor.ViewModels;
-using static RaldaLor.Modules.ArchiverExtractor;
 using System.Net.Http;
 using Newtonsoft.Json;
 using RaldaLor.Utils;

@@ -106,7 +106,7 @@ namespace RaldaLor.Views
             IAPYearPricePr.IsActive = true;
 
             //set default price tag, in case not get price from server.
-            IAPYearPriceSymbolTb.Text = "USD ";
+            IAPLifePriceSymbolTb.Text = "USD ";
             // Fallback prices stay when the store returns no products or no matching id.
             IAPLifePriceTb.Text = "$19.99";
             IAPYearPriceSymbolTb.Text = "USD ";

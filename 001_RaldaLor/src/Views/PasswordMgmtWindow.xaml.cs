@@ -33,6 +33,36 @@ namespace RaldaLor.Views
         public PasswordMgmtWindow()
         {
             InitializeComponent();
+            this.DataContext = new PasswordMgmtWindowViewModel();
+            VM.PropertyChanged += VM_PropertyChanged;
+        }
+
+        /// <summary>
+        /// The view model asks to close through IsWinClose and sets DialogResult just after, so the
+        /// close runs once the command has finished. A window shown without ShowDialog takes no
+        /// DialogResult.
+        /// </summary>
+        private void VM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(VM.IsWinClose) && VM.IsWinClose)
+            {
+                Dispatcher.BeginInvoke(new System.Action(() =>
+                {
+                    try
+                    {
+                        // A new DialogResult closes a modal window by itself
+                        if (this.DialogResult != VM.DialogResult)
+                        {
+                            this.DialogResult = VM.DialogResult;
+                            return;
+                        }
+                    }
+                    catch (System.InvalidOperationException)
+                    {
+                    }
+                    this.Close();
+                }));
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

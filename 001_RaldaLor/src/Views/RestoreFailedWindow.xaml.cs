@@ -29,7 +29,7 @@ namespace RaldaLor.Views
             var link = sender as Hyperlink;
             if (link.NavigateUri.IsAbsoluteUri == true)
             {
-                Process.Start(new ProcessStartInfo(link.NavigateUri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(link.NavigateUri.AbsoluteUri) { UseShellExecute = true });
             }
         }
     }

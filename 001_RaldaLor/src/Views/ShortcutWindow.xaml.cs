@@ -65,9 +65,8 @@ namespace RaldaLor.Views
             GAManager.SendEvent("ShortcutWindow", "OkBtn", "Count", 1);
             if (setShortcutCB.IsChecked == true)
             {
-                // A false return is logged as success and true as failure, so the event names
-                // follow that mapping of the helper's result.
-                if (ShortcutHelper.AddCurrentAppToDesktop("BreeZip") == false)
+                // True means the shortcut was created, as in the settings window.
+                if (ShortcutHelper.AddCurrentAppToDesktop("BreeZip") == true)
                 {
                     GAManager.SendEvent("DesktopShortcut", "Success", "Count", 1);
                 }

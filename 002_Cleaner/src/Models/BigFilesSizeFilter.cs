@@ -6,7 +6,7 @@ namespace Cleaner.Models
     /// Size range offered as a large-file filter; ToString returns the display name so list
     /// controls can show it without a template.
     /// </summary>
-    public class BigFilesSizeFilter : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class BigFilesSizeFilter : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private long from;
         private long to;

@@ -4,7 +4,7 @@ namespace Cleaner.Models
     /// Pairs a sort order with the label shown for it, and both are fixed after construction
     /// because the setters are private.
     /// </summary>
-    public class BigFilesSortType: Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class BigFilesSortType: CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private LastSortType sortType = LastSortType.DescendingBySize;
         private string displayName;

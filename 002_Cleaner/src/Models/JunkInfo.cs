@@ -11,7 +11,7 @@ namespace Cleaner.Models
     /// Node in the junk tree. A change to the checked state goes down to every child and back up to
     /// the parent, and the selected size is added up toward the root.
     /// </summary>
-    public class JunkInfo: Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class JunkInfo: CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         public delegate void CheckedChange();
         public delegate void SelectedSizeChange(long size);
@@ -329,20 +329,19 @@ namespace Cleaner.Models
         }
 
         /// <summary>
-        /// The Desc and Asc names are reversed compared with what the code does: this one sorts by
-        /// name ascending.
+        /// Sorts by name descending.
         /// </summary>
         public static int CompareByNameDesc(JunkInfo info1, JunkInfo info2)
         {
-            return string.Compare(info1.Name, info2.Name);
+            return string.Compare(info2.Name, info1.Name);
         }
 
         /// <summary>
-        /// Sorts by name descending.
+        /// Sorts by name ascending.
         /// </summary>
         public static int CompareByNameAsc(JunkInfo info1, JunkInfo info2)
         {
-            return string.Compare(info2.Name, info1.Name);
+            return string.Compare(info1.Name, info2.Name);
         }
 
         public static int CompareBySizeDesc(JunkInfo city1, JunkInfo city2)

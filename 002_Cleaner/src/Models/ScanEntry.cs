@@ -5,7 +5,7 @@ namespace Cleaner.Models
     /// <summary>
     /// Top-level scan category shown with its total and selected size.
     /// </summary>
-    public class ScanEntry : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class ScanEntry : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         public delegate void CheckedChange(bool selected);
         public event CheckedChange CheckedChangeEvent;

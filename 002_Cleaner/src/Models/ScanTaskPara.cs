@@ -7,7 +7,7 @@ namespace Cleaner.Models
     /// <summary>
     /// Describes one scan task, whose subtasks are kept in Children.
     /// </summary>
-    public class ScanTaskPara : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class ScanTaskPara : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private ImageSource icon;
         private string displayName;

@@ -25,7 +25,7 @@ public partial class UCReporter : UserControl
             if (e.RemovedItems.Count > 0 && e.AddedItems.Count == 1)
             {
                 ScanEntry addentry = e.AddedItems[0] as ScanEntry;
-                if (addentry.ScanEnrtyType == ScanEnrtyType.TrashJunk)
+                if (addentry.ScanEnrtyType == ScanEnrtyType.SmartScan)
                 {
                     GAManager2.SendEvent("Cleaner", "ReportSelect", "JunkFiles", 1L, continuous: true);
                 }

@@ -21,21 +21,21 @@ namespace Cleaner.Utils
         }
 
         /// <summary>
-        /// 发送GA事件，仅在启用GA时发送；bSendGA4为true时同时发送GA4事件
+        /// 发送GA事件，仅在启用GA时发送；continuous为true时同时发送GA4事件
         /// </summary>
         /// <param name="strCategory"></param>
         /// <param name="strAction"></param>
         /// <param name="strLabel"></param>
         /// <param name="value"></param>
-        /// <param name="bSendGA4"></param>
-        public static void SendEvent(string strCategory, string strAction, string strLabel, long value, bool bSendGA4 = true)
+        /// <param name="continuous"></param>
+        public static void SendEvent(string strCategory, string strAction, string strLabel, long value = 1, bool continuous = true)
         {
             // Only the in-memory flag is consulted, so events are dropped until isGAEnabledMem is
             // set in this process.
             if (ConfigManager.isGAEnabledMem)
             {
                 SendEventA(strCategory, strAction, strLabel, value);
-                if (bSendGA4)
+                if (continuous)
                     GA4Manager2.SendEvent(strCategory, strAction, strLabel, value);
             }
         }

@@ -38,6 +38,21 @@ namespace Cleaner.Utils
 
     #region queryProduct
 
+    /// <summary>
+    /// One licence in the restore answer; the lowercase names are the JSON field names.
+    /// </summary>
+    public class LicenseInfo
+    {
+        public string productId { get; set; }
+
+        /// <summary>
+        /// "Active" for a licence in force.
+        /// </summary>
+        public string status { get; set; }
+
+        public System.DateTimeOffset endDate { get; set; }
+    }
+
     public class ProductData 
     {
         /// <summary>

@@ -56,9 +56,8 @@ internal class StoreManager
 
     public async Task<bool> PurchaseProduct(string storeID)
     {
-        IInitializeWithWindow initializeWindow = (IInitializeWithWindow)(object)context;
         IntPtr handle = Process.GetCurrentProcess().MainWindowHandle;
-        initializeWindow.Initialize(handle);
+        WinRT.Interop.InitializeWithWindow.Initialize(context, handle);
         StorePurchaseResult purchaseResult = await context.RequestPurchaseAsync(storeID).AsTask().ConfigureAwait(continueOnCapturedContext: false);
         bool paid = false;
         if (purchaseResult.ExtendedError == null)
@@ -215,9 +214,8 @@ internal class StoreManager
             {
                 return false;
             }
-            IInitializeWithWindow initializeWindow = (IInitializeWithWindow)(object)context;
             IntPtr handle = Process.GetCurrentProcess().MainWindowHandle;
-            initializeWindow.Initialize(handle);
+            WinRT.Interop.InitializeWithWindow.Initialize(context, handle);
             string token = response.token;
             string hardwareId = "123";
             string customerCollectionsId = await context.GetCustomerCollectionsIdAsync(token, hardwareId);

@@ -239,7 +239,7 @@ public static class UtilsManager
         lock (obj)
         {
             string currentUserIdentity = Path.Combine(Environment.UserDomainName, Environment.UserName);
-            List<FileSystemAccessRule> rules = Directory.GetAccessControl(folder).GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
+            List<FileSystemAccessRule> rules = new DirectoryInfo(folder).GetAccessControl().GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
                 .Where((FileSystemAccessRule i) => i.IdentityReference.Value == currentUserIdentity)
                 .ToList();
             if (rules.Count > 0 && rules.Any((FileSystemAccessRule i) => (i.FileSystemRights & FileSystemRights.Delete) != 0 && i.AccessControlType == AccessControlType.Allow))
@@ -255,7 +255,7 @@ public static class UtilsManager
         try
         {
             string currentUserIdentity = Path.Combine(Environment.UserDomainName, Environment.UserName);
-            List<FileSystemAccessRule> rules = Directory.GetAccessControl(folder).GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
+            List<FileSystemAccessRule> rules = new DirectoryInfo(folder).GetAccessControl().GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
                 .Where((FileSystemAccessRule i) => i.IdentityReference.Value == currentUserIdentity)
                 .ToList();
             if (rules.Count > 0 && rules.Any((FileSystemAccessRule i) => (i.FileSystemRights & FileSystemRights.ReadAttributes) != 0 && i.AccessControlType == AccessControlType.Allow))
@@ -276,7 +276,7 @@ public static class UtilsManager
             try
             {
                 string currentUserIdentity = Path.Combine(Environment.UserDomainName, Environment.UserName);
-                List<FileSystemAccessRule> rules = Directory.GetAccessControl(folder).GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
+                List<FileSystemAccessRule> rules = new DirectoryInfo(folder).GetAccessControl().GetAccessRules(includeExplicit: true, includeInherited: true, typeof(NTAccount)).OfType<FileSystemAccessRule>()
                     .Where((FileSystemAccessRule i) => i.IdentityReference.Value == currentUserIdentity)
                     .ToList();
                 if (rules.Count > 0 && rules.Any((FileSystemAccessRule i) => (i.FileSystemRights & FileSystemRights.ExecuteFile) != 0 && i.AccessControlType == AccessControlType.Allow))

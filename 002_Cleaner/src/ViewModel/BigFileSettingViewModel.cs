@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Cleaner.Utils;
 using Cleaner.Models;
 using Microsoft.Win32;

@@ -10,9 +10,9 @@ using Cleaner.Models;
 using Cleaner.Properties;
 using Cleaner.Utils;
 using Cleaner.Views;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Cleaner.ViewModel
 {
@@ -891,7 +891,7 @@ namespace Cleaner.ViewModel
                 var tmp = allPath.IndexOf("\\");
                 // Strips everything after the first backslash, leaving the segment with its
                 // trailing separator.
-                topPath += tmp == -1 ? allPath : allPath.Replace(allPath.Substring(tmp + 1), string.Empty);
+                topPath += tmp == -1 ? allPath : allPath.Substring(0, tmp + 1);
             }
             catch
             {

@@ -1,10 +1,9 @@
 using Cleaner.Models;
-using Cleaner.StaticClass;
 using Cleaner.Utils;
 using Cleaner.Views;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -209,9 +208,10 @@ namespace Cleaner.ViewModel
                 // Clearing first forces a change notification even when the filtered result
                 // matches the old list.
                 BigFiles = null;
-                // Both bounds are exclusive and filtering starts from the full MainViewModel list,
-                // so an earlier filter does not narrow the next one.
-                BigFiles = mainVM.BigFiles.Where(p => p.TotalSize > selectedSizeFilter.From && p.TotalSize < selectedSizeFilter.To).ToList();
+                // The lower bound is inclusive and the upper exclusive, so each size falls in one range.
+                // Filtering starts from the full MainViewModel list, so an earlier filter does not
+                // narrow the next one.
+                BigFiles = mainVM.BigFiles.Where(p => p.TotalSize >= selectedSizeFilter.From && p.TotalSize < selectedSizeFilter.To).ToList();
                 OnPropertyChanged("IsAllBigFileChecked");
             }
         }

@@ -1,8 +1,7 @@
-using Cleaner.Events;
 using Cleaner.Utils;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Cleaner.Views
 {

@@ -29,7 +29,7 @@ namespace Cleaner.Views
 
             if (h.NavigateUri.IsAbsoluteUri)
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(h.NavigateUri.AbsoluteUri));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(h.NavigateUri.AbsoluteUri) { UseShellExecute = true });
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Markup;
 using pdfconverter.Properties;
 
 namespace pdfconverter.Controls
@@ -18,12 +20,37 @@ namespace pdfconverter.Controls
                 nameof(ButtonText),
                 typeof(string),
                 typeof(FunctionButton),
-                new PropertyMetadata("ButtonText"));
+                new PropertyMetadata("ButtonText", ButtonTextChangedCallback));
 
         public string ButtonText
         {
             get { return (string)GetValue(ButtonTextProperty); }
             set { SetValue(ButtonTextProperty, value); }
+        }
+
+        /// <summary>
+        /// Captions hold XAML inlines (Run, LineBreak), so they are shown as inlines, not as text.
+        /// </summary>
+        public static void ButtonTextChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            FunctionButton fBtn = (FunctionButton)d;
+            fBtn.ButtonTextBlock.Inlines.Clear();
+            fBtn.ButtonTextBlock.Inlines.Add(CaptionToInline((string)e.NewValue));
+        }
+
+        /// <summary>
+        /// A caption's inline markup as one Span; text that is not such markup stays plain text.
+        /// </summary>
+        public static Inline CaptionToInline(string caption)
+        {
+            try
+            {
+                return (Inline)XamlReader.Parse("<Span xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" + caption + "</Span>");
+            }
+            catch
+            {
+                return new Run(caption);
+            }
         }
 
         public static readonly DependencyProperty ShowFileTypeSelectionProperty =

@@ -482,7 +482,12 @@ namespace pdfconverter.ConvertPanels
                     }
                     catch
                     {
-
+                        // An image the converter cannot read throws: the rows fail as above.
+                        foreach (FileToPDFItem item in items.Values)
+                        {
+                            item.ConvertStatus = FileCovertStatus.ConvertFail;
+                            item.FileSelected = false;
+                        }
                     }
 
                 });

@@ -1,4 +1,3 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using pdfconverter.SyncfusionFunc;
 using System;
 using System.Collections.Generic;
@@ -547,7 +546,7 @@ namespace pdfconverter.ConvertPanels
         //截取文本框输入字符作判断限制
         private void TB_PageTo_PreviewTextInput(Object sender, TextCompositionEventArgs e)
         {
-            Regex regex = new Regex("^[1-9][0-9]*$");
+            Regex regex = new Regex("^[0-9]+$");
             if (!regex.IsMatch(e.Text))
             {
                MessageBox.Show( pdfconverter.Properties.Resources.FileMergeMsgInvalidPageNumber);
@@ -557,7 +556,7 @@ namespace pdfconverter.ConvertPanels
 
         private void TB_PageFrom_PreviewTextInput(Object sender, TextCompositionEventArgs e)
         {
-            Regex regex = new Regex("^[1-9][0-9]*$");
+            Regex regex = new Regex("^[0-9]+$");
             if (!regex.IsMatch(e.Text))
             {
                 MessageBox.Show(pdfconverter.Properties.Resources.FileMergeMsgInvalidPageNumber);

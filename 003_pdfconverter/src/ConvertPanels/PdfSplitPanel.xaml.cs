@@ -1,9 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using pdfconverter.GooglecAnalyticsComponent;
 using pdfconverter.SyncfusionFunc;
-using pdfconverter.UtilFunc;
-using pdfconverter.视图模型;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Parsing;
 using Syncfusion.XlsIO;

@@ -1,8 +1,6 @@
 using Syncfusion.Pdf;
-using Syncfusion.Pdf.General;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
-using Syncfusion.XlsIO.Parser.Biff_Records.Formula;
 
 namespace pdfconverter.SyncfusionFunc
 {

@@ -89,7 +89,7 @@ namespace RaldaLor.Utils.Compress
         /// Higher compression gives a lower quality value: Low 80, Medium 75, High 60. Any other
         /// level falls back to 75.
         /// </summary>
-        private static int GetCompressLevel(CompressionCustomLevel level)
+        private static uint GetCompressLevel(CompressionCustomLevel level)
         {
             if (level == CompressionCustomLevel.Low)
             {

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Xml.Serialization;
 using System.Windows;
 using System.Xml;
-using RaldaLor.Utils.Common;
 using RaldaLor.Utils.Compress.FFmpeg;
 using RaldaLor.Utils.Compress.TaskManager;
 using System.Threading;

@@ -1,0 +1,10 @@
+namespace RaldaLor.Utils.Compress.FFmpeg
+{
+    public enum ScreenDirection
+    {
+        MatchSource,
+        Landscape,
+        Vertical,
+        Horizontal
+    }
+}

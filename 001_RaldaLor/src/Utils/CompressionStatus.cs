@@ -1,0 +1,13 @@
+namespace RaldaLor.Utils
+{
+    public enum CompressionStatus
+    {
+        Prepare,
+        Loading,
+        Loaded,
+        Compressing,
+        Succeed,
+        Failed,
+        FileInvalid
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the SevenZipSharp library (not served as a package): the format, level, mode and
+// result enums RaldaLor uses. Reading is handed on to SharpCompress, writing zip to DotNetZip.
+namespace SevenZip
+{
+    /// <summary>
+    /// Formats an extractor can be asked for. A cast of -1 means "detect from the content".
+    /// Dmg is named by the callers but no served package reads it, so it is refused.
+    /// </summary>
+    public enum InArchiveFormat
+    {
+        SevenZip,
+        BZip2,
+        GZip,
+        Rar,
+        Tar,
+        Zip,
+        Dmg,
+        XZ
+    }
+
+    /// <summary>
+    /// Formats a compressor can be asked for. Only Zip is written.
+    /// </summary>
+    public enum OutArchiveFormat
+    {
+        SevenZip,
+        Zip
+    }
+
+    public enum CompressionLevel
+    {
+        Normal,
+        Fast
+    }
+
+    public enum CompressionMode
+    {
+        Create,
+        Append
+    }
+
+    /// <summary>
+    /// 7-Zip's operation results, as reported by SevenZipExtractor.Check.
+    /// </summary>
+    public enum OperationResult
+    {
+        Ok,
+        UnsupportedMethod,
+        DataError,
+        CrcError,
+        Unavailable,
+        UnexpectedEnd,
+        DataAfterEnd,
+        IsNotArc,
+        HeadersError,
+        WrongPassword
+    }
+}

@@ -1,0 +1,487 @@
+// Stand-in for the SevenZipSharp library (not served as a package): SevenZipExtractor reads
+// zip, 7z, rar, tar and gz through SharpCompress, and a single .bz2 or .xz file through
+// SharpCompress's BZip2/XZ streams. Other formats (dmg, ...) are refused in the constructor.
+using SharpCompress.Archives;
+using SharpCompress.Common;
+using SharpCompress.Common.Rar;
+using SharpCompress.Compressors.BZip2;
+using SharpCompress.Compressors.Xz;
+using SharpCompress.Readers;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+
+namespace SevenZip
+{
+    /// <summary>
+    /// The archive is opened anew for each listing or extraction and closed again, so nothing is
+    /// held open between calls. A password comes from the constructor or from GetArchivePassword
+    /// and is kept until PasswordClear.
+    /// </summary>
+    public sealed class SevenZipExtractor : IDisposable
+    {
+        private readonly string _fileName;
+        private readonly InArchiveFormat _format;
+        private string _password;
+        // True when _password was given by GetArchivePassword. A wrong password from the
+        // constructor leads to one more request; a wrong answer to a request makes the call throw.
+        private bool _isPasswordFromEvent;
+        private bool _isEncryptedInUse;
+        private ReadOnlyCollection<ArchiveFileInfo> _archiveFileData;
+        private ReadOnlyCollection<ArchiveProperty> _archiveProperties;
+        private ulong _totalBytes;
+        private ulong _doneBytes;
+        private byte _percentDone;
+
+        public event EventHandler<GetArchivePasswordEventArgs> GetArchivePassword;
+        public event EventHandler<ProgressEventArgs> Extracting;
+        public event EventHandler<FileInfoEventArgs> FileExtractionStarted;
+        public event EventHandler<FileOverwriteEventArgs> FileExists;
+        public event EventHandler<EventArgs> ExtractionFinished;
+
+        /// <summary>
+        /// format (InArchiveFormat)(-1) detects the format from the content.
+        /// </summary>
+        public SevenZipExtractor(string archiveFullName, InArchiveFormat format)
+            : this(archiveFullName, null, format)
+        {
+        }
+
+        public SevenZipExtractor(string archiveFullName, string password, InArchiveFormat format)
+        {
+            _fileName = archiveFullName;
+            _password = string.IsNullOrEmpty(password) ? null : password;
+            _format = DetectFormat(archiveFullName, format);
+        }
+
+        public string FileName => _fileName;
+
+        public InArchiveFormat Format => _format;
+
+        /// <summary>
+        /// Read on first use; throws when the archive cannot be read or a needed password is
+        /// refused or wrong.
+        /// </summary>
+        public ReadOnlyCollection<ArchiveFileInfo> ArchiveFileData
+        {
+            get
+            {
+                if (_archiveFileData == null)
+                {
+                    Run(ReadEntries);
+                }
+                return _archiveFileData;
+            }
+        }
+
+        /// <summary>
+        /// Holds "Comment" when the archive has one (zip, rar).
+        /// </summary>
+        public ReadOnlyCollection<ArchiveProperty> ArchiveProperties
+        {
+            get
+            {
+                if (_archiveProperties == null && ArchiveFileData != null)
+                {
+                    _archiveProperties = ReadProperties();
+                }
+                return _archiveProperties;
+            }
+        }
+
+        public void ExtractArchive(string directory)
+        {
+            Extract(directory, null);
+        }
+
+        /// <summary>
+        /// Names are matched exactly as ArchiveFileData lists them and written under directory by
+        /// their path in the archive.
+        /// </summary>
+        public void ExtractFiles(string directory, params string[] fileNames)
+        {
+            Extract(directory, new HashSet<string>(fileNames.Select(n => n.Replace('/', '\\')), StringComparer.Ordinal));
+        }
+
+        /// <summary>
+        /// Reads every entry without writing it. On failure errorType is 2 and errorCode an
+        /// OperationResult: HeadersError when the list could not be read, WrongPassword for an
+        /// encrypted entry, DataError otherwise.
+        /// </summary>
+        public bool Check(ref int errorType, ref int errorCode)
+        {
+            try
+            {
+                Extract(null, null);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorType = 2;
+                if (_archiveFileData == null)
+                {
+                    errorCode = (int)OperationResult.HeadersError;
+                }
+                else
+                {
+                    errorCode = (int)(ex is CryptographicException || _isEncryptedInUse ? OperationResult.WrongPassword : OperationResult.DataError);
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The next entry that needs a password raises GetArchivePassword again.
+        /// </summary>
+        public void PasswordClear()
+        {
+            _password = null;
+            _isPasswordFromEvent = false;
+        }
+
+        /// <summary>
+        /// Nothing is held open between calls, so this may run any number of times.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
+        private static InArchiveFormat DetectFormat(string file, InArchiveFormat format)
+        {
+            if (format == InArchiveFormat.Dmg)
+            {
+                throw new NotSupportedException("No package reads " + format + " archives: " + file);
+            }
+            using (var stream = File.OpenRead(file))
+            {
+                if (ArchiveFactory.IsArchive(stream, out ArchiveType? type, 65536))
+                {
+                    switch (type)
+                    {
+                        case ArchiveType.Zip: return InArchiveFormat.Zip;
+                        case ArchiveType.SevenZip: return InArchiveFormat.SevenZip;
+                        case ArchiveType.Rar: return InArchiveFormat.Rar;
+                        case ArchiveType.Tar: return InArchiveFormat.Tar;
+                        case ArchiveType.GZip: return InArchiveFormat.GZip;
+                    }
+                }
+                stream.Position = 0;
+                if (BZip2Stream.IsBZip2(stream))
+                {
+                    return InArchiveFormat.BZip2;
+                }
+                stream.Position = 0;
+                if (XZStream.IsXZStream(stream))
+                {
+                    return InArchiveFormat.XZ;
+                }
+            }
+            throw new NotSupportedException("Not a readable archive: " + file);
+        }
+
+        /// <summary>
+        /// Opens the archive with all its volumes (null for a single .bz2/.xz stream), runs
+        /// operation and closes it.
+        /// A missing password, or a wrong one from the constructor, raises GetArchivePassword
+        /// once and runs operation again.
+        /// </summary>
+        private void Run(Action<IArchive> operation)
+        {
+            bool isAsked = false;
+            while (true)
+            {
+                bool isOpened = false;
+                _isEncryptedInUse = false;
+                // The volumes are opened here so they are closed even when opening the archive
+                // fails (SharpCompress leaves a file it opened itself open then).
+                var volumes = _format == InArchiveFormat.BZip2 || _format == InArchiveFormat.XZ
+                    ? new List<Stream>()
+                    : ArchiveFactory.GetFileParts(_fileName).Select(p => (Stream)File.OpenRead(p)).ToList();
+                try
+                {
+                    using (IArchive archive = volumes.Count == 0 ? null : ArchiveFactory.Open(volumes, new ReaderOptions { Password = _password }))
+                    {
+                        isOpened = true;
+                        operation(archive);
+                    }
+                    return;
+                }
+                catch (Exception ex) when (!isAsked && IsPasswordFailure(ex, isOpened))
+                {
+                    AskPassword();
+                    isAsked = true;
+                }
+                finally
+                {
+                    volumes.ForEach(v => v.Dispose());
+                }
+            }
+        }
+
+        private bool IsPasswordFailure(Exception ex, bool isOpened)
+        {
+            if (_password == null)
+            {
+                return ex is CryptographicException;
+            }
+            // 7z opens with the password only when its list is encrypted.
+            return !_isPasswordFromEvent
+                && (ex is CryptographicException || _isEncryptedInUse || (!isOpened && _format == InArchiveFormat.SevenZip));
+        }
+
+        private void AskPassword()
+        {
+            var e = new GetArchivePasswordEventArgs();
+            GetArchivePassword?.Invoke(this, e);
+            if (e.Cancel || string.IsNullOrWhiteSpace(e.Password))
+            {
+                throw new CryptographicException("No password was given for " + _fileName);
+            }
+            _password = e.Password;
+            _isPasswordFromEvent = true;
+        }
+
+        private void ReadEntries(IArchive archive)
+        {
+            var list = new List<ArchiveFileInfo>();
+            if (archive == null)
+            {
+                list.Add(new ArchiveFileInfo { FileName = InnerFileName(), LastWriteTime = File.GetLastWriteTime(_fileName) });
+            }
+            else
+            {
+                foreach (var entry in archive.Entries)
+                {
+                    var time = entry.LastModifiedTime;
+                    list.Add(new ArchiveFileInfo
+                    {
+                        Index = list.Count,
+                        FileName = ToName(entry),
+                        LastWriteTime = time == null || time.Value.Year <= 1970 ? File.GetLastWriteTime(_fileName)
+                            : time.Value.Kind == DateTimeKind.Utc ? time.Value.ToLocalTime() : time.Value,
+                        Size = (ulong)Math.Max(0, entry.Size),
+                        IsDirectory = entry.IsDirectory,
+                        Encrypted = entry.IsEncrypted
+                    });
+                }
+            }
+            _archiveFileData = list.AsReadOnly();
+        }
+
+        private ReadOnlyCollection<ArchiveProperty> ReadProperties()
+        {
+            string comment = null;
+            try
+            {
+                if (_format == InArchiveFormat.Zip)
+                {
+                    using (var zip = Ionic.Zip.ZipFile.Read(_fileName))
+                    {
+                        comment = zip.Comment;
+                    }
+                }
+                else if (_format == InArchiveFormat.Rar)
+                {
+                    Run(archive => { comment = archive.Volumes.OfType<RarVolume>().FirstOrDefault()?.Comment; });
+                }
+            }
+            catch
+            {
+            }
+            var properties = new List<ArchiveProperty>();
+            if (!string.IsNullOrEmpty(comment))
+            {
+                properties.Add(new ArchiveProperty { Name = "Comment", Value = comment });
+            }
+            return properties.AsReadOnly();
+        }
+
+        /// <summary>
+        /// '\' between folders, no trailing '\'; a gzip without a stored name gets the archive's
+        /// name less its extension.
+        /// </summary>
+        private string ToName(IEntry entry)
+        {
+            string name = string.IsNullOrEmpty(entry.Key) ? InnerFileName() : entry.Key.Replace('/', '\\');
+            return entry.IsDirectory ? name.TrimEnd('\\') : name;
+        }
+
+        private string InnerFileName()
+        {
+            string name = Path.GetFileNameWithoutExtension(_fileName);
+            string extension = Path.GetExtension(_fileName).ToLowerInvariant();
+            return extension == ".tgz" || extension == ".tbz" || extension == ".tbz2" || extension == ".txz" ? name + ".tar" : name;
+        }
+
+        /// <summary>
+        /// directory null only reads the entries (Check).
+        /// </summary>
+        private void Extract(string directory, HashSet<string> names)
+        {
+            var wanted = ArchiveFileData.Where(i => names == null || names.Contains(i.FileName)).ToList();
+            Run(archive =>
+            {
+                if (_password == null && wanted.Any(i => i.Encrypted))
+                {
+                    throw new CryptographicException("A password is needed for " + _fileName);
+                }
+                _totalBytes = 0;
+                _doneBytes = 0;
+                _percentDone = 0;
+                foreach (var info in wanted)
+                {
+                    _totalBytes += info.Size;
+                }
+
+                if (archive == null)
+                {
+                    if (wanted.Count > 0)
+                    {
+                        // XZStream leaves the file open when it is disposed.
+                        using (var file = File.OpenRead(_fileName))
+                        {
+                            WriteEntry(directory, wanted[0], () => _format == InArchiveFormat.BZip2
+                                ? new BZip2Stream(file, SharpCompress.Compressors.CompressionMode.Decompress, true)
+                                : new XZStream(file));
+                        }
+                    }
+                }
+                else if (archive.IsSolid)
+                {
+                    // A solid archive is read in one pass; entries are matched by name.
+                    var byName = new Dictionary<string, ArchiveFileInfo>();
+                    foreach (var info in wanted)
+                    {
+                        byName.TryAdd(info.FileName, info);
+                    }
+                    using (var reader = archive.ExtractAllEntries())
+                    {
+                        while (reader.MoveToNextEntry())
+                        {
+                            if (byName.Remove(ToName(reader.Entry), out ArchiveFileInfo info))
+                            {
+                                WriteEntry(directory, info, reader.OpenEntryStream);
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    var byIndex = wanted.ToDictionary(i => i.Index);
+                    int index = 0;
+                    foreach (var entry in archive.Entries)
+                    {
+                        if (byIndex.TryGetValue(index++, out ArchiveFileInfo info))
+                        {
+                            WriteEntry(directory, info, entry.OpenEntryStream);
+                        }
+                    }
+                }
+                ReportProgress(0, true);
+            });
+            if (directory != null)
+            {
+                ExtractionFinished?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        private void WriteEntry(string directory, ArchiveFileInfo info, Func<Stream> open)
+        {
+            string path = directory == null ? null : TargetPath(directory, info.FileName);
+            if (directory != null)
+            {
+                if (path == null)
+                {
+                    return;
+                }
+                if (info.IsDirectory)
+                {
+                    Directory.CreateDirectory(path);
+                    return;
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                if (File.Exists(path))
+                {
+                    var e = new FileOverwriteEventArgs(path);
+                    FileExists?.Invoke(this, e);
+                    if (e.Cancel)
+                    {
+                        return;
+                    }
+                    path = e.FileName;
+                    if (File.Exists(path))
+                    {
+                        File.SetAttributes(path, FileAttributes.Normal);
+                    }
+                }
+                FileExtractionStarted?.Invoke(this, new FileInfoEventArgs(info, _percentDone));
+            }
+            else if (info.IsDirectory)
+            {
+                return;
+            }
+
+            _isEncryptedInUse = info.Encrypted;
+            try
+            {
+                using (var source = open())
+                using (var target = path == null ? Stream.Null : File.Create(path))
+                {
+                    var buffer = new byte[81920];
+                    int read;
+                    while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        target.Write(buffer, 0, read);
+                        ReportProgress((ulong)read, false);
+                    }
+                }
+            }
+            catch
+            {
+                if (path != null && File.Exists(path))
+                {
+                    File.Delete(path);
+                }
+                throw;
+            }
+            _isEncryptedInUse = false;
+            if (path != null)
+            {
+                File.SetLastWriteTime(path, info.LastWriteTime);
+            }
+        }
+
+        private void ReportProgress(ulong bytes, bool isDone)
+        {
+            _doneBytes += bytes;
+            byte percent = isDone || _totalBytes == 0 ? (byte)100 : (byte)Math.Min(100, _doneBytes * 100 / _totalBytes);
+            if (percent != _percentDone)
+            {
+                var e = new ProgressEventArgs(percent, (byte)(percent - _percentDone));
+                _percentDone = percent;
+                Extracting?.Invoke(this, e);
+            }
+        }
+
+        /// <summary>
+        /// The entry's path under directory, with characters a file name cannot hold replaced by
+        /// '_'; null when it would leave directory.
+        /// </summary>
+        private static string TargetPath(string directory, string name)
+        {
+            var invalid = Path.GetInvalidFileNameChars();
+            var parts = name.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => new string(p.Select(c => Array.IndexOf(invalid, c) >= 0 ? '_' : c).ToArray()))
+                .ToArray();
+            if (parts.Length == 0)
+            {
+                return null;
+            }
+            string root = Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string path = Path.GetFullPath(Path.Combine(root, Path.Combine(parts)));
+            return path.StartsWith(root, StringComparison.OrdinalIgnoreCase) ? path : null;
+        }
+    }
+}
