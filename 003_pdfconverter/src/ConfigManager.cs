@@ -46,13 +46,14 @@ namespace pdfconverter
         }
 
         /// <summary>
-        /// The feedback server's address (value FeedbackServer); empty when none is set.
+        /// The feedback server's address (value RequestServerUrl, the one RaldaLor's RequestHelper
+        /// reads); empty when none is set.
         /// </summary>
         public static string GetFeedbackServer()
         {
             using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(SettingsKey))
             {
-                return rk?.GetValue("FeedbackServer") as string ?? "";
+                return rk?.GetValue("RequestServerUrl") as string ?? "";
             }
         }
 

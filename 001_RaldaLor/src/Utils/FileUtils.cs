@@ -59,18 +59,7 @@ namespace RaldaLor.Utils
         /// </summary>
         public static void OpenFile(string file)
         {
-            if (String.IsNullOrWhiteSpace(file))
-            {
-                return;
-            }
-            try
-            {
-                Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
-            }
-            catch
-            {
-
-            }
+            UtilManager.OpenFile(file);
         }
 
         /// <summary>
