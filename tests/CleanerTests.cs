@@ -66,14 +66,15 @@ namespace Tests
             return node;
         }
 
-        // Job 1: the LCID argument RaldaLor passes.
+        // Job 1: the LCID argument RaldaLor passes (CultureInfoUtils.Initialize hands the command
+        // line after the program name to GlobalUtils.InitCultureUInfo).
         [Theory]
-        [InlineData("1031", "de-DE")]
-        [InlineData("abc", null)]
-        [InlineData("999999", null)]
-        [InlineData("", null)]
-        [InlineData(null, null)]
-        public void LcidArgument_SetsCultureOrLeavesItUnchanged(string argument, string expected)
+        [InlineData(new[] { "1031" }, "de-DE")]
+        [InlineData(new[] { "abc" }, null)]
+        [InlineData(new[] { "999999" }, null)]
+        [InlineData(new[] { "" }, null)]
+        [InlineData(new string[0], null)]
+        public void LcidArgument_SetsCultureOrLeavesItUnchanged(string[] args, string expected)
         {
             var culture = CultureInfo.CurrentCulture;
             var uiCulture = CultureInfo.CurrentUICulture;
@@ -81,7 +82,7 @@ namespace Tests
             try
             {
                 CultureInfo.CurrentUICulture = new CultureInfo("en-US");
-                CultureInfoUtils.Initialize(argument);
+                GlobalUtils.InitCultureUInfo(args);
 
                 Assert.Equal(expected ?? "en-US", CultureInfo.CurrentUICulture.Name);
                 Assert.Equal(expected, Cleaner.Properties.Resources.Culture?.Name);
@@ -136,22 +137,33 @@ namespace Tests
             Assert.Equal(expected, Call(new MainViewModel(), "GetTopPath", parent, child));
         }
 
-        // Job 2: large files are the visible files strictly larger than the settings limit.
+        // Jobs 2 and 7: large files are the visible files strictly larger than the size limit the
+        // settings window sets.
         [Fact]
-        public void BigFileWalk_KeepsVisibleFilesAboveLimit()
+        public void BigFileWalk_KeepsVisibleFilesAboveSetLimit()
         {
-            var limit = Locator.BigFileSettingViewModel.LimitSize;
-            var big = MakeFile("big.bin", limit + 1);
-            MakeFile("exact.bin", limit);
-            var nested = MakeFile(Path.Combine("sub", "nested.bin"), 2 * limit);
-            MakeFile(".hiddenbig", 3 * limit);
-            var vm = new MainViewModel();
+            var settings = Locator.BigFileSettingViewModel;
+            var saved = settings.LimitSize;
+            const long limit = 1000;
+            settings.LimitSize = limit;
+            try
+            {
+                var big = MakeFile("big.bin", limit + 1);
+                MakeFile("exact.bin", limit);
+                var nested = MakeFile(Path.Combine("sub", "nested.bin"), 2 * limit);
+                MakeFile(".hiddenbig", 3 * limit);
+                var vm = new MainViewModel();
 
-            var args = new object[] { _root, 0L, new CancellationTokenSource() };
-            var files = (List<string>)Call(vm, "GetAllDirFiles", args);
+                var args = new object[] { _root, 0L, new CancellationTokenSource() };
+                var files = (List<string>)Call(vm, "GetAllDirFiles", args);
 
-            Assert.Equal(new[] { big, nested }.OrderBy(f => f), files.OrderBy(f => f));
-            Assert.Equal(3 * limit + 1, (long)args[1]);
+                Assert.Equal(new[] { big, nested }.OrderBy(f => f), files.OrderBy(f => f));
+                Assert.Equal(3 * limit + 1, (long)args[1]);
+            }
+            finally
+            {
+                settings.LimitSize = saved;
+            }
         }
 
         // Job 3: a stopped scan sizes and collects nothing more.

@@ -15,8 +15,9 @@ namespace Tests
 {
     // Archive jobs of RaldaLor (open, extract, zip, add, delete, passwords, repair, Explorer menu),
     // entered below the windows and MainWindowViewModel / UnzipWindowViewModel / ZipWindowViewModel,
-    // which hold WPF-typed members. The view models ArchiveManager and the windows take from
-    // SimpleIoc are registered as AppManager.Startup (Locator.RegisterInstance) registers them.
+    // which hold WPF-typed members. The password view models ArchiveManager and the windows take
+    // from SimpleIoc are registered as Locator.RegisterInstance (run by AppManager.Startup)
+    // registers them; RegisterInstance itself resolves MainWindowViewModel, so it cannot run here.
     public class RaldaLorArchiveTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "raldalor-archive-" + Guid.NewGuid().ToString("N"));

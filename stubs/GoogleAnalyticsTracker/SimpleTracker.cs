@@ -1,7 +1,6 @@
 // Stand-in for the GoogleAnalyticsTracker library (not served): the analytics server is not rebuilt,
 // so this tracker accepts events and sends nothing. Only the members the three apps call are here.
 using System.Threading.Tasks;
-using GoogleAnalyticsTracker.Core;
 using GoogleAnalyticsTracker.Core.TrackerParameters;
 
 namespace GoogleAnalyticsTracker.Simple
@@ -17,7 +16,7 @@ namespace GoogleAnalyticsTracker.Simple
     }
 
     /// <summary>
-    /// Takes a tracking id and an environment; TrackAsync sends nothing and reports success.
+    /// Takes a tracking id and an environment; TrackAsync sends nothing.
     /// </summary>
     public class SimpleTracker
     {
@@ -25,21 +24,10 @@ namespace GoogleAnalyticsTracker.Simple
         {
         }
 
-        public Task<TrackingResult> TrackAsync(EventTracking eventTracking)
+        public Task TrackAsync(EventTracking eventTracking)
         {
-            return Task.FromResult(new TrackingResult { Success = true });
+            return Task.CompletedTask;
         }
-    }
-}
-
-namespace GoogleAnalyticsTracker.Core
-{
-    /// <summary>
-    /// The outcome of a TrackAsync call; nothing is sent, so it always succeeds.
-    /// </summary>
-    public class TrackingResult
-    {
-        public bool Success { get; set; }
     }
 }
 

@@ -16,11 +16,6 @@ namespace SevenZip
         public ulong Size { get; set; }
         public bool IsDirectory { get; set; }
         public bool Encrypted { get; set; }
-
-        public override string ToString()
-        {
-            return FileName;
-        }
     }
 
     public struct ArchiveProperty

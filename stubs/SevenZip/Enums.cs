@@ -23,13 +23,14 @@ namespace SevenZip
     /// </summary>
     public enum OutArchiveFormat
     {
-        SevenZip,
         Zip
     }
 
+    /// <summary>
+    /// Fast is the only level the callers ask for.
+    /// </summary>
     public enum CompressionLevel
     {
-        Normal,
         Fast
     }
 
@@ -40,19 +41,11 @@ namespace SevenZip
     }
 
     /// <summary>
-    /// 7-Zip's operation results, as reported by SevenZipExtractor.Check.
+    /// The error codes SevenZipExtractor.Check reports.
     /// </summary>
     public enum OperationResult
     {
-        Ok,
-        UnsupportedMethod,
         DataError,
-        CrcError,
-        Unavailable,
-        UnexpectedEnd,
-        DataAfterEnd,
-        IsNotArc,
-        HeadersError,
-        WrongPassword
+        HeadersError
     }
 }

@@ -19,57 +19,37 @@ namespace SevenZip
 
     public class ProgressEventArgs : PercentDoneEventArgs
     {
-        public ProgressEventArgs(byte percentDone, byte percentDelta) : base(percentDone)
+        public ProgressEventArgs(byte percentDone) : base(percentDone)
         {
-            PercentDelta = percentDelta;
         }
-
-        public byte PercentDelta { get; }
     }
 
-    public class FileInfoEventArgs : PercentDoneEventArgs
+    /// <summary>
+    /// Raised as an entry starts to be written; its handlers read nothing from it.
+    /// </summary>
+    public class FileInfoEventArgs : EventArgs
     {
-        public FileInfoEventArgs(ArchiveFileInfo fileInfo, byte percentDone) : base(percentDone)
-        {
-            FileInfo = fileInfo;
-        }
-
-        public ArchiveFileInfo FileInfo { get; }
     }
 
     public class FileNameEventArgs : PercentDoneEventArgs
     {
-        public FileNameEventArgs(string fileName, byte percentDone) : base(percentDone)
+        public FileNameEventArgs(byte percentDone) : base(percentDone)
         {
-            FileName = fileName;
         }
-
-        public string FileName { get; }
     }
 
     /// <summary>
-    /// Raised before an existing file is overwritten: Cancel skips the entry, a changed
-    /// FileName writes it there instead.
+    /// Raised before an existing file is overwritten; its handlers read nothing from it.
     /// </summary>
     public class FileOverwriteEventArgs : EventArgs
     {
-        public FileOverwriteEventArgs(string fileName)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; set; }
-        public bool Cancel { get; set; }
     }
 
+    /// <summary>
+    /// Raised when the entries to compress are known; its handlers read nothing from it.
+    /// </summary>
     public class IntEventArgs : EventArgs
     {
-        public IntEventArgs(int value)
-        {
-            Value = value;
-        }
-
-        public int Value { get; }
     }
 
     /// <summary>

@@ -107,8 +107,7 @@ namespace SevenZip
 
         /// <summary>
         /// Reads every entry without writing it. On failure errorType is 2 and errorCode an
-        /// OperationResult: HeadersError when the list could not be read, WrongPassword for an
-        /// encrypted entry, DataError otherwise.
+        /// OperationResult: HeadersError when the list could not be read, DataError otherwise.
         /// </summary>
         public bool Check(ref int errorType, ref int errorCode)
         {
@@ -117,17 +116,10 @@ namespace SevenZip
                 Extract(null, null);
                 return true;
             }
-            catch (Exception ex)
+            catch
             {
                 errorType = 2;
-                if (_archiveFileData == null)
-                {
-                    errorCode = (int)OperationResult.HeadersError;
-                }
-                else
-                {
-                    errorCode = (int)(ex is CryptographicException || _isEncryptedInUse ? OperationResult.WrongPassword : OperationResult.DataError);
-                }
+                errorCode = (int)(_archiveFileData == null ? OperationResult.HeadersError : OperationResult.DataError);
                 return false;
             }
         }
@@ -404,19 +396,10 @@ namespace SevenZip
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 if (File.Exists(path))
                 {
-                    var e = new FileOverwriteEventArgs(path);
-                    FileExists?.Invoke(this, e);
-                    if (e.Cancel)
-                    {
-                        return;
-                    }
-                    path = e.FileName;
-                    if (File.Exists(path))
-                    {
-                        File.SetAttributes(path, FileAttributes.Normal);
-                    }
+                    FileExists?.Invoke(this, new FileOverwriteEventArgs());
+                    File.SetAttributes(path, FileAttributes.Normal);
                 }
-                FileExtractionStarted?.Invoke(this, new FileInfoEventArgs(info, _percentDone));
+                FileExtractionStarted?.Invoke(this, new FileInfoEventArgs());
             }
             else if (info.IsDirectory)
             {
@@ -459,9 +442,8 @@ namespace SevenZip
             byte percent = isDone || _totalBytes == 0 ? (byte)100 : (byte)Math.Min(100, _doneBytes * 100 / _totalBytes);
             if (percent != _percentDone)
             {
-                var e = new ProgressEventArgs(percent, (byte)(percent - _percentDone));
                 _percentDone = percent;
-                Extracting?.Invoke(this, e);
+                Extracting?.Invoke(this, new ProgressEventArgs(percent));
             }
         }
 

@@ -104,8 +104,6 @@ namespace Syncfusion.Pdf
             _owner = owner;
         }
 
-        public int Count => _owner.Document.PageCount;
-
         /// <summary>
         /// Adds an A4 page (595 x 842 points).
         /// </summary>

@@ -51,10 +51,5 @@ namespace RaldaLor.Models
                 }
             }
         }
-
-        public override string ToString()
-        {
-            return DisplayText;
-        }
     }
 }

@@ -11,11 +11,11 @@ namespace Cleaner.Utils
         /// The first startup argument is a numeric LCID, e.g. "1033" for en-US. A missing,
         /// non-numeric or unknown value is only logged, and the culture stays unchanged.
         /// </summary>
-        public static void InitCultureUInfo(StartupEventArgs e)
+        public static void InitCultureUInfo(string[] args)
         {
             try
             {
-                string argument = e.Args[0].ToString();
+                string argument = args[0].ToString();
                 if (!string.IsNullOrWhiteSpace(argument))
                 {
                     CultureInfo ci = new CultureInfo(int.Parse(argument));
