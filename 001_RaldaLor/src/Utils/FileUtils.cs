@@ -1,4 +1,5 @@
 using RaldaLor.Models;
+using RaldaLor.Utils.Compress;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -90,21 +91,12 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 文件夹中可用的完整路径："name.ext"，然后 "name 2.ext" 到 "name 99.ext"；都被占用时为 ""
+        /// 文件夹中可用的完整路径："name.ext"，然后 "name 2.ext" 到 "name 99.ext"；目录或名称为空、或都被占用时为 ""
         /// </summary>
         public static string getValidFileName(string dir, string name, string ext)
         {
-            string curName = name + ext;
-            for (int i = 2; i < 100; ++i)
-            {
-                var fullName = Path.Combine(dir, curName);
-                if (!File.Exists(fullName) && !Directory.Exists(fullName))
-                {
-                    return fullName;
-                }
-                curName = name + string.Format(" {0}", i) + ext;
-            }
-            return "";
+            string validName = CompressImageUtils.getValidFileNameInFolder(dir, name, ext);
+            return validName == "" ? "" : Path.Combine(dir, validName);
         }
 
         /// <summary>
