@@ -3817,14 +3817,15 @@ namespace RaldaLor.ViewModels
         }
 
         /// <summary>
-        /// Decodes an image file with Magick.NET and converts it to a WPF BitmapSource through its
-        /// PNG bytes. Returns null when decoding or conversion fails. Cancellation is checked
+        /// Decodes an image file with Magick.NET and converts it to a WPF BitmapSource through a
+        /// GDI HBITMAP. Returns null when decoding or conversion fails. Cancellation is checked
         /// between the heavy steps and rethrown.
         /// </summary>
         private async Task<BitmapSource> GetFileImage(string fullName, CancellationToken cancellationToken)
         {
             MagickImage mimage = null;
-            byte[] pngBytes = null;
+            System.Drawing.Bitmap bm = null;
+            IntPtr hBitmap = IntPtr.Zero;
             try
             {
                 await Task.Run(() =>
@@ -3835,7 +3836,9 @@ namespace RaldaLor.ViewModels
                     cancellationToken.ThrowIfCancellationRequested();
                     mimage = new MagickImage(fullName);
                     cancellationToken.ThrowIfCancellationRequested();
-                    pngBytes = mimage.ToByteArray(MagickFormat.Png);
+                    bm = mimage.ToBitmap();
+                    cancellationToken.ThrowIfCancellationRequested();
+                    hBitmap = bm.GetHbitmap();
                     cancellationToken.ThrowIfCancellationRequested();
 
                 }, cancellationToken);
@@ -3845,18 +3848,23 @@ namespace RaldaLor.ViewModels
                 BitmapSource bms = null;
                 try
                 {
-                    // Decode the PNG bytes into a WPF image, frozen so any thread can read it
-                    var bitmap = new BitmapImage();
-                    bitmap.BeginInit();
-                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                    bitmap.StreamSource = new MemoryStream(pngBytes);
-                    bitmap.EndInit();
-                    bitmap.Freeze();
-                    bms = bitmap;
+                    // Copy the bitmap to the format compatible with WPF image
+                    bms = Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero,
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
                 }
-                catch (Exception e)
+                catch (Win32Exception e)
                 {
                     bms = null;
+                }
+                finally
+                {
+                    // GetHbitmap creates a GDI object that the GC does not track. It is deleted
+                    // once CreateBitmapSourceFromHBitmap has copied the pixels, or after that call
+                    // fails.
+                    NativeMethods.DeleteObject(hBitmap);
                 }
                 return bms;
             }
@@ -3869,7 +3877,9 @@ namespace RaldaLor.ViewModels
             }
             finally
             {
-                // The Magick image is disposed on every path, cancellation included.
+                // The System.Drawing bitmap and the Magick image are disposed on every path,
+                // cancellation included.
+                bm?.Dispose();
                 mimage?.Dispose();
             }
             return null;
