@@ -239,6 +239,39 @@ namespace Tests
             Assert.Equal("gamma", File.ReadAllText(Path.Combine(dest, "sub", "deep", "c.txt")));
         }
 
+        // J3 / J5 / J12: an entry whose stored bytes were overwritten fails its extraction and
+        // leaves no file (the callers then delete, offer support or the repair); undamaged, the
+        // same entry extracts byte for byte.
+        [Theory]
+        [InlineData("zip")]
+        [InlineData("7z")]
+        public void DamagedEntryFailsItsExtraction(string format)
+        {
+            var data = new byte[4096];
+            new Random(12).NextBytes(data);
+            File.WriteAllBytes(Path.Combine(_tree, "a.txt"), data);
+            string archive = MakeArchive(format);
+            string dest = Path.Combine(_dir, "out");
+            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+            {
+                extractor.ExtractFiles(dest, "a.txt");
+            }
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(dest, "a.txt")));
+
+            // Random bytes are stored as they are, so the overwritten ones reach the output.
+            byte[] bytes = File.ReadAllBytes(archive);
+            int at = bytes.AsSpan().IndexOf(data.AsSpan(1000, 64));
+            Assert.True(at > 0);
+            Array.Fill(bytes, (byte)0, at, 64);
+            File.WriteAllBytes(archive, bytes);
+            File.Delete(Path.Combine(dest, "a.txt"));
+            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+            {
+                Assert.ThrowsAny<Exception>(() => extractor.ExtractFiles(dest, "a.txt"));
+            }
+            Assert.False(File.Exists(Path.Combine(dest, "a.txt")));
+        }
+
         // J4: the destination name counts up past folders and files already there, cuts a long
         // name to 32 characters in a long path, and is empty for an archive without a base name.
         [Fact]

@@ -16,6 +16,7 @@ namespace SevenZip
         public ulong Size { get; set; }
         public bool IsDirectory { get; set; }
         public bool Encrypted { get; set; }
+        public int Crc { get; set; }
     }
 
     public struct ArchiveProperty

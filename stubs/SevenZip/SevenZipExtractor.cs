@@ -255,7 +255,10 @@ namespace SevenZip
                             : time.Value.Kind == DateTimeKind.Utc ? time.Value.ToLocalTime() : time.Value,
                         Size = (ulong)Math.Max(0, entry.Size),
                         IsDirectory = entry.IsDirectory,
-                        Encrypted = entry.IsEncrypted
+                        Encrypted = entry.IsEncrypted,
+                        // SharpCompress checks rar itself: a split entry stores a CRC per volume,
+                        // an encrypted RAR5 one a keyed CRC.
+                        Crc = _format == InArchiveFormat.Rar ? 0 : (int)entry.Crc
                     });
                 }
             }
@@ -409,6 +412,7 @@ namespace SevenZip
             _isEncryptedInUse = info.Encrypted;
             try
             {
+                var crc = new Ionic.Crc.CRC32();
                 using (var source = open())
                 using (var target = path == null ? Stream.Null : File.Create(path))
                 {
@@ -417,8 +421,15 @@ namespace SevenZip
                     while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         target.Write(buffer, 0, read);
+                        crc.SlurpBlock(buffer, 0, read);
                         ReportProgress((ulong)read, false);
                     }
+                }
+                // SharpCompress does not check the CRC of zip and 7z entries; AES (AE-2) zip
+                // entries and tar store none (0).
+                if (info.Crc != 0 && crc.Crc32Result != info.Crc)
+                {
+                    throw new InvalidDataException("CRC failed: " + info.FileName);
                 }
             }
             catch
