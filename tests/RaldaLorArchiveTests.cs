@@ -88,7 +88,7 @@ namespace Tests
                 case "tar":
                     string tar = Path.Combine(_dir, "tree.tar");
                     using (var stream = File.Create(tar))
-                    using (var writer = new System.Formats.Tar.TarWriter(stream, System.Formats.Tar.TarEntryFormat.Ustar, false))
+                    using (var writer = new System.Formats.Tar.TarWriter(stream, System.Formats.Tar.TarEntryFormat.Pax, false))
                     {
                         foreach (var name in TreeFiles)
                         {
@@ -207,7 +207,8 @@ namespace Tests
             Assert.Equal(isImage, ImageUtils.IsImageFile(name));
         }
 
-        // J4: extract all writes every entry under <archive folder>\<archive name>.
+        // J4: extract all writes every entry, and nothing else (the tar is PAX: its header records
+        // are not entries), under <archive folder>\<archive name>.
         [Theory]
         [InlineData("zip")]
         [InlineData("7z")]
@@ -237,6 +238,7 @@ namespace Tests
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(dest, "a.txt")));
             Assert.Equal("beta", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
             Assert.Equal("gamma", File.ReadAllText(Path.Combine(dest, "sub", "deep", "c.txt")));
+            Assert.Equal(3, Directory.GetFiles(dest, "*", SearchOption.AllDirectories).Length);
         }
 
         // J3 / J5 / J12: an entry whose stored bytes were overwritten fails its extraction and

@@ -9,13 +9,11 @@ namespace SevenZip
     public enum InArchiveFormat
     {
         SevenZip,
-        BZip2,
         GZip,
         Rar,
         Tar,
         Zip,
-        Dmg,
-        XZ
+        Dmg
     }
 
     /// <summary>

@@ -1,15 +1,14 @@
 // Stand-in for the SevenZipSharp library (not served as a package): SevenZipExtractor reads
-// zip, 7z, rar, tar and gz through SharpCompress, and a single .bz2 or .xz file through
-// SharpCompress's BZip2/XZ streams. Other formats (dmg, ...) are refused in the constructor.
+// zip, 7z, rar and gz through SharpCompress, tar through System.Formats.Tar (which keeps PAX
+// header records out of the entries). Other formats (dmg, ...) are refused in the constructor.
 using SharpCompress.Archives;
 using SharpCompress.Common;
 using SharpCompress.Common.Rar;
-using SharpCompress.Compressors.BZip2;
-using SharpCompress.Compressors.Xz;
 using SharpCompress.Readers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Formats.Tar;
 using System.IO;
 using System.Linq;
 
@@ -159,22 +158,12 @@ namespace SevenZip
                         case ArchiveType.GZip: return InArchiveFormat.GZip;
                     }
                 }
-                stream.Position = 0;
-                if (BZip2Stream.IsBZip2(stream))
-                {
-                    return InArchiveFormat.BZip2;
-                }
-                stream.Position = 0;
-                if (XZStream.IsXZStream(stream))
-                {
-                    return InArchiveFormat.XZ;
-                }
             }
             throw new NotSupportedException("Not a readable archive: " + file);
         }
 
         /// <summary>
-        /// Opens the archive with all its volumes (null for a single .bz2/.xz stream), runs
+        /// Opens the archive with all its volumes (null for tar, which ReadTar reads), runs
         /// operation and closes it.
         /// A missing password, or a wrong one from the constructor, raises GetArchivePassword
         /// once and runs operation again.
@@ -188,7 +177,7 @@ namespace SevenZip
                 _isEncryptedInUse = false;
                 // The volumes are opened here so they are closed even when opening the archive
                 // fails (SharpCompress leaves a file it opened itself open then).
-                var volumes = _format == InArchiveFormat.BZip2 || _format == InArchiveFormat.XZ
+                var volumes = _format == InArchiveFormat.Tar
                     ? new List<Stream>()
                     : ArchiveFactory.GetFileParts(_fileName).Select(p => (Stream)File.OpenRead(p)).ToList();
                 try
@@ -240,7 +229,14 @@ namespace SevenZip
             var list = new List<ArchiveFileInfo>();
             if (archive == null)
             {
-                list.Add(new ArchiveFileInfo { FileName = InnerFileName(), LastWriteTime = File.GetLastWriteTime(_fileName) });
+                ReadTar((entry, index) => list.Add(new ArchiveFileInfo
+                {
+                    Index = index,
+                    FileName = ToName(entry.Name, entry.EntryType == TarEntryType.Directory),
+                    LastWriteTime = entry.ModificationTime.LocalDateTime,
+                    Size = (ulong)entry.Length,
+                    IsDirectory = entry.EntryType == TarEntryType.Directory
+                }));
             }
             else
             {
@@ -250,7 +246,7 @@ namespace SevenZip
                     list.Add(new ArchiveFileInfo
                     {
                         Index = list.Count,
-                        FileName = ToName(entry),
+                        FileName = ToName(entry.Key, entry.IsDirectory),
                         LastWriteTime = time == null || time.Value.Year <= 1970 ? File.GetLastWriteTime(_fileName)
                             : time.Value.Kind == DateTimeKind.Utc ? time.Value.ToLocalTime() : time.Value,
                         Size = (ulong)Math.Max(0, entry.Size),
@@ -297,17 +293,29 @@ namespace SevenZip
         /// '\' between folders, no trailing '\'; a gzip without a stored name gets the archive's
         /// name less its extension.
         /// </summary>
-        private string ToName(IEntry entry)
+        private string ToName(string key, bool isDirectory)
         {
-            string name = string.IsNullOrEmpty(entry.Key) ? InnerFileName() : entry.Key.Replace('/', '\\');
-            return entry.IsDirectory ? name.TrimEnd('\\') : name;
+            string name = string.IsNullOrEmpty(key) ? Path.GetFileNameWithoutExtension(_fileName) : key.Replace('/', '\\');
+            return isDirectory ? name.TrimEnd('\\') : name;
         }
 
-        private string InnerFileName()
+        /// <summary>
+        /// Hands each tar entry with its position to action; global PAX records are not entries.
+        /// </summary>
+        private void ReadTar(Action<TarEntry, int> action)
         {
-            string name = Path.GetFileNameWithoutExtension(_fileName);
-            string extension = Path.GetExtension(_fileName).ToLowerInvariant();
-            return extension == ".tgz" || extension == ".tbz" || extension == ".tbz2" || extension == ".txz" ? name + ".tar" : name;
+            using (var reader = new TarReader(File.OpenRead(_fileName)))
+            {
+                int index = 0;
+                TarEntry entry;
+                while ((entry = reader.GetNextEntry()) != null)
+                {
+                    if (entry.EntryType != TarEntryType.GlobalExtendedAttributes)
+                    {
+                        action(entry, index++);
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -332,16 +340,14 @@ namespace SevenZip
 
                 if (archive == null)
                 {
-                    if (wanted.Count > 0)
+                    var byIndex = wanted.ToDictionary(i => i.Index);
+                    ReadTar((entry, index) =>
                     {
-                        // XZStream leaves the file open when it is disposed.
-                        using (var file = File.OpenRead(_fileName))
+                        if (byIndex.TryGetValue(index, out ArchiveFileInfo info))
                         {
-                            WriteEntry(directory, wanted[0], () => _format == InArchiveFormat.BZip2
-                                ? new BZip2Stream(file, SharpCompress.Compressors.CompressionMode.Decompress, true)
-                                : new XZStream(file));
+                            WriteEntry(directory, info, () => entry.DataStream ?? Stream.Null);
                         }
-                    }
+                    });
                 }
                 else if (archive.IsSolid)
                 {
@@ -355,7 +361,7 @@ namespace SevenZip
                     {
                         while (reader.MoveToNextEntry())
                         {
-                            if (byName.Remove(ToName(reader.Entry), out ArchiveFileInfo info))
+                            if (byName.Remove(ToName(reader.Entry.Key, reader.Entry.IsDirectory), out ArchiveFileInfo info))
                             {
                                 WriteEntry(directory, info, reader.OpenEntryStream);
                             }
