@@ -329,12 +329,13 @@ namespace Tests
         }
 
         // J6: input the start-up code must refuse (it then exits): no action, an unknown action,
-        // no path, nothing at all.
+        // no path, Compress without its target, nothing at all.
         [Theory]
         [InlineData("?path=C%3A%5Ca.zip")]
         [InlineData("?action=Format&path=C%3A%5Ca.zip")]
         [InlineData("?action=7&path=C%3A%5Ca.zip")]
         [InlineData("?action=ExtractHere")]
+        [InlineData("?action=Compress&path=C%3A%5Ca.txt")]
         [InlineData("?")]
         [InlineData("")]
         public void ContextMenuParametersRefuseBadInput(string query)

@@ -29,7 +29,7 @@ namespace RaldaLor.Models
         public string TargetName { get; set; }
 
         /// <summary>
-        /// 缺少操作或路径、操作未知时返回 null
+        /// 缺少操作或路径、操作未知、压缩缺少目标时返回 null
         /// </summary>
         public static WindowsContextMenuParameters ParseParameters(string query)
         {
@@ -69,7 +69,8 @@ namespace RaldaLor.Models
                 }
             }
 
-            if (!hasAction || result.PathList.Count == 0)
+            if (!hasAction || result.PathList.Count == 0
+                || (result.Action == CMAction.Compress && string.IsNullOrWhiteSpace(result.TargetName)))
             {
                 return null;
             }
