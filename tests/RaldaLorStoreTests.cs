@@ -11,6 +11,7 @@ using RaldaLor;
 using RaldaLor.Models;
 using RaldaLor.Utils;
 using Xunit;
+using Log = Cleaner.Utils.Log;
 
 namespace Tests
 {
