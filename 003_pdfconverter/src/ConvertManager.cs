@@ -86,11 +86,6 @@ namespace pdfconverter
             return IsFileAdded(list.Select(item => item.ConvertFile), file);
         }
 
-        public static bool IsFileAddedInList(IEnumerable<PdfToFilesItem> list, string file)
-        {
-            return IsFileAdded(list.Select(item => item.ConvertFile), file);
-        }
-
         private static bool IsFileAdded(IEnumerable<string> files, string file)
         {
             return files.Any(f => string.Equals(f, file, StringComparison.OrdinalIgnoreCase));

@@ -18,7 +18,7 @@ namespace pdfconverter.ConvertPanels
     public partial class PdfToFilesPanel : UserControl, IConvertFunction
     {
         private CheckBox fileItemListCB = null;
-        private ObservableCollection<PdfToFilesItem> convertFilesList = new ObservableCollection<PdfToFilesItem>();
+        private ObservableCollection<FileToPDFItem> convertFilesList = new ObservableCollection<FileToPDFItem>();
 
         public PdfToFilesPanel()
         {
@@ -83,7 +83,7 @@ namespace pdfconverter.ConvertPanels
                 }
                 else
                 {
-                    PdfToFilesItem item = new PdfToFilesItem(file);
+                    FileToPDFItem item = new FileToPDFItem(file, SourceFileType.PDF);
                     convertFilesList.Add(item);
                     item.parseFile();
                     updateFileItemListCBStatus();
@@ -138,7 +138,7 @@ namespace pdfconverter.ConvertPanels
             {
                 cb.IsChecked = false;
             }
-            foreach (PdfToFilesItem item in convertFilesList)
+            foreach (FileToPDFItem item in convertFilesList)
             {
                 item.FileSelected = cb.IsChecked;
             }
@@ -156,7 +156,7 @@ namespace pdfconverter.ConvertPanels
 
         private void OpenFileBtn_Click(object sender, RoutedEventArgs e)
         {
-            PdfToFilesItem item = (PdfToFilesItem)((Button)sender).DataContext;
+            FileToPDFItem item = (FileToPDFItem)((Button)sender).DataContext;
             if (item != null && !String.IsNullOrWhiteSpace(item.OutputFile) && item.ConvertStatus == FileCovertStatus.ConvertSucc)
             {
                 UtilsManager.OpenFile(item.OutputFile);
@@ -165,7 +165,7 @@ namespace pdfconverter.ConvertPanels
 
         private void OpenFileInExploreBtn_Click(object sender, RoutedEventArgs e)
         {
-            PdfToFilesItem item = (PdfToFilesItem)((Button)sender).DataContext;
+            FileToPDFItem item = (FileToPDFItem)((Button)sender).DataContext;
             if (item != null && !String.IsNullOrWhiteSpace(item.OutputFile) && item.ConvertStatus == FileCovertStatus.ConvertSucc)
             {
                 UtilsManager.OpenFileInExplore(item.OutputFile, true);
@@ -174,7 +174,7 @@ namespace pdfconverter.ConvertPanels
 
         private void DeleteFileBtn_Click(object sender, RoutedEventArgs e)
         {
-            PdfToFilesItem item = (PdfToFilesItem)((Button)sender).DataContext;
+            FileToPDFItem item = (FileToPDFItem)((Button)sender).DataContext;
             if (item != null)
             {
                 convertFilesList.Remove(item);
@@ -225,10 +225,10 @@ namespace pdfconverter.ConvertPanels
             OutputFormat format = (OutputFormat)((ComboBoxItem)outputFormatCB.SelectedItem).Tag;
             string destDir = getUserSetOutputPath();
             List<Task> tasks = new List<Task>();
-            PdfToFilesItem lastFinishedItem = null;
+            FileToPDFItem lastFinishedItem = null;
             object lastItemLock = new object();
 
-            foreach (PdfToFilesItem item in convertFilesList)
+            foreach (FileToPDFItem item in convertFilesList)
             {
                 if (item.FileSelected != true)
                 {
@@ -284,7 +284,7 @@ namespace pdfconverter.ConvertPanels
 
         #endregion
 
-        private bool doConvertFile(PdfToFilesItem item, string destDir, OutputFormat format)
+        private bool doConvertFile(FileToPDFItem item, string destDir, OutputFormat format)
         {
             string fileName = Path.GetFileNameWithoutExtension(item.ConvertFile);
             if (String.IsNullOrWhiteSpace(fileName))
@@ -297,8 +297,7 @@ namespace pdfconverter.ConvertPanels
             {
                 return false;
             }
-            item.OutputFiles.Clear();
-            item.OutputFiles.AddRange(resultFiles);
+            item.OutputFile = resultFiles[0];
             return true;
         }
 
