@@ -223,7 +223,7 @@ namespace Tests
         public void ShowCleanerStartsCleanerWithLcid()
         {
             string outFile = Path.Combine(_dir, "args.txt");
-            string cleaner = Path.Combine(_dir, OperatingSystem.IsWindows() ? "Cleaner.exe" : "Cleaner");
+            string cleaner = Path.Combine(_dir, "Cleaner.exe");
             File.WriteAllText(cleaner, "#!/bin/sh\nprintf '%s|%s' \"$#\" \"$1\" > \"" + outFile + "\"\n");
             if (!OperatingSystem.IsWindows())
             {

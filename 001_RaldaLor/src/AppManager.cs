@@ -36,14 +36,14 @@ namespace RaldaLor
         }
 
         /// <summary>
-        /// Starts Cleaner(.exe) from the given folder with the LCID as its only argument; null when
+        /// Starts Cleaner.exe from the given folder with the LCID as its only argument; null when
         /// it is missing or cannot start.
         /// </summary>
         internal static Process StartCleaner(string folder, int lcid)
         {
             try
             {
-                string cleanerPath = Path.Combine(folder, OperatingSystem.IsWindows() ? "Cleaner.exe" : "Cleaner");
+                string cleanerPath = Path.Combine(folder, "Cleaner.exe");
                 if (!File.Exists(cleanerPath))
                 {
                     return null;

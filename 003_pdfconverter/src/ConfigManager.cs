@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Windows.Storage;
 
 namespace pdfconverter
 {
@@ -33,15 +32,6 @@ namespace pdfconverter
             using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(SettingsKey, true))
             {
                 rk.SetValue("UUID", uuid, RegistryValueKind.String);
-            }
-
-            try
-            {
-                ApplicationData.Current.LocalSettings.Values["UUID"] = uuid;
-            }
-            catch
-            {
-                // Without package identity there are no local settings; the registry copy is read.
             }
         }
 
