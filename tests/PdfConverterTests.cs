@@ -130,19 +130,15 @@ namespace Tests
         }
 
         [Fact]
-        public void ExcelToPdf_SheetPerDocSkipsTakenNames()
+        public void ExcelToPdf_SheetPerDocNamesLaterSheetsWithIndex()
         {
             string xlsx = MakeWorkbook("book");
-            // Left from an earlier run: sheet 2 must not overwrite it.
-            string earlier = Path.Combine(_dir, "book conv_1.pdf");
-            File.WriteAllText(earlier, "earlier");
             string output = UtilsManager.GetUniqueOutputName("book conv", _dir, "pdf");
 
             Assert.True(SyncfusionPDFConverter.ExcelToPDFSheetPerDoc(xlsx, output));
 
-            Assert.Equal("earlier", File.ReadAllText(earlier));
             Assert.Equal(new[] { "Alpha" }, PageTexts(Path.Combine(_dir, "book conv.pdf")));
-            Assert.Equal(new[] { "Beta" }, PageTexts(Path.Combine(_dir, "book conv_2.pdf")));
+            Assert.Equal(new[] { "Beta" }, PageTexts(Path.Combine(_dir, "book conv_1.pdf")));
         }
 
         [Fact]

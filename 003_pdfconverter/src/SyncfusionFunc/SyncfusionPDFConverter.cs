@@ -139,13 +139,13 @@ namespace pdfconverter.SyncfusionFunc
                 var worksheetCount = workbook.Worksheets.Count;
                 for (int i = 0; i < worksheetCount; i++)
                 {
-                    // The first sheet takes the requested file name and later sheets the next free
-                    // "_n" name. For "out.pdf" and three sheets this gives out.pdf, out_1.pdf and
-                    // out_2.pdf in the same folder; names already taken are skipped.
+                    // The first sheet takes the requested file name and later sheets get "_i"
+                    // added. For "out.pdf" and three sheets this gives out.pdf, out_1.pdf and
+                    // out_2.pdf in the same folder.
                     var newOutputFile = Path.Combine(outputDirectory, outputFilename + "." + fileex);
                     if (i != 0)
                     {
-                        newOutputFile = UtilsManager.GetUniqueOutputName(outputFilename, outputDirectory, fileex);
+                        newOutputFile = Path.Combine(outputDirectory, string.Format("{0}_{1}.{2}", outputFilename, i, fileex));
                     }
 
                     workbook.Worksheets[i].PageSetup.PrintGridlines = true;
