@@ -8,12 +8,12 @@ using System.IO;
 namespace RaldaLor
 {
     /// <summary>
-    /// 程序启动及打开其他程序
+    /// Program start and the opening of other programs
     /// </summary>
     public static class AppManager
     {
         /// <summary>
-        /// 在任何窗口之前调用：注册视图模型，读取分析开关
+        /// Called before any window: registers the view models and reads the analytics opt-in
         /// </summary>
         public static void Startup()
         {
@@ -24,7 +24,7 @@ namespace RaldaLor
         }
 
         /// <summary>
-        /// 打开 Cleaner：独立进程，从本程序的输出目录启动，参数为界面语言的 LCID
+        /// Opens Cleaner: a separate process started from this program's folder, with the UI language's LCID as its argument
         /// </summary>
         public static void ShowCleaner(string source)
         {
@@ -62,7 +62,7 @@ namespace RaldaLor
         }
 
         /// <summary>
-        /// 没有内置的 Office 查看器：以关联程序打开文件
+        /// There is no built-in Office viewer: the file opens in its associated program
         /// </summary>
         public static void OpenOffice(string source, string file, bool isArchiveFile)
         {

@@ -6,12 +6,12 @@ using System.IO.Compression;
 namespace RaldaLor.ArchiveRepair
 {
     /// <summary>
-    /// 修复 zip：按本地文件头依次读取条目（不依赖中央目录），把可读的条目写入新的 zip
+    /// Repairs a zip: reads the entries one by one by their local headers (not the central directory) and writes the readable ones to a new zip
     /// </summary>
     public class RepairWorker
     {
         /// <summary>
-        /// 至少复制了一个条目时返回 true
+        /// True when at least one entry was copied
         /// </summary>
         public bool RepairZipFile(string srcFile, string destFile)
         {

@@ -4,7 +4,7 @@ using System.Windows.Controls.Primitives;
 namespace RaldaLor.Controls
 {
     /// <summary>
-    /// 窗口中使用的按钮
+    /// The button the windows use
     /// </summary>
     public class ButtonEx : Button
     {

@@ -7,7 +7,7 @@ using System.Windows.Shapes;
 namespace RaldaLor.Controls
 {
     /// <summary>
-    /// 忙碌指示：IsActive 为 true 时旋转显示
+    /// Busy indicator: spins while IsActive is true
     /// </summary>
     public class ProgressRing : ContentControl
     {

@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace RaldaLor.Controls
 {
     /// <summary>
-    /// 显示保存文件夹，按钮可选择另一个文件夹；FolderPath 默认双向绑定
+    /// Shows the save folder, with a button to pick another; FolderPath binds two-way by default
     /// </summary>
     public class SaveFolderTextBox : DockPanel
     {

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 namespace RaldaLor.Models
 {
     /// <summary>
-    /// 文件列表中的一项：磁盘上的文件/文件夹，或压缩包中的条目（Index 为条目序号，磁盘项及合成的文件夹为 -1）
+    /// One row of the file list: a file or folder on disk, or an entry in an archive (Index is the entry number; -1 for disk items and made-up folders)
     /// </summary>
     public class FileItemModel
     {
@@ -30,7 +30,7 @@ namespace RaldaLor.Models
 
         private string _fileDisplayName;
         /// <summary>
-        /// 显示名称，未设置时为 FileName
+        /// The name shown; FileName when not set
         /// </summary>
         public string FileDisplayName
         {
@@ -49,12 +49,12 @@ namespace RaldaLor.Models
         public int Index { get; set; } = -1;
 
         /// <summary>
-        /// 压缩包中条目的完整名称
+        /// The entry's full name in the archive
         /// </summary>
         public string SourcePath { get; set; } = "";
 
         /// <summary>
-        /// FilePath + "\" + FileName；压缩包内为条目路径，因此保留 "\"。驱动器的 FileName 即其根目录
+        /// FilePath + "\" + FileName; inside an archive the entry path, so "\" is kept. A drive's FileName is its root
         /// </summary>
         public string FullName
         {
@@ -74,7 +74,7 @@ namespace RaldaLor.Models
     }
 
     /// <summary>
-    /// 快速链接，Intent 为缩进级别
+    /// A quick link; Intent is the indent level
     /// </summary>
     public class LinkItemModel : FileItemModel
     {

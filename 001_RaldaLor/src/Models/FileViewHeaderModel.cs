@@ -10,7 +10,7 @@ namespace RaldaLor.Models
     }
 
     /// <summary>
-    /// 文件列表列头：标题、排序属性及排序方向（显示为箭头）
+    /// A file list column header: title, sort property and sort direction (shown as an arrow)
     /// </summary>
     public class FileViewHeaderModel : BindableBase
     {

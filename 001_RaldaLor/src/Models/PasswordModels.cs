@@ -10,7 +10,7 @@ namespace RaldaLor.Models
     }
 
     /// <summary>
-    /// 最近使用的压缩包密码（按文件大小匹配），LastUpdateTime 为 Ticks
+    /// A recently used archive password (matched by file size); LastUpdateTime is in ticks
     /// </summary>
     public class FilePasswordModel
     {
@@ -28,7 +28,7 @@ namespace RaldaLor.Models
     }
 
     /// <summary>
-    /// 用户保存的密码及其显示名称
+    /// A password the user saved, with its display name
     /// </summary>
     public class SavedPasswordModel : BindableBase
     {

@@ -3,7 +3,7 @@ using RaldaLor.Utils;
 namespace RaldaLor.Models
 {
     /// <summary>
-    /// 当前查看的位置：磁盘文件夹，或其中的压缩包及包内路径
+    /// The place being viewed: a folder on disk, or an archive in it and a path inside the archive
     /// </summary>
     public class ViewingFileInfoModel : BindableBase
     {
@@ -43,7 +43,7 @@ namespace RaldaLor.Models
         }
 
         /// <summary>
-        /// 压缩包的完整路径；没有压缩包时为 ""
+        /// The full path of the archive; "" when there is none
         /// </summary>
         public string ArchiveFileFullName
         {
@@ -58,7 +58,7 @@ namespace RaldaLor.Models
         }
 
         /// <summary>
-        /// 地址栏显示的路径：文件夹，或 "压缩包名\包内路径"
+        /// The path the address bar shows: the folder, or "archive name\path inside"
         /// </summary>
         public string CurDirText
         {

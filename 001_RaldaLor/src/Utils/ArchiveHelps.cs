@@ -7,11 +7,11 @@ namespace RaldaLor.Utils
 {
     public static class ArchiveHelps
     {
-        //打开时需要解压整个压缩包的文件（可执行文件可能依赖包内其他文件）
+        // Files whose opening needs the whole archive extracted (a program may need other files in it)
         private static readonly string[] _needExtractAllExts = { ".exe", ".msi", ".bat", ".cmd", ".com" };
 
         /// <summary>
-        /// 按扩展名判断是否为压缩包；archiveType 为其在支持列表中的序号，不是时为 -1
+        /// Whether the extension is an archive's; archiveType is its index in the supported list, -1 when not
         /// </summary>
         public static bool isArchiveFile(string file, out int archiveType)
         {
@@ -26,7 +26,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 已处理时返回 true。APK 文件显示 ApkWindow，用户选择"解压"时继续按压缩包打开（返回 false）
+        /// True when handled. An APK file shows ApkWindow; if the user chooses to extract, it opens as an archive (false)
         /// </summary>
         public static bool checkAndShowingUserGuideOrApk(string file)
         {
@@ -39,7 +39,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 可执行文件等打开前需要解压整个压缩包
+        /// Programs and the like need the whole archive extracted before they open
         /// </summary>
         public static bool IsFileNeedExtractAll(string fileName)
         {
@@ -47,7 +47,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 打开对话框的过滤器：支持的压缩包，及所有文件
+        /// The open dialog filter: the supported archives, and all files
         /// </summary>
         public static string GetARchiveFilters()
         {
@@ -56,7 +56,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 只有 zip 可以修复
+        /// Only zip can be repaired
         /// </summary>
         public static bool isFileSupportRepair(string file)
         {

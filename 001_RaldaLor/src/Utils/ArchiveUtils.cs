@@ -7,7 +7,7 @@ namespace RaldaLor.Utils
     public static class ArchiveUtils
     {
         /// <summary>
-        /// 可以写回的格式；只有 zip 可写，其他格式返回负值
+        /// The format to write back in; only zip is writable, other formats give a negative value
         /// </summary>
         public static OutArchiveFormat ArchiveInFormatConvertToSupporttedOutFormat(InArchiveFormat inFormat)
         {
@@ -19,7 +19,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 压缩包中是否已有同名条目
+        /// Whether the archive already has an entry of that name
         /// </summary>
         public static bool IsFileInArchiveFile(SevenZipExtractor extractor, string fileName)
         {

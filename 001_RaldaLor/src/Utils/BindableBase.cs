@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace RaldaLor.Utils
 {
     /// <summary>
-    /// 属性变更通知的基类
+    /// Base class for property change notification
     /// </summary>
     public abstract class BindableBase : INotifyPropertyChanged
     {

@@ -9,7 +9,7 @@ namespace RaldaLor.Utils
     public static class FileUtils
     {
         /// <summary>
-        /// 文件大小（字节），文件不存在或无法读取时为 0
+        /// File size in bytes; 0 when the file is missing or cannot be read
         /// </summary>
         public static long GetFileSize(string file)
         {
@@ -24,7 +24,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 扩展名（带点），没有时为 ""
+        /// The extension with its dot; "" when there is none
         /// </summary>
         public static string GetFileExt(string file)
         {
@@ -36,7 +36,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 删除文件或文件夹（含只读项）；失败时抛出异常
+        /// Deletes a file or folder (read-only items too); throws on failure
         /// </summary>
         public static void DeleteFile(string path, FileType type)
         {
@@ -56,7 +56,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 以关联程序打开文件
+        /// Opens the file in its associated program
         /// </summary>
         public static void OpenFile(string file)
         {
@@ -64,7 +64,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 在资源管理器中打开文件夹
+        /// Opens the folder in Explorer
         /// </summary>
         public static void OpenFileInExplore(string dir)
         {
@@ -83,7 +83,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 在资源管理器中选中文件
+        /// Selects the file in Explorer
         /// </summary>
         public static void SelectFileInExplore(string file)
         {
@@ -91,7 +91,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 文件夹中可用的完整路径："name.ext"，然后 "name 2.ext" 到 "name 99.ext"；目录或名称为空、或都被占用时为 ""
+        /// A free full path in the folder: "name.ext", then "name 2.ext" to "name 99.ext"; "" when the folder or name is empty or all are taken
         /// </summary>
         public static string getValidFileName(string dir, string name, string ext)
         {
@@ -100,7 +100,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 压缩后 PDF 的输出路径
+        /// The output path of a compressed PDF
         /// </summary>
         public static string getPDFFileName(string dir, string fileName)
         {

@@ -9,7 +9,7 @@ namespace RaldaLor.Utils
         private static readonly string[] _imageExts = { ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff", ".webp", ".ico", ".heic" };
 
         /// <summary>
-        /// 按扩展名判断是否为可预览的图片
+        /// Whether the extension is that of an image that can be previewed
         /// </summary>
         public static bool IsImageFile(string file)
         {

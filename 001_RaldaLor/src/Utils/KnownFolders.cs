@@ -15,7 +15,7 @@ namespace RaldaLor.Utils
     }
 
     /// <summary>
-    /// 通过 SHGetKnownFolderPath 读取系统库目录（可能抛出异常）
+    /// Reads the system library folders through SHGetKnownFolderPath (may throw)
     /// </summary>
     public static class KnownFolders
     {

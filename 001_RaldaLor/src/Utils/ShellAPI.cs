@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace RaldaLor.Utils
 {
     /// <summary>
-    /// shell32 中读取特殊文件夹显示名称所需的声明
+    /// The shell32 declarations needed to read special folders' display names
     /// </summary>
     public static class ShellAPI
     {

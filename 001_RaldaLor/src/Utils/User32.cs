@@ -6,7 +6,7 @@ using System.Windows.Interop;
 namespace RaldaLor.Utils
 {
     /// <summary>
-    /// user32 调用：窗口置前、光标位置、DPI 比例
+    /// user32 calls: bring a window to front, cursor position, DPI scale
     /// </summary>
     public static class User32
     {
@@ -36,7 +36,7 @@ namespace RaldaLor.Utils
         private static extern uint GetDpiForSystem();
 
         /// <summary>
-        /// 屏幕像素与 WPF 单位之比（系统 DPI / 96）
+        /// Screen pixels per WPF unit (system DPI / 96)
         /// </summary>
         public static double DpiValue
         {
@@ -54,7 +54,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 将窗口置于前台；窗口尚未显示时先创建其句柄
+        /// Brings the window to the foreground; creates its handle first when it is not shown yet
         /// </summary>
         public static void SetWindowToForegroundWithAttachThreadInput(Window window)
         {

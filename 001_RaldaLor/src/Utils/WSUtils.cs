@@ -6,7 +6,7 @@ using System.Windows;
 namespace RaldaLor.Utils
 {
     /// <summary>
-    /// 主窗口大小、状态及布局的保存与恢复（存于 ConfigManager）
+    /// Saves and restores the main window's size, state and layout (kept by ConfigManager)
     /// </summary>
     public static class WSUtils
     {
@@ -18,7 +18,7 @@ namespace RaldaLor.Utils
         }
 
         /// <summary>
-        /// 恢复尺寸（"宽,高"）；状态 2 为最大化，其余为正常
+        /// Restores the size ("width,height"); state 2 is maximized, anything else normal
         /// </summary>
         public static void LoadWindowInfo()
         {

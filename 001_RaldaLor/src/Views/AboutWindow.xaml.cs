@@ -3,7 +3,7 @@ using System.Windows;
 namespace RaldaLor.Views
 {
     /// <summary>
-    /// 关于：产品名称和版本
+    /// About: product name and version
     /// </summary>
     public partial class AboutWindow : Window
     {
@@ -17,7 +17,7 @@ namespace RaldaLor.Views
             }
             catch
             {
-                // 没有程序包标识时使用程序集版本
+                // Without package identity the assembly version is used
                 productVersion.Text = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
         }

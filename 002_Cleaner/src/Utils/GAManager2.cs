@@ -21,7 +21,7 @@ namespace Cleaner.Utils
         }
 
         /// <summary>
-        /// 发送GA事件，仅在启用GA时发送；continuous为true时同时发送GA4事件
+        /// Sends a GA event only when GA is enabled; with continuous true, a GA4 event too
         /// </summary>
         /// <param name="strCategory"></param>
         /// <param name="strAction"></param>

@@ -135,7 +135,7 @@ namespace pdfconverter.PdfToFilesFunc
             return reInvalidChars.Replace(text ?? "", "");
         }
 
-        static string X(string text)
+        static string EscapeXml(string text)
         {
             return SecurityElement.Escape(text);
         }
@@ -160,13 +160,13 @@ namespace pdfconverter.PdfToFilesFunc
         static string ToXml(List<string[]> pages, string source)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<document source=\"").Append(X(source)).Append("\">\r\n");
+            sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<document source=\"").Append(EscapeXml(source)).Append("\">\r\n");
             for (int i = 0; i < pages.Count; i++)
             {
                 sb.Append("  <page number=\"").Append(i + 1).Append("\">\r\n");
                 foreach (string line in pages[i])
                 {
-                    sb.Append("    <line>").Append(X(line)).Append("</line>\r\n");
+                    sb.Append("    <line>").Append(EscapeXml(line)).Append("</line>\r\n");
                 }
                 sb.Append("  </page>\r\n");
             }
@@ -219,7 +219,7 @@ namespace pdfconverter.PdfToFilesFunc
                 }
                 foreach (string line in pages[i])
                 {
-                    body.Append("<w:p><w:r><w:t xml:space=\"preserve\">").Append(X(line)).Append("</w:t></w:r></w:p>");
+                    body.Append("<w:p><w:r><w:t xml:space=\"preserve\">").Append(EscapeXml(line)).Append("</w:t></w:r></w:p>");
                 }
             }
 
@@ -249,7 +249,7 @@ namespace pdfconverter.PdfToFilesFunc
                 {
                     row++;
                     rows.Append("<row r=\"").Append(row).Append("\"><c r=\"A").Append(row).Append("\"><v>").Append(i + 1).Append("</v></c>")
-                        .Append("<c r=\"B").Append(row).Append("\" t=\"inlineStr\"><is><t xml:space=\"preserve\">").Append(X(line)).Append("</t></is></c></row>");
+                        .Append("<c r=\"B").Append(row).Append("\" t=\"inlineStr\"><is><t xml:space=\"preserve\">").Append(EscapeXml(line)).Append("</t></is></c></row>");
                 }
             }
 
