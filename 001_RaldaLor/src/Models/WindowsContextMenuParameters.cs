@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace RaldaLor.Models
 {
     /// <summary>
-    /// 资源管理器右键菜单的操作
+    /// The actions of the Explorer context menu
     /// </summary>
     public enum CMAction
     {
@@ -15,7 +15,7 @@ namespace RaldaLor.Models
     }
 
     /// <summary>
-    /// 资源管理器右键菜单传入的参数："?action=ExtractHere&amp;path=...&amp;path=...&amp;target=..."（值为 URL 编码）
+    /// The parameters the Explorer context menu passes: "?action=ExtractHere&amp;path=...&amp;path=...&amp;target=..." (URL-encoded values)
     /// </summary>
     public class WindowsContextMenuParameters
     {
@@ -24,12 +24,12 @@ namespace RaldaLor.Models
         public List<string> PathList { get; } = new List<string>();
 
         /// <summary>
-        /// 压缩时的目标文件名
+        /// The target file name when compressing
         /// </summary>
         public string TargetName { get; set; }
 
         /// <summary>
-        /// 缺少操作或路径、操作未知、压缩缺少目标时返回 null
+        /// null when the action or path is missing, the action is unknown, or Compress has no target
         /// </summary>
         public static WindowsContextMenuParameters ParseParameters(string query)
         {
