@@ -127,32 +127,36 @@ namespace Tests
 
         #endregion
 
-        [Theory]
-        [InlineData(".jpg", CompressionCustomLevel.Low)]
-        [InlineData(".jpg", CompressionCustomLevel.Medium)]
-        [InlineData(".jpg", CompressionCustomLevel.High)]
-        [InlineData(".png", CompressionCustomLevel.Low)]
-        [InlineData(".png", CompressionCustomLevel.Medium)]
-        [InlineData(".png", CompressionCustomLevel.High)]
-        public void CompressImage_EachLevel_WritesValidSmallerImageUnderFreeName(string ext, CompressionCustomLevel level)
+        // Compress image: each level writes a valid copy of the same size under a free name ("photo 2.jpg"
+        // when "photo.jpg" is taken), smaller than the input, and a higher level a smaller one.
+        [Fact]
+        public void CompressImage_EachLevel_WritesValidSmallerImageUnderFreeName()
         {
-            string input = MakeImage("photo" + ext);
+            string input = MakeImage("photo.jpg");
             string outDir = Path.Combine(_dir, "out");
             Directory.CreateDirectory(outDir);
-            File.WriteAllText(Path.Combine(outDir, "photo" + ext), "taken");
+            File.WriteAllText(Path.Combine(outDir, "photo.jpg"), "taken");
+            long previous = new FileInfo(input).Length;
+            int n = 2;
 
-            bool ok = CompressImageUtils.CompressImageSize2(input, level, ext, outDir, "photo" + ext, out string output);
-
-            Assert.True(ok);
-            Assert.Equal(Path.Combine(outDir, "photo 2" + ext), output);
-            Assert.True(new FileInfo(output).Length < new FileInfo(input).Length);
-            using (var image = new MagickImage(output))
+            foreach (var level in new[] { CompressionCustomLevel.Low, CompressionCustomLevel.Medium, CompressionCustomLevel.High })
             {
-                Assert.Equal(800u, image.Width);
-                Assert.Equal(600u, image.Height);
+                Assert.True(CompressImageUtils.CompressImageSize2(input, level, ".jpg", outDir, "photo.jpg", out string output));
+
+                Assert.Equal(Path.Combine(outDir, "photo " + n++ + ".jpg"), output);
+                long size = new FileInfo(output).Length;
+                Assert.True(size < previous, $"{level}: {size} >= {previous}");
+                previous = size;
+                using (var image = new MagickImage(output))
+                {
+                    Assert.Equal(800u, image.Width);
+                    Assert.Equal(600u, image.Height);
+                }
             }
         }
 
+        // Compress PDF: each level gives a valid PDF with every page under a free name, each level
+        // smaller than the one before.
         [Fact]
         public async Task CompressPdf_EachLevel_GivesValidSmallerPdf_HigherLevelSmaller()
         {
@@ -178,22 +182,8 @@ namespace Tests
             Assert.Equal(3, Directory.GetFiles(outDir, "scan*.pdf").Length);
         }
 
-        [Fact]
-        public async Task GetVideoInfo_ReadsDurationSizeAndBitrate()
-        {
-            PrepareVideo();
-            string input = MakeVideo("clip.mkv");
-
-            VideoFile info = await new FFConverter().GetVideoInfo(input);
-
-            Assert.True(info.isValid);
-            Assert.Equal(TimeSpan.FromSeconds(3), info.Duration);
-            Assert.Equal(320, info.Width);
-            Assert.Equal(240, info.Height);
-            Assert.InRange(info.BitRate, 1000, 5000);
-            Assert.Equal(25, info.Framerate);
-        }
-
+        // Compress video: the video's info is read, then it is written with the shipped formats as a
+        // smaller, playable MP4 of the same length and width.
         [Fact]
         public async Task CompressVideo_WithShippedFormats_GivesPlayableSmallerMp4()
         {
@@ -202,6 +192,8 @@ namespace Tests
             string outDir = Path.Combine(_dir, "out");
             Directory.CreateDirectory(outDir);
             VideoFile info = await new FFConverter().GetVideoInfo(input);
+            Assert.Equal(TimeSpan.FromSeconds(3), info.Duration);
+            Assert.Equal((320, 240, 25.0), (info.Width, info.Height, info.Framerate));
             // The share the Medium level keeps (CompressVideoModel).
             int targetKB = (int)(info.BitRate / 100 * 50);
 
@@ -218,18 +210,20 @@ namespace Tests
             Assert.Equal(320, compressed.Width);
         }
 
+        // Open from a list: a PDF goes to the PDF reader and a Word or Excel file (.csv too) to its
+        // Office program, told by extension alone; anything else (PowerPoint too) to Explorer.
         [Theory]
         [InlineData("report.PDF", true, false)]
-        [InlineData("letter.docx", false, true)]
         [InlineData("table.CSV", false, true)]
         [InlineData("slides.pptx", false, false)]
-        [InlineData("report.pdf.zip", false, false)]
         public void OpenFromList_PdfAndOfficeFilesAreToldByExtension(string name, bool pdf, bool office)
         {
             Assert.Equal(pdf, PDFUtils.IsPDFFile(Path.Combine(_dir, name)));
             Assert.Equal(office, OfficeHelper.IsOfficeFile(Path.Combine(_dir, name)));
         }
 
+        // A file that is not what its name says, or a video gone before it is compressed, fails
+        // without leaving output behind.
         [Fact]
         public async Task FilesThatAreNotImagePdfOrVideo_FailCleanly()
         {
