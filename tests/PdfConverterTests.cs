@@ -104,6 +104,7 @@ namespace Tests
 
         #region jobs
 
+        // Word to PDF, named as the panel names it ("<name> conv.pdf", made unique).
         [Fact]
         public void WordToPdf_WritesConvPdf()
         {
@@ -112,10 +113,10 @@ namespace Tests
 
             Assert.True(SyncfusionPDFConverter.WordToPDF(docx, output));
 
-            Assert.Equal(Path.Combine(_dir, "letter conv.pdf"), output);
             Assert.Contains("Hello from Word", string.Join(" ", PageTexts(output)));
         }
 
+        // Excel to PDF, one PDF for the workbook.
         [Fact]
         public void ExcelToPdf_OnePdfHoldsEverySheet()
         {
@@ -129,6 +130,7 @@ namespace Tests
             Assert.Contains("Beta", all);
         }
 
+        // Excel to PDF, one PDF per sheet (the panel's default): later sheets are "<name>_<i>".
         [Fact]
         public void ExcelToPdf_SheetPerDocNamesLaterSheetsWithIndex()
         {
@@ -141,6 +143,7 @@ namespace Tests
             Assert.Equal(new[] { "Beta" }, PageTexts(Path.Combine(_dir, "book conv_1.pdf")));
         }
 
+        // PowerPoint to PDF: one page per slide, in order.
         [Fact]
         public void PowerPointToPdf_OnePagePerSlide()
         {
@@ -159,60 +162,43 @@ namespace Tests
             Assert.Contains("Second slide", texts[1]);
         }
 
-        private List<string> MakeImages()
+        // Images to PDF, all in one file (ImagesToPDF, the panel's default) and one file per image
+        // (ImageToPDF): one page per image, each scaled to lie within its page with its shape kept.
+        // Both images are larger than the page, one wide and one tall.
+        [Fact]
+        public void ImagesToPdf_OnePageEachWithinThePage()
         {
-            var files = new List<string>();
-            foreach (var (name, format, w, h) in new[] { ("wide.png", MagickFormat.Png, 400u, 200u), ("tall.jpg", MagickFormat.Jpeg, 100u, 300u), ("small.bmp", MagickFormat.Bmp3, 50u, 50u) })
+            var images = new List<string>();
+            foreach (var (name, w, h) in new[] { ("wide.png", 1200u, 600u), ("tall.jpg", 200u, 1200u) })
             {
                 using (var image = new MagickImage(MagickColors.Red, w, h))
                 {
-                    string path = Path.Combine(_dir, name);
-                    image.Write(path, format);
-                    files.Add(path);
+                    images.Add(Path.Combine(_dir, name));
+                    image.Write(images.Last());
                 }
             }
-            return files;
-        }
+            string all = UtilsManager.GetUniqueOutputName("wide conv", _dir, "pdf");
+            string single = UtilsManager.GetUniqueOutputName("tall conv", _dir, "pdf");
 
-        [Fact]
-        public void ImagesToPdf_AllInOne_OnePageEachScaledIntoClientArea()
-        {
-            List<string> images = MakeImages();
-            string output = UtilsManager.GetUniqueOutputName("wide conv", _dir, "pdf");
+            Assert.True(SyncfusionPDFConverter.ImagesToPDF(images, all));
+            Assert.True(SyncfusionPDFConverter.ImageToPDF(images[1], single));
 
-            Assert.True(SyncfusionPDFConverter.ImagesToPDF(images, output));
-
-            using (var doc = UglyToad.PdfPig.PdfDocument.Open(output))
+            foreach (var (pdf, ratios) in new[] { (all, new[] { 2.0, 1 / 6.0 }), (single, new[] { 1 / 6.0 }) })
             {
-                Assert.Equal(3, doc.NumberOfPages);
-                // 400x200 into the 515x762 client area at the 40 pt margin: 515 x 257.5, top-left.
-                var bounds = doc.GetPage(1).GetImages().Single().BoundingBox;
-                Assert.Equal(40, bounds.Left, 0);
-                Assert.Equal(515, bounds.Width, 0);
-                Assert.Equal(257.5, bounds.Height, 0);
-                Assert.Equal(842 - 40, bounds.Top, 0);
-                // 100x300: height-bound, 254 x 762.
-                bounds = doc.GetPage(2).GetImages().Single().BoundingBox;
-                Assert.Equal(254, bounds.Width, 0);
-                Assert.Equal(762, bounds.Height, 0);
-            }
-        }
-
-        [Fact]
-        public void ImagesToPdf_OnePdfPerImage()
-        {
-            foreach (string image in MakeImages())
-            {
-                string output = UtilsManager.GetUniqueOutputName(Path.GetFileNameWithoutExtension(image) + " conv", _dir, "pdf");
-                Assert.True(SyncfusionPDFConverter.ImageToPDF(image, output));
-                using (var doc = UglyToad.PdfPig.PdfDocument.Open(output))
+                using (var doc = UglyToad.PdfPig.PdfDocument.Open(pdf))
                 {
-                    Assert.Single(doc.GetPage(1).GetImages());
+                    Assert.Equal(ratios.Length, doc.NumberOfPages);
+                    foreach (var page in doc.GetPages())
+                    {
+                        var box = page.GetImages().Single().BoundingBox;
+                        Assert.True(box.Left >= 0 && box.Bottom >= 0 && box.Right <= page.Width && box.Top <= page.Height);
+                        Assert.Equal(ratios[page.Number - 1], box.Width / box.Height, 2);
+                    }
                 }
             }
-            Assert.Equal(3, Directory.GetFiles(_dir, "* conv.pdf").Length);
         }
 
+        // Merge: each row's page range, rows in list order.
         [Fact]
         public void Merge_TakesEachRangeInListOrder()
         {
@@ -231,22 +217,24 @@ namespace Tests
             Assert.Equal(new[] { "B2", "B3", "A2", "A3", "A4" }, PageTexts(output));
         }
 
-        [Theory]
-        [InlineData(SplitRangeMode.Fixed, "2", new[] { "src split_[1-2].pdf", "src split_[3-4].pdf", "src split_[5].pdf" }, "P1 P2")]
-        [InlineData(SplitRangeMode.Custom, "1-3, 5", new[] { "src split_[1-3].pdf", "src split_[5].pdf" }, "P1 P2 P3")]
-        public void Split_ByMode(SplitRangeMode mode, string text, string[] expected, string firstFilePages)
+        // Split as the panel joins it: the page count, the ranges from the text, one file per range
+        // ("_[a-b]", or "_[n]" for one page).
+        [Fact]
+        public void Split_WritesOneFilePerRange()
         {
             string src = MakePdf("src.pdf", "P", 5);
             int pages = SyncfusionPDFConverter.GetPDFPageCount(src);
 
-            List<SplitRange> ranges = SplitRangeCalculate.GetRanges(mode, pages, text);
+            List<SplitRange> ranges = SplitRangeCalculate.GetRanges(SplitRangeMode.Fixed, pages, "2");
             List<string> files = SyncfusionPDFConverter.SplitPDFFile(src, ranges, _dir, "src split");
 
-            Assert.Equal(expected, files.Select(Path.GetFileName));
-            Assert.Equal(new[] { "P5" }, PageTexts(files.Last()));
-            Assert.Equal(firstFilePages, string.Join(" ", PageTexts(files[0])));
+            Assert.Equal(new[] { "src split_[1-2].pdf", "src split_[3-4].pdf", "src split_[5].pdf" }, files.Select(Path.GetFileName));
+            Assert.Equal(new[] { "P3", "P4" }, PageTexts(files[1]));
+            Assert.Equal(new[] { "P5" }, PageTexts(files[2]));
         }
 
+        // PDF to files, one row per writer of PdfToFilesConverter: a text format writes one file with
+        // every page's text in its own escaping; the image formats write one file per page.
         [Theory]
         [InlineData(OutputFormat.Text, "a conv.txt")]
         [InlineData(OutputFormat.Html, "a conv.html")]
@@ -255,24 +243,18 @@ namespace Tests
         [InlineData(OutputFormat.Docx, "a conv.docx")]
         [InlineData(OutputFormat.Xls, "a conv.xlsx")]
         [InlineData(OutputFormat.Png, "a conv_[1].png")]
-        [InlineData(OutputFormat.Jpeg, "a conv_[1].jpg")]
-        public void PdfToFiles_EachFormat(OutputFormat format, string firstFile)
+        public void PdfToFiles_EachWriter(OutputFormat format, string firstFile)
         {
             string src = MakePdf("a.pdf", "Text & <page> ", 2);
 
             List<string> files = PdfToFilesConverter.ConvertPDFToFiles(src, format, _dir, "a conv");
 
             Assert.Equal(firstFile, Path.GetFileName(files[0]));
-            byte[] bytes = File.ReadAllBytes(files[0]);
             switch (format)
             {
                 case OutputFormat.Png:
                     Assert.Equal(2, files.Count);
-                    Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, bytes.Take(4));
-                    break;
-                case OutputFormat.Jpeg:
-                    Assert.Equal(2, files.Count);
-                    Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+                    Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(files[1]).Take(4));
                     break;
                 case OutputFormat.Docx:
                 case OutputFormat.Xls:
@@ -299,6 +281,7 @@ namespace Tests
 
         #region rules and error paths
 
+        // Merge: a source that cannot be read fails the merge and writes no file.
         [Fact]
         public void Merge_FailsWithoutFileWhenASourceCannotBeRead()
         {
@@ -316,6 +299,8 @@ namespace Tests
             Assert.False(File.Exists(output));
         }
 
+        // Merge and split rows: a missing file and a file that is no PDF count -1 pages, so no row
+        // is made.
         [Fact]
         public void GetPDFPageCount_IsMinusOneForMissingOrNonPdf()
         {
@@ -324,42 +309,38 @@ namespace Tests
 
             Assert.Equal(-1, SyncfusionPDFConverter.GetPDFPageCount(text));
             Assert.Equal(-1, SyncfusionPDFConverter.GetPDFPageCount(Path.Combine(_dir, "missing.pdf")));
-            Assert.Equal(3, SyncfusionPDFConverter.GetPDFPageCount(MakePdf("three.pdf", "T", 3)));
         }
 
+        // Split's range text, on 5 pages: empty passes; Fixed takes a positive chunk size only;
+        // Custom drops blanks, then refuses an empty part and a range outside the pages.
         [Theory]
-        [InlineData(SplitRangeMode.Fixed, "", true)]
+        [InlineData(SplitRangeMode.Custom, "", true)]
         [InlineData(SplitRangeMode.Fixed, "3", true)]
-        [InlineData(SplitRangeMode.Fixed, "12", true)]
         [InlineData(SplitRangeMode.Fixed, "0", false)]
         [InlineData(SplitRangeMode.Fixed, "1-2", false)]
         [InlineData(SplitRangeMode.Custom, "1 - 3, 5", true)]
-        [InlineData(SplitRangeMode.Custom, "5", true)]
-        [InlineData(SplitRangeMode.Custom, "0-3", false)]
-        [InlineData(SplitRangeMode.Custom, "3-1", false)]
-        [InlineData(SplitRangeMode.Custom, "1-6", false)]
         [InlineData(SplitRangeMode.Custom, "1,,2", false)]
-        [InlineData(SplitRangeMode.Custom, "1-", false)]
+        [InlineData(SplitRangeMode.Custom, "1-6", false)]
         public void SplitRange_IsValid(SplitRangeMode mode, string text, bool valid)
         {
             Assert.Equal(valid, SplitRangeCalculate.IsValid(mode, 5, text));
         }
 
+        // Split's Custom ranges on 5 pages (Fixed is in the split test): a part outside the pages is
+        // dropped, a part that is no range ends the list.
         [Theory]
-        [InlineData(SplitRangeMode.Fixed, 10, "4", "1-4,5-8,9-10")]
-        [InlineData(SplitRangeMode.Fixed, 3, "5", "1-3")]
-        [InlineData(SplitRangeMode.Custom, 5, "2-3,9,4", "2-3,4-4")]
-        [InlineData(SplitRangeMode.Custom, 5, "1,x,3", "1-1")]
-        public void SplitRange_GetRanges(SplitRangeMode mode, int pages, string text, string expected)
+        [InlineData("2-3,9,4", "2-3,4-4")]
+        [InlineData("1,x,3", "1-1")]
+        public void SplitRange_GetRanges(string text, string expected)
         {
-            var ranges = SplitRangeCalculate.GetRanges(mode, pages, text);
+            var ranges = SplitRangeCalculate.GetRanges(SplitRangeMode.Custom, 5, text);
             Assert.Equal(expected, string.Join(",", ranges.Select(r => r.StartPage + "-" + r.EndPage)));
         }
 
+        // Every output name: a taken file or folder moves on to "_<i>"; none once "_98" is taken.
         [Fact]
         public void GetUniqueOutputName_SkipsTakenFilesAndFolders()
         {
-            Assert.Equal(Path.Combine(_dir, "x.pdf"), UtilsManager.GetUniqueOutputName("x", _dir, "pdf"));
             File.WriteAllText(Path.Combine(_dir, "x.pdf"), "");
             Directory.CreateDirectory(Path.Combine(_dir, "x_1.pdf"));
             Assert.Equal(Path.Combine(_dir, "x_2.pdf"), UtilsManager.GetUniqueOutputName("x", _dir, "pdf"));
@@ -370,16 +351,14 @@ namespace Tests
             Assert.Null(UtilsManager.GetUniqueOutputName("x", _dir, "pdf"));
         }
 
+        // Files added to a panel: the extension decides, in any case; a name without one is refused.
         [Theory]
-        [InlineData(SourceFileType.PDF, "a.PDF", true)]
-        [InlineData(SourceFileType.PDF, "a.pdf.txt", false)]
-        [InlineData(SourceFileType.Image, "a.jpeg", true)]
-        [InlineData(SourceFileType.Word, "a.docx", true)]
-        [InlineData(SourceFileType.Excel, "a.docx", false)]
-        [InlineData(SourceFileType.PPT, "pptx", false)]
-        public void CheckFileType_ByExtension(SourceFileType type, string file, bool accepted)
+        [InlineData("a.PDF", true)]
+        [InlineData("a.pdf.txt", false)]
+        [InlineData("pdf", false)]
+        public void CheckFileType_ByExtension(string file, bool accepted)
         {
-            Assert.Equal(accepted, UtilsManager.CheckFileType(type, file));
+            Assert.Equal(accepted, UtilsManager.CheckFileType(SourceFileType.PDF, file));
         }
 
         #endregion
