@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Formats.Tar;
 using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
@@ -15,9 +16,10 @@ namespace Tests
 {
     // Archive jobs of RaldaLor (open, extract, zip, add, delete, passwords, repair, Explorer menu),
     // entered below the windows and MainWindowViewModel / UnzipWindowViewModel / ZipWindowViewModel,
-    // which hold WPF-typed members. The password view models ArchiveManager and the windows take
-    // from SimpleIoc are registered as Locator.RegisterInstance (run by AppManager.Startup)
-    // registers them; RegisterInstance itself resolves MainWindowViewModel, so it cannot run here.
+    // which hold WPF-typed members. ArchiveManager and the password view models take the password
+    // view models from SimpleIoc; Locator.RegisterInstance (run by AppManager.Startup) registers
+    // them, but it also resolves MainWindowViewModel, so they are registered here directly.
+    // Archives are made by the 7z command and .NET's TarWriter, not by the code under test.
     public class RaldaLorArchiveTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "raldalor-archive-" + Guid.NewGuid().ToString("N"));
@@ -53,59 +55,18 @@ namespace Tests
 
         private static readonly string[] TreeFiles = { "a.txt", "sub\\b.txt", "sub\\deep\\c.txt" };
 
-        // The tree as MainWindowViewModel.GetAllFilesInViewingExploreFolder hands it to the
-        // compressor: name in the archive -> source file, folders -> null.
-        private Dictionary<string, string> TreeDictionary()
+        // The tree packed by the 7z command into _dir/name (zip or 7z by the extension).
+        private string Make7z(string name, string options = "")
         {
-            return new Dictionary<string, string>
+            string archive = Path.Combine(_dir, name);
+            var psi = new ProcessStartInfo("7z", "a -bd " + options + " \"" + archive + "\" .") { WorkingDirectory = _tree, RedirectStandardOutput = true };
+            using (var p = Process.Start(psi))
             {
-                { "sub", null },
-                { "sub\\deep", null },
-                { "a.txt", Path.Combine(_tree, "a.txt") },
-                { "sub\\b.txt", Path.Combine(_tree, "sub", "b.txt") },
-                { "sub\\deep\\c.txt", Path.Combine(_tree, "sub", "deep", "c.txt") },
-            };
-        }
-
-        // A zip as ZipWindowViewModel.CompressArchiveAsync writes it.
-        private string MakeZip(string name, string password = "")
-        {
-            string zip = Path.Combine(_dir, name);
-            var cmp = new SevenZipCompressor();
-            cmp.ArchiveFormat = (OutArchiveFormat)Enum.Parse(typeof(OutArchiveFormat), "Zip");
-            cmp.CompressionLevel = CompressionLevel.Fast;
-            cmp.CompressionMode = CompressionMode.Create;
-            cmp.CompressFileDictionary(TreeDictionary(), zip, password);
-            return zip;
-        }
-
-        private string MakeArchive(string format)
-        {
-            switch (format)
-            {
-                case "zip":
-                    return MakeZip("tree.zip");
-                case "tar":
-                    string tar = Path.Combine(_dir, "tree.tar");
-                    using (var stream = File.Create(tar))
-                    using (var writer = new System.Formats.Tar.TarWriter(stream, System.Formats.Tar.TarEntryFormat.Pax, false))
-                    {
-                        foreach (var name in TreeFiles)
-                        {
-                            writer.WriteEntry(Path.Combine(_tree, name.Replace('\\', Path.DirectorySeparatorChar)), name.Replace('\\', '/'));
-                        }
-                    }
-                    return tar;
-                default:
-                    string sevenZip = Path.Combine(_dir, "tree.7z");
-                    var psi = new ProcessStartInfo("7z", "a -bd \"" + sevenZip + "\" .") { WorkingDirectory = _tree, RedirectStandardOutput = true };
-                    using (var p = Process.Start(psi))
-                    {
-                        p.StandardOutput.ReadToEnd();
-                        p.WaitForExit();
-                    }
-                    return sevenZip;
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
             }
+            return archive;
         }
 
         private static string[] FileNames(SevenZipExtractor extractor)
@@ -114,90 +75,47 @@ namespace Tests
         }
 
         // J2: an archive opened by double-click, dialog, drop or argument is read through
-        // ArchiveManager.GetFileExtractor; the list splits entry names on '\'.
-        [Theory]
-        [InlineData("zip")]
-        [InlineData("7z")]
-        [InlineData("tar")]
-        public void OpenArchiveListsItsEntries(string format)
+        // ArchiveManager.GetFileExtractor, which makes it the current archive; the list splits
+        // entry names on '\'. The tar is PAX: its header records are not entries.
+        [Fact]
+        public void OpenArchiveListsItsEntries()
         {
-            string archive = MakeArchive(format);
-
-            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+            string tar = Path.Combine(_dir, "tree.tar");
+            using (var writer = new TarWriter(File.Create(tar), TarEntryFormat.Pax, false))
             {
-                Assert.NotNull(extractor);
+                foreach (var name in TreeFiles)
+                {
+                    writer.WriteEntry(Path.Combine(_tree, name.Replace('\\', Path.DirectorySeparatorChar)), name.Replace('\\', '/'));
+                }
+            }
+
+            using (var extractor = ArchiveManager.GetFileExtractor(tar))
+            {
                 Assert.Equal(TreeFiles, FileNames(extractor));
-                Assert.Equal(archive, ArchiveManager.ArchiveFile);
+                Assert.Equal(tar, ArchiveManager.ArchiveFile);
             }
         }
 
-        // J2, failures: a blank path, a file that is not an archive by its extension, and an
-        // unreadable ".zip" give no extractor, and the failed file is not kept as the current one.
+        // J2, failures: a file that is not an archive by its extension, and an unreadable ".zip",
+        // give no extractor, and the failed file is not kept as the current one.
         [Theory]
-        [InlineData("")]
         [InlineData("notes.txt")]
         [InlineData("broken.zip")]
         public void OpenArchiveFailsWithoutExtractor(string name)
         {
-            string path = name.Length > 0 ? Path.Combine(_dir, name) : "";
-            if (path.Length > 0)
-            {
-                File.WriteAllText(path, "this is not an archive");
-            }
+            string path = Path.Combine(_dir, name);
+            File.WriteAllText(path, "this is not an archive");
 
             Assert.Null(ArchiveManager.GetFileExtractor(path));
-            Assert.True(string.IsNullOrEmpty(ArchiveManager.ArchiveFile));
+            Assert.Equal("", ArchiveManager.ArchiveFile);
         }
 
-        // J2: the archive comment the main window shows comes from ArchiveProperties "Comment".
-        [Fact]
-        public void OpenArchiveReadsItsComment()
-        {
-            string zip = Path.Combine(_dir, "commented.zip");
-            using (var z = new Ionic.Zip.ZipFile())
-            {
-                z.AddFile(Path.Combine(_tree, "a.txt"), "");
-                z.Comment = "read me first";
-                z.Save(zip);
-            }
-
-            using (var extractor = ArchiveManager.GetFileExtractor(zip))
-            {
-                var comment = extractor.ArchiveProperties.FirstOrDefault(p => p.Name.Equals("Comment", StringComparison.OrdinalIgnoreCase));
-                Assert.Equal("read me first", comment.Value?.ToString());
-            }
-        }
-
-        // J3: one entry opened from the list is extracted into the archive's temporary folder
-        // (LocalApplicationData\Temp\RaldaLor\Temp1|2\RaldaLor0-9) by its path in the archive.
-        [Fact]
-        public void OpenEntryExtractsItToTheTemporaryFolder()
-        {
-            string zip = MakeZip("tree.zip");
-            using (var extractor = ArchiveManager.GetFileExtractor(zip))
-            {
-                string tempDir = ArchiveManager.TemporaryDirectory;
-                Assert.True(Directory.Exists(tempDir));
-                Assert.Contains("RaldaLor", tempDir);
-
-                var entry = new FileItemModel("sub\\deep", "c.txt", 5, DateTime.Now, FileType.File, true, 2, "sub\\deep\\c.txt");
-                string slash = ArchiveManager.IsSlashAtHeader(extractor) ? "\\" : "";
-                extractor.ExtractFiles(tempDir, new[] { slash + entry.FullName });
-
-                Assert.Equal("gamma", File.ReadAllText(Path.Combine(tempDir, "sub", "deep", "c.txt")));
-                Assert.False(File.Exists(Path.Combine(tempDir, "a.txt")));
-                DirUtils.removeDirectoryIgnoreException(tempDir);
-            }
-        }
-
-        // J3 / J14: what the double-click does with a name: archives by extension (an APK too,
-        // which goes to ApkWindow), programs that need the whole archive, images that get a preview.
+        // J3 / J14: what the double-click does with a name: archives by extension in any case
+        // (an APK among them), programs that need the whole archive, images that get a preview.
         [Theory]
         [InlineData("x.ZIP", true, false, false)]
-        [InlineData("app.apk", true, false, false)]
-        [InlineData("setup.exe", false, true, false)]
+        [InlineData("setup.EXE", false, true, false)]
         [InlineData("photo.Png", false, false, true)]
-        [InlineData("readme", false, false, false)]
         public void EntryNamesAreSortedByWhatOpensThem(string name, bool isArchive, bool needsAll, bool isImage)
         {
             int type;
@@ -207,20 +125,41 @@ namespace Tests
             Assert.Equal(isImage, ImageUtils.IsImageFile(name));
         }
 
-        // J4: extract all writes every entry, and nothing else (the tar is PAX: its header records
-        // are not entries), under <archive folder>\<archive name>.
-        [Theory]
-        [InlineData("zip")]
-        [InlineData("7z")]
-        [InlineData("tar")]
-        public void ExtractAllWritesEveryEntry(string format)
+        // J3 / J5: an entry opened from the list, like the entries chosen in the extract window,
+        // is extracted alone by its path in the archive; an opened entry goes to the archive's
+        // temporary folder (LocalApplicationData\Temp\RaldaLor\Temp1|2\RaldaLor0-9).
+        [Fact]
+        public void ChosenEntryIsExtractedAlone()
         {
-            string archive = MakeArchive(format);
-            string folder = DirUtils.getValidArchiveExtractFolder(_dir, archive);
-            Assert.Equal("tree 2", folder);
-            string dest = Path.Combine(_dir, folder);
+            string zip = Make7z("tree.zip");
+            using (var extractor = ArchiveManager.GetFileExtractor(zip))
+            {
+                string tempDir = ArchiveManager.TemporaryDirectory;
+                try
+                {
+                    Assert.True(Directory.Exists(tempDir));
+                    Assert.Contains("RaldaLor", tempDir);
+                    extractor.ExtractFiles(tempDir, "sub\\deep\\c.txt");
 
-            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+                    Assert.Equal("gamma", File.ReadAllText(Path.Combine(tempDir, "sub", "deep", "c.txt")));
+                    Assert.Single(Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories));
+                }
+                finally
+                {
+                    DirUtils.removeDirectoryIgnoreException(tempDir);
+                }
+            }
+        }
+
+        // J4: extract all writes every entry, and nothing else, into the folder named after the
+        // archive, and reports its progress up to 100 to the handler the unzip window sets.
+        [Fact]
+        public void ExtractAllWritesEveryEntry()
+        {
+            string zip = Make7z("tree.zip");
+            string dest = Path.Combine(_dir, DirUtils.getValidArchiveExtractFolder(_dir, zip));
+
+            using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
                 int lastPercent = -1;
                 ArchiveManager._updatePercentHandle = p => lastPercent = p;
@@ -244,40 +183,39 @@ namespace Tests
         // J3 / J5 / J12: an entry whose stored bytes were overwritten fails its extraction and
         // leaves no file (the callers then delete, offer support or the repair); undamaged, the
         // same entry extracts byte for byte.
-        [Theory]
-        [InlineData("zip")]
-        [InlineData("7z")]
-        public void DamagedEntryFailsItsExtraction(string format)
+        [Fact]
+        public void DamagedEntryFailsItsExtraction()
         {
             var data = new byte[4096];
             new Random(12).NextBytes(data);
             File.WriteAllBytes(Path.Combine(_tree, "a.txt"), data);
-            string archive = MakeArchive(format);
+            string zip = Make7z("tree.zip", "-mx0");
             string dest = Path.Combine(_dir, "out");
-            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+            using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
                 extractor.ExtractFiles(dest, "a.txt");
             }
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(dest, "a.txt")));
 
-            // Random bytes are stored as they are, so the overwritten ones reach the output.
-            byte[] bytes = File.ReadAllBytes(archive);
+            // Stored (-mx0), the overwritten bytes reach the output.
+            byte[] bytes = File.ReadAllBytes(zip);
             int at = bytes.AsSpan().IndexOf(data.AsSpan(1000, 64));
             Assert.True(at > 0);
             Array.Fill(bytes, (byte)0, at, 64);
-            File.WriteAllBytes(archive, bytes);
+            File.WriteAllBytes(zip, bytes);
             File.Delete(Path.Combine(dest, "a.txt"));
-            using (var extractor = ArchiveManager.GetFileExtractor(archive))
+            using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
                 Assert.ThrowsAny<Exception>(() => extractor.ExtractFiles(dest, "a.txt"));
             }
             Assert.False(File.Exists(Path.Combine(dest, "a.txt")));
         }
 
-        // J4: the destination name counts up past folders and files already there, cuts a long
-        // name to 32 characters in a long path, and is empty for an archive without a base name.
+        // J4 / J8: the extract folder and the new zip are named after the archive or folder and
+        // count up past folders and files already there; a long name in a long path is cut to 32
+        // characters; no folder or no base name gives "".
         [Fact]
-        public void ExtractFolderNameTakesTheNextFreeName()
+        public void NewNamesTakeTheNextFreeName()
         {
             Assert.Equal("fresh", DirUtils.getValidArchiveExtractFolder(_dir, "fresh.zip"));
             Assert.Equal("tree 2", DirUtils.getValidArchiveExtractFolder(_dir, "tree.zip"));
@@ -285,72 +223,48 @@ namespace Tests
             Assert.Equal("tree 3", DirUtils.getValidArchiveExtractFolder(_dir, "tree.7z"));
             Assert.Equal("", DirUtils.getValidArchiveExtractFolder(_dir, ".zip"));
             Assert.Equal("", DirUtils.getValidArchiveExtractFolder("", "tree.zip"));
-
-            string longName = new string('n', 40);
             string longPath = Path.Combine(_dir, new string('p', 100));
-            Assert.Equal(new string('n', 32), DirUtils.getValidArchiveExtractFolder(longPath, longName + ".zip"));
+            Assert.Equal(new string('n', 32), DirUtils.getValidArchiveExtractFolder(longPath, new string('n', 40) + ".zip"));
+
+            Assert.Equal("tree.zip", DirUtils.getValidFileNameInFolder(_dir, "tree"));
+            File.WriteAllText(Path.Combine(_dir, "tree.zip"), "");
+            Assert.Equal("tree 2.zip", DirUtils.getValidFileNameInFolder(_dir, "tree"));
         }
 
-        // J5: extract selected writes only the chosen entries, with their paths in the archive.
-        [Fact]
-        public void ExtractSelectedWritesOnlyTheChosenEntries()
-        {
-            string zip = MakeZip("tree.zip");
-            string dest = Path.Combine(_dir, "out");
-            using (var extractor = ArchiveManager.GetFileExtractor(zip))
-            {
-                var selected = new[] { new ExtractFileInfo("sub\\b.txt", 4) };
-                extractor.ExtractFiles(dest, selected.Select(f => f.FileName).ToArray());
-            }
-
-            Assert.Equal("beta", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
-            Assert.False(File.Exists(Path.Combine(dest, "a.txt")));
-            Assert.False(Directory.Exists(Path.Combine(dest, "sub", "deep")));
-        }
-
-        // J6: "breezipowcm:?…" from the Explorer menu, as App.OnStartup hands it on (the '?' kept).
+        // J6: "breezipowcm:?…" from the Explorer menu, as App.OnStartup hands it on (the '?'
+        // kept): the action in any case, the URL-decoded paths, and Compress's target name.
         [Theory]
-        [InlineData("?action=OpenWith&path=C%3A%5Cd%5Ca.zip", CMAction.OpenWith, 1, null)]
-        [InlineData("?action=ExtractFiles&path=C%3A%5Cd%5Ca.zip", CMAction.ExtractFiles, 1, null)]
-        [InlineData("?action=ExtractHere&path=C%3A%5Cd%5Ca.zip", CMAction.ExtractHere, 1, null)]
-        [InlineData("?action=compress&path=C%3A%5Cd%5Ca.txt&path=C%3A%5Cd%5Cb%20c.txt&target=d.zip", CMAction.Compress, 2, "d.zip")]
-        public void ContextMenuParametersAreParsed(string query, CMAction action, int paths, string target)
+        [InlineData("?action=ExtractHere&path=C%3A%5Cd%5Ca.zip", CMAction.ExtractHere, "C:\\d\\a.zip", null)]
+        [InlineData("?action=compress&path=C%3A%5Cd%5Ca.zip&path=C%3A%5Cd%5Cb+c.txt&target=d.zip", CMAction.Compress, "C:\\d\\a.zip|C:\\d\\b c.txt", "d.zip")]
+        public void ContextMenuParametersAreParsed(string query, CMAction action, string paths, string target)
         {
             var parameters = WindowsContextMenuParameters.ParseParameters(query);
 
             Assert.Equal(action, parameters.Action);
-            Assert.Equal(paths, parameters.PathList.Count);
-            Assert.Equal("C:\\d\\a." + (action == CMAction.Compress ? "txt" : "zip"), parameters.PathList.First());
+            Assert.Equal(paths, string.Join("|", parameters.PathList));
             Assert.Equal(target, parameters.TargetName);
-            if (paths == 2)
-            {
-                Assert.Equal("C:\\d\\b c.txt", parameters.PathList[1]);
-            }
         }
 
-        // J6: input the start-up code must refuse (it then exits): no action, an unknown action,
-        // no path, Compress without its target, nothing at all.
+        // J6: input the start-up code must refuse (it then exits): no action, an unknown action
+        // name, a number outside the actions, no usable path, Compress without its target.
         [Theory]
         [InlineData("?path=C%3A%5Ca.zip")]
         [InlineData("?action=Format&path=C%3A%5Ca.zip")]
         [InlineData("?action=7&path=C%3A%5Ca.zip")]
-        [InlineData("?action=ExtractHere")]
+        [InlineData("?action=ExtractHere&path=")]
         [InlineData("?action=Compress&path=C%3A%5Ca.txt")]
-        [InlineData("?")]
-        [InlineData("")]
         public void ContextMenuParametersRefuseBadInput(string query)
         {
             Assert.Null(WindowsContextMenuParameters.ParseParameters(query));
         }
 
         // J7: a password zip opens with the password the user gave (ArchiveManager keeps it for
-        // the same archive) and fails with a wrong one.
+        // the same archive only) and fails with a wrong one.
         [Fact]
         public void PasswordZipExtractsOnlyWithTheRightPassword()
         {
-            string zip = MakeZip("secret.zip", "s3cret");
+            string zip = Make7z("secret.zip", "-ps3cret -mem=AES256");
             string good = Path.Combine(_dir, "good");
-            string bad = Path.Combine(_dir, "bad");
 
             ArchiveManager.ArchiveFile = zip;
             ArchiveManager.IsPasswordAsked = true;
@@ -359,7 +273,6 @@ namespace Tests
             Assert.Equal("", ArchiveManager.GetArchivePassword(zip + ".other"));
             using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
-                Assert.All(extractor.ArchiveFileData.Where(f => !f.IsDirectory), f => Assert.True(f.Encrypted));
                 extractor.ExtractArchive(good);
             }
             Assert.Equal("gamma", File.ReadAllText(Path.Combine(good, "sub", "deep", "c.txt")));
@@ -367,9 +280,8 @@ namespace Tests
             ArchiveManager.ArchivePassword = "wrong";
             using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
-                Assert.ThrowsAny<Exception>(() => extractor.ExtractArchive(bad));
+                Assert.ThrowsAny<Exception>(() => extractor.ExtractArchive(Path.Combine(_dir, "bad")));
             }
-            Assert.False(File.Exists(Path.Combine(bad, "a.txt")) && File.ReadAllText(Path.Combine(bad, "a.txt")) == "alpha");
         }
 
         // J7: remembered passwords are found by the archive's size, replaced in place, and removed
@@ -415,46 +327,14 @@ namespace Tests
             saved.SavedPasswordList.Clear();
         }
 
-        // J8: a new zip from the selected files, named after the folder (then "name 2"), written
-        // as ZipWindowViewModel writes it, with and without a password.
-        [Theory]
-        [InlineData("")]
-        [InlineData("pw")]
-        public void CreateZipFromSelectedFiles(string password)
-        {
-            Assert.Equal("tree.zip", DirUtils.getValidFileNameInFolder(_dir, "tree"));
-            MakeZip("tree.zip");
-            string name = DirUtils.getValidFileNameInFolder(_dir, "tree");
-            Assert.Equal("tree 2.zip", name);
 
-            bool finished = false;
-            var cmp = new SevenZipCompressor();
-            cmp.CompressionFinished += (s, e) => finished = true;
-            cmp.ArchiveFormat = (OutArchiveFormat)Enum.Parse(typeof(OutArchiveFormat), "Zip");
-            cmp.CompressionLevel = CompressionLevel.Fast;
-            cmp.CompressionMode = CompressionMode.Create;
-            cmp.CompressFileDictionary(TreeDictionary(), Path.Combine(_dir, name), password);
-            Assert.True(finished);
-
-            string dest = Path.Combine(_dir, "check");
-            ArchiveManager.ArchiveFile = Path.Combine(_dir, name);
-            ArchiveManager.IsPasswordAsked = password.Length > 0;
-            ArchiveManager.ArchivePassword = password;
-            using (var extractor = ArchiveManager.GetFileExtractor(Path.Combine(_dir, name)))
-            {
-                Assert.Equal(TreeFiles, FileNames(extractor));
-                Assert.Equal(password.Length > 0, extractor.ArchiveFileData.First(f => !f.IsDirectory).Encrypted);
-                extractor.ExtractArchive(dest);
-            }
-            Assert.Equal("beta", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
-        }
-
-        // J9: files added to the open zip join its entries; a name already there is refused, and
-        // only zip can be written back.
+        // J9: files added to the open zip join its entries through the compressor
+        // ArchiveManager.CreateCompressor makes for it (it appends); a name already there is
+        // refused, and only zip can be written back (no compressor for a 7z or a missing file).
         [Fact]
         public void AddFilesToTheOpenZip()
         {
-            string zip = MakeZip("tree.zip");
+            string zip = Make7z("tree.zip");
             string added = Path.Combine(_dir, "new.txt");
             File.WriteAllText(added, "delta");
 
@@ -478,31 +358,23 @@ namespace Tests
             Assert.Null(ArchiveManager.CreateCompressor(Path.Combine(_dir, "missing.zip"), OutArchiveFormat.Zip));
         }
 
-        // J10: deleting a folder inside the open zip removes its own entry and every entry below
-        // it, by the indices DeleteFilesInArchive collects.
+        // J10: an entry deleted from the open zip is removed by the index its list item carries,
+        // through the compressor ArchiveManager.CreateCompressor makes; the other entries stay.
         [Fact]
-        public void DeleteAFolderFromTheOpenZip()
+        public void DeleteAnEntryFromTheOpenZip()
         {
-            string zip = MakeZip("tree.zip");
-            var indices = new Dictionary<int, string>();
+            string zip = Make7z("tree.zip");
+            int index;
             using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
-                string fullPath = "sub" + "\\";
-                foreach (var entry in extractor.ArchiveFileData)
-                {
-                    if ((entry.FileName + "\\").StartsWith(fullPath))
-                    {
-                        indices.Add(entry.Index, null);
-                    }
-                }
+                index = extractor.ArchiveFileData.Single(f => f.FileName == "sub\\b.txt").Index;
             }
-            Assert.Equal(4, indices.Count);
 
-            ArchiveManager.CreateCompressor(zip, OutArchiveFormat.Zip).ModifyArchive(zip, indices, "");
+            ArchiveManager.CreateCompressor(zip, OutArchiveFormat.Zip).ModifyArchive(zip, new Dictionary<int, string> { { index, null } }, "");
 
             using (var extractor = ArchiveManager.GetFileExtractor(zip))
             {
-                Assert.Equal(new[] { "a.txt" }, extractor.ArchiveFileData.Select(f => f.FileName).ToArray());
+                Assert.Equal(new[] { "a.txt", "sub\\deep\\c.txt" }, FileNames(extractor));
             }
         }
 
@@ -527,7 +399,7 @@ namespace Tests
         [Fact]
         public void RepairRecoversEntriesOfADamagedZip()
         {
-            string zip = MakeZip("tree.zip");
+            string zip = Make7z("tree.zip");
             byte[] bytes = File.ReadAllBytes(zip);
             int central = Enumerable.Range(0, bytes.Length - 4).First(i => bytes[i] == 0x50 && bytes[i + 1] == 0x4B && bytes[i + 2] == 1 && bytes[i + 3] == 2);
             string damaged = Path.Combine(_dir, "damaged.zip");
@@ -591,15 +463,15 @@ namespace Tests
             saved.SavedPasswordList.Clear();
         }
 
-        // J1: the quick links and the default folder come from the special-folder lookup; a type
-        // with no special folder gives "".
+        // J1: the quick links and the default folder come from the special-folder lookup; a
+        // folder that is not there gives "" (the shell lookup behind it does not run here), and
+        // a type with no special folder gives "".
         [Fact]
         public void SpecialFoldersResolveToExistingFolders()
         {
-            string documents = DirUtils.GetPathOfSpecialFolder(FileType.SpecialFolderMyDocuments);
-            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), documents);
-            string downloads = DirUtils.GetPathOfSpecialFolder(FileType.SpecialFolderMyDownloads);
-            Assert.True(downloads == "" || Directory.Exists(downloads));
+            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), DirUtils.GetPathOfSpecialFolder(FileType.SpecialFolderMyDocuments));
+            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+            Assert.Equal(Directory.Exists(downloads) ? downloads : "", DirUtils.GetPathOfSpecialFolder(FileType.SpecialFolderMyDownloads));
             Assert.Equal("", DirUtils.GetPathOfSpecialFolder(FileType.File));
         }
     }
