@@ -7,15 +7,12 @@ namespace RaldaLor.Utils
     public static class MagickImageExtensions
     {
         /// <summary>
-        /// A System.Drawing copy of the image, made from its PNG bytes; the caller disposes it
+        /// A System.Drawing bitmap of the image, read from its PNG bytes; the caller disposes it.
+        /// GDI+ reads from the stream for the bitmap's lifetime, so the stream is not closed here.
         /// </summary>
         public static Bitmap ToBitmap(this MagickImage image)
         {
-            using (var stream = new MemoryStream(image.ToByteArray(MagickFormat.Png)))
-            using (var decoded = new Bitmap(stream))
-            {
-                return new Bitmap(decoded);
-            }
+            return new Bitmap(new MemoryStream(image.ToByteArray(MagickFormat.Png)));
         }
     }
 }
