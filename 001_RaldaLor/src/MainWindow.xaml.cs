@@ -81,9 +81,12 @@ namespace RaldaLor
             catch (Exception ex)
             {
                 MessageBox.Show(RaldaLor.Properties.Resources.Msg_FoldNotAccess, "", MessageBoxButton.OK);
-                // Falls back to the last folder that was shown. If that folder also fails this
-                // recurses again, so FSFileViewPath must hold a readable folder at this point.
-                updateFSViewCurDir(fileViewInfo.FSFileViewPath);
+                // Falls back to the last folder that was shown, unless that folder is the one that
+                // just failed.
+                if (!string.Equals(fileViewInfo.FSFileViewPath, dirPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    updateFSViewCurDir(fileViewInfo.FSFileViewPath);
+                }
             }
         }
 
@@ -467,7 +470,7 @@ namespace RaldaLor
                                     "Count",
                                      1);
                                 DirectoryInfo file = new DirectoryInfo(Path.GetDirectoryName(ConfigManager.initFileName));
-                                bool isOK = await VM.gotoFile(ConfigManager.initFileName).ConfigureAwait(false);
+                                bool isOK = await VM.gotoFile(ConfigManager.initFileName);
                                 if (isOK)
                                 {
                                     // Success returns early, so no LaunchApp event and no
@@ -587,7 +590,7 @@ namespace RaldaLor
                     {
                         // Containers can be null for rows that are virtualized out of view.
                         var listView = this.fileView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
-                        if (listView.IsMouseOver)
+                        if (listView != null && listView.IsMouseOver)
                         {
                             isMouseInSelectedArea = true;
                             break;
