@@ -38,9 +38,10 @@ namespace RaldaLor.Models
             set
             {
                 Set(ref compressionLevel, value);
-                // CompressedFileSize depends on the current strength, so it is raised whenever the
-                // strength changes.
+                // CompressedFileSize and CompressedFilePath depend on the current strength, so they
+                // are raised whenever the strength changes.
                 this.RaisePropertyChanged(() => CompressedFileSize);
+                this.RaisePropertyChanged(() => CompressedFilePath);
             }
         }
 
