@@ -226,82 +226,89 @@ namespace RaldaLor.Models
         /// <returns></returns>
         public async void GetVideoInfo()
         {
-            // ConfigureAwait(false) means the rest of this method may run off the UI thread, and
-            // the properties below are set from that thread.
-            var videoFile = await Parent.FFMpegEngine.GetVideoInfo(this.SourcePath).ConfigureAwait(false);
+            try
+            {
+                // ConfigureAwait(false) means the rest of this method may run off the UI thread, and
+                // the properties below are set from that thread.
+                var videoFile = await Parent.FFMpegEngine.GetVideoInfo(this.SourcePath).ConfigureAwait(false);
 
-            // An unreadable file stops here with FileInvalid, and no formats are filled in.
-            if (!videoFile.isValid)
+                // An unreadable file stops here with FileInvalid, and no formats are filled in.
+                if (!videoFile.isValid)
+                {
+                    CompressedStatus = Utils.CompressionStatus.FileInvalid;
+                }
+                else
+                {
+                    CompressedStatus = Utils.CompressionStatus.Loaded;
+
+                    this.VideoFile = videoFile;
+
+                    this.BitRate = videoFile.BitRate;
+
+                    // 计算目标码率
+                    long TargetFileSize = 0;
+                    // These are the same ratios the CompressMode setter uses (70%, 50% and 30%). Keep
+                    // the two places in step.
+                    if (this.CompressionLevel == Utils.CompressionCustomLevel.Low)
+                    {
+                        TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 70);
+
+                        TargetFileSize = (long)(0.7 * FileinfoSize);
+                    }
+                    else if (this.CompressionLevel == Utils.CompressionCustomLevel.Medium)
+                    {
+                        TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 50);
+
+                        TargetFileSize = (long)(0.5 * FileinfoSize);
+                    }
+                    else if (this.CompressionLevel == Utils.CompressionCustomLevel.High)
+                    {
+                        TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 30);
+
+                        TargetFileSize = (long)((1 - 0.7) * FileinfoSize);
+                    }
+
+
+                    // Strips a leading dot, so ".mp4" becomes "mp4". This throws if FileExtName is
+                    // empty, and the catch below marks the file invalid.
+                    var ext = FileExtName[0] != '.' ? FileExtName : FileExtName.Substring(1);
+
+                    this.SourceFormat = new Utils.Compress.FFmpeg.VideoFormat
+                    {
+                        FormatName = ext,
+                        Duration = videoFile.Duration,
+                        Framerate = videoFile.Framerate,
+                        FilePath = this.SourcePath,
+                        PreviewImagePath = string.Empty,
+                        Resolution = new VideoResolution
+                        {
+                            Height = videoFile.Height,
+                            Width = videoFile.Width,
+                            Direction = videoFile.Width >= videoFile.Height ? ScreenDirection.Landscape : ScreenDirection.Vertical
+                        },
+                        VideoType = "",
+                    };
+
+                    this.TargetFormat = new Utils.Compress.FFmpeg.VideoFormat
+                    {
+                        FormatName = ext,
+                        Duration = videoFile.Duration,
+                        FilePath = this.SourcePath,
+                        FileSize = TargetFileSize,
+                        Framerate = videoFile.Framerate,
+                        Resolution = new VideoResolution
+                        {
+                            Height = videoFile.Height,
+                            Width = videoFile.Width,
+                        },
+                        PreviewImagePath = string.Empty,
+                        VideoType = "",
+                    };
+                }
+            }
+            catch (Exception)
             {
                 CompressedStatus = Utils.CompressionStatus.FileInvalid;
-            }
-            else
-            {
-                CompressedStatus = Utils.CompressionStatus.Loaded;
-
-                this.VideoFile = videoFile;
-
-                this.BitRate = videoFile.BitRate;
-
-                // 计算目标码率
-                long TargetFileSize = 0;
-                // These are the same ratios the CompressMode setter uses (70%, 50% and 30%). Keep
-                // the two places in step.
-                if (this.CompressionLevel == Utils.CompressionCustomLevel.Low)
-                {
-                    TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 70);
-
-                    TargetFileSize = (long)(0.7 * FileinfoSize);
-                }
-                else if (this.CompressionLevel == Utils.CompressionCustomLevel.Medium)
-                {
-                    TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 50);
-
-                    TargetFileSize = (long)(0.5 * FileinfoSize);
-                }
-                else if (this.CompressionLevel == Utils.CompressionCustomLevel.High)
-                {
-                    TargetBitrateKB = (int)(videoFile?.BitRate / 100 * 30);
-
-                    TargetFileSize = (long)((1 - 0.7) * FileinfoSize);
-                }
-
-
-                // Strips a leading dot, so ".mp4" becomes "mp4". This throws if FileExtName is
-                // empty.
-                var ext = FileExtName[0] != '.' ? FileExtName : FileExtName.Substring(1);
-
-                this.SourceFormat = new Utils.Compress.FFmpeg.VideoFormat
-                {
-                    FormatName = ext,
-                    Duration = videoFile.Duration,
-                    Framerate = videoFile.Framerate,
-                    FilePath = this.SourcePath,
-                    PreviewImagePath = string.Empty,
-                    Resolution = new VideoResolution
-                    {
-                        Height = videoFile.Height,
-                        Width = videoFile.Width,
-                        Direction = videoFile.Width >= videoFile.Height ? ScreenDirection.Landscape : ScreenDirection.Vertical
-                    },
-                    VideoType = "",
-                };
-
-                this.TargetFormat = new Utils.Compress.FFmpeg.VideoFormat
-                {
-                    FormatName = ext,
-                    Duration = videoFile.Duration,
-                    FilePath = this.SourcePath,
-                    FileSize = TargetFileSize,
-                    Framerate = videoFile.Framerate,
-                    Resolution = new VideoResolution
-                    {
-                        Height = videoFile.Height,
-                        Width = videoFile.Width,
-                    },
-                    PreviewImagePath = string.Empty,
-                    VideoType = "",
-                };
             }
         }
     }
