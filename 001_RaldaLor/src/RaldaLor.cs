@@ -90,8 +90,7 @@ namespace RaldaLor
                     fn = Log.GetLogFiles(flist);
                 }
                 // When no log archive was produced, strSrcFile itself is attached, so attachFile
-                // may be "" here; the later FileStream open then throws and the send ends in the
-                // outer catch.
+                // may be "" here; the attachment is then skipped.
                 if (fn != null && fn.Length > 0 && File.Exists(fn))
                 {
                     attachFile = fn;
@@ -100,7 +99,7 @@ namespace RaldaLor
                     attachFile = strSrcFile;
                 }
                 attchFileName = Path.GetFileName(attachFile);
-                shoudSendAttachment = true;
+                shoudSendAttachment = File.Exists(attachFile);
                 strPrio = "2";
             }
             else
@@ -127,7 +126,7 @@ namespace RaldaLor
             // surrounding spaces, is what gets posted.
             string strEmail_r = txtEmail.Text.Trim().Length > 0 ? txtEmail.Text : "noreply@feedback.example";
             // Inputs are locked before the thread starts so a second click cannot start a parallel
-            // upload; nothing re-enables them because the window closes in every outcome.
+            // upload; they are re-enabled only when the send fails, so the user can try again.
             txtEmail.IsEnabled = false;
             txtContent.IsEnabled = false;
             btnSend.IsEnabled = false;
@@ -144,6 +143,7 @@ namespace RaldaLor
             // to the UI thread.
             new Thread((ThreadStart)(() =>
             {
+                bool sent = false;
                 try
                 {
                     using (Stream rs_r = wr.GetRequestStream())
@@ -224,6 +224,7 @@ namespace RaldaLor
                             HttpWebResponse wresp_r = (HttpWebResponse)wr.GetResponse();
 
                             Console.WriteLine("Status Code: {1} {0}", wresp_r.StatusCode, (int)wresp_r.StatusCode);
+                            sent = true;
                         }
                         catch (WebException)
                         {
@@ -242,15 +243,29 @@ namespace RaldaLor
                 }
                 finally
                 {
-                    // The finally block runs whether the post succeeded or threw, so the success
-                    // message and the close always follow an attempt, even a failed one. Both
+                    // The finally block runs whether the post succeeded or threw; the success
+                    // message and the close follow only a post that got a response. The
                     // Dispatcher calls are needed because this runs off the UI thread.
                     Dispatcher.Invoke(new Action(() => { sendPgb.IsActive = false; }));
                     // MessageBox.Show is called from the worker thread, so the message has no
                     // owner window and the close on the next line waits until the user dismisses
                     // it.
-                    MessageBox.Show(RaldaLor.Properties.Resources.Msg_SendSuccText, RaldaLor.Properties.Resources.Msg_SendSuccCaption, MessageBoxButton.OK);
-                    Dispatcher.Invoke(new Action(() => { this.Close(); }));
+                    if (sent)
+                    {
+                        MessageBox.Show(RaldaLor.Properties.Resources.Msg_SendSuccText, RaldaLor.Properties.Resources.Msg_SendSuccCaption, MessageBoxButton.OK);
+                        Dispatcher.Invoke(new Action(() => { this.Close(); }));
+                    }
+                    else
+                    {
+                        MessageBox.Show(RaldaLor.Properties.Resources.Msg_SendFailText, "", MessageBoxButton.OK);
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            txtEmail.IsEnabled = true;
+                            txtContent.IsEnabled = true;
+                            btnSend.IsEnabled = true;
+                            chkAttach.IsEnabled = true;
+                        }));
+                    }
                 }
             })).Start();
         }

@@ -200,6 +200,7 @@ namespace RaldaLor.Properties {
         public static string Msg_PasswordWrong { get { return ResourceManager.GetString("Msg_PasswordWrong", resourceCulture); } }
         public static string Msg_SelectOneArchive1 { get { return ResourceManager.GetString("Msg_SelectOneArchive1", resourceCulture); } }
         public static string Msg_SelectOneArchive2 { get { return ResourceManager.GetString("Msg_SelectOneArchive2", resourceCulture); } }
+        public static string Msg_SendFailText { get { return ResourceManager.GetString("Msg_SendFailText", resourceCulture); } }
         public static string Msg_SendSuccCaption { get { return ResourceManager.GetString("Msg_SendSuccCaption", resourceCulture); } }
         public static string Msg_SendSuccText { get { return ResourceManager.GetString("Msg_SendSuccText", resourceCulture); } }
         public static string Msg_SubSuccText { get { return ResourceManager.GetString("Msg_SubSuccText", resourceCulture); } }
