@@ -128,7 +128,8 @@ namespace Tests
         #endregion
 
         // Compress image: each level writes a valid copy of the same size under a free name ("photo 2.jpg"
-        // when "photo.jpg" is taken), smaller than the input, and a higher level a smaller one.
+        // when "photo.jpg" is taken), smaller than the input, and a higher level a smaller one; a PNG
+        // stays a PNG.
         [Fact]
         public void CompressImage_EachLevel_WritesValidSmallerImageUnderFreeName()
         {
@@ -153,6 +154,10 @@ namespace Tests
                     Assert.Equal(600u, image.Height);
                 }
             }
+
+            string png = MakeImage("shot.png");
+            Assert.True(CompressImageUtils.CompressImageSize2(png, CompressionCustomLevel.Medium, ".png", outDir, "shot.png", out string pngOutput));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(pngOutput)[..4]);
         }
 
         // Compress PDF: each level gives a valid PDF with every page under a free name, each level

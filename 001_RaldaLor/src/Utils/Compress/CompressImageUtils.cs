@@ -126,9 +126,8 @@ namespace RaldaLor.Utils.Compress
                 // output.
                 createdFilePath = outputInfo.FullName;
                 var image = new MagickImage(outputInfo);
-                GetMagickFormat2(extName);
                 image.Quality = GetCompressLevel(level);
-                image.Format = GetMagickFormat(extName);
+                image.Format = GetMagickFormat2(extName);
                 optimizer.Compress(outputInfo);
                 image.Write(outputInfo);
                 outCompressFilePath = outputInfo.FullName;
