@@ -48,11 +48,16 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         {
             get { return _encodername; }
             // Only the first entry of a ';'- or ','-separated list is kept, e.g.
-            // "libmp3lame;libshine" gives "libmp3lame". A null value throws.
+            // "libmp3lame;libshine" gives "libmp3lame". A null value sets it to null.
             set
             {
                 //some times MP3 encoder name can be libmp3lame or libshine, since libshine is not supported yet, so skip it for now
                 //also AAC can be libvo_aacenc or aac, 
+                if (value == null)
+                {
+                    _encodername = null;
+                    return;
+                }
                 var items = value.Split(';', ',');
                 if (items.Length > 0)
                 {
