@@ -101,10 +101,12 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         public XmlElement ToXmlElement(XmlDocument doc, string Name)
         {
             var ele = doc.CreateElement(Name);
-            // Throws when AudioType is null, which happens when Attributes or its AudioType is
-            // null.
-            ele.SetAttribute("AudioType", this.AudioType.ToString());
-            ele.SetAttribute("Duration", this.Duration.ToString());
+            // Throws when the AudioType of a non-null Attributes is null.
+            if (this.Attributes != null)
+            {
+                ele.SetAttribute("AudioType", this.AudioType.ToString());
+                ele.SetAttribute("Duration", this.Duration.ToString());
+            }
             ele.SetAttribute("FileSize", this.FileSize.ToString());
             ele.SetAttribute("FormatName", this.FormatName);
             ele.SetAttribute("FilePath", this.FilePath);
@@ -156,10 +158,10 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         public object Clone()
         {
             // Attributes are deep-copied but AudioParameter is shared with the source; a null
-            // Attributes throws.
+            // Attributes stays null.
             return new AudioSource()
             {
-                Attributes = Attributes.Duplicate(),
+                Attributes = Attributes?.Duplicate(),
                 FilePath = FilePath,
                 FileSize = FileSize,
                 FormatName = FormatName,
