@@ -394,6 +394,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 Resolution = this.Resolution.Duplicate(),
                 Framerate = new VideoFrameRate() { FrameRate = Framerate.FrameRate },
                 Predefined = false,
+                AuidoConvertSetting = this.AuidoConvertSetting == null ? null : this.AuidoConvertSetting.Duplicate(),
                 Encoder = new VideoCodec()
                 {
                     Name = this.Encoder.Name,
@@ -914,6 +915,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 Duration = this.Duration,
                 FilePath = this.FilePath,
                 FileSize = this.FileSize,
+                Framerate = this.Framerate,
                 FormatName = this.FormatName,
                 Parameter = this.Parameter,
                 AudioParameter = this.AudioParameter,
