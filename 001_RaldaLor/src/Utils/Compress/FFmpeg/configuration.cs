@@ -96,8 +96,8 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             };
         }
         /// <summary>
-        /// The saved attribute is "codec", but GetConvertProfileFromXmlNode reads "encoder", so a
-        /// saved profile reloads with an empty encoder name.
+        /// The saved attribute is "codec"; GetConvertProfileFromXmlNode reads "encoder" and falls
+        /// back to "codec", so a saved profile reloads with its encoder name.
         /// </summary>
         public static XmlElement SaveConvertProfileToXmlNode(XmlDocument doc, ConvertProfile profile, bool isPredefined = false)
         {
@@ -132,6 +132,8 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             // horizontal.
             profile.Resolution = new VideoResolution(profile.ProfileName, profile.ProfileName, width, height, ScreenDirection.Horizontal);
             string strEncoder = att.GetAttribute("encoder");
+            if (string.IsNullOrEmpty(strEncoder))
+                strEncoder = att.GetAttribute("codec");
             profile.Encoder = new VideoCodec(strEncoder, strEncoder);
 
             string strFramerate = att.GetAttribute("framerate");
@@ -142,7 +144,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 // "29.97" are accepted on a comma-decimal system.
                 try
                 {
-                    dfps = double.Parse(strFramerate);
+                    dfps = double.Parse(strFramerate, System.Globalization.NumberStyles.Float);
                 }
                 catch (FormatException)
                 {
