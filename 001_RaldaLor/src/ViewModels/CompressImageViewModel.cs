@@ -476,7 +476,8 @@ namespace RaldaLor.ViewModels
             foreach (var item in selectedCompressFileList)
             {
                 // Each file is compressed in its own thread-pool task, so several files run in
-                // parallel and item properties are set from worker threads.
+                // parallel. Status and selection, whose change handlers walk the list, are set on
+                // the UI thread; the other item properties are set from worker threads.
                 Task task = Task.Run(
                     TaskExceptionHelper.ExceptionBoundary(() =>
                     {
@@ -485,18 +486,18 @@ namespace RaldaLor.ViewModels
                         {
                             // Marking the item Compressing drops it from SelectedCompressingCount
                             // while it is being worked on.
-                            item.CompressedStatus = CompressionStatus.Compressing;
+                            Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = CompressionStatus.Compressing);
                             // The output folder is read at compression time, so a change of folder
                             // after files were added still applies.
                             item.CompressedDir = CompressOutputPath; // Use ui-select folder
                             string outputFileName = "";
                             compressSucceed = CompressImageUtils.CompressImageSize2(item.SourcePath, item.CompressionLevel, item.FileExtName, item.CompressedDir, item.FileName, out outputFileName);
-                            item.CompressedStatus = compressSucceed ? CompressionStatus.Succeed : CompressionStatus.Failed;
+                            Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = compressSucceed ? CompressionStatus.Succeed : CompressionStatus.Failed);
                             // Clearing the selection raises IsFileSelected on this item.
                             // Item_PropertyChanged then refreshes the select-all state, the shared
                             // level flags and SelectedCompressingCount, and a later run will skip
                             // this file unless it is selected again.
-                            item.IsFileSelected = false;
+                            Application.Current.Dispatcher.Invoke(() => item.IsFileSelected = false);
                             if (compressSucceed)
                             {
                                 item.CompressedFilePath = outputFileName;
@@ -506,6 +507,11 @@ namespace RaldaLor.ViewModels
                         }
                         catch
                         {
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                item.CompressedStatus = CompressionStatus.Failed;
+                                item.IsFileSelected = false;
+                            });
                         }
                     })
                     );
