@@ -629,8 +629,8 @@ namespace RaldaLor.ViewModels
                         item.CompressedDir = CompressOutputPath;
                         var path = FileUtils.getPDFFileName(CompressOutputPath, item.FileName);
                         // .Result blocks this worker thread until the async compression finishes.
-                        // Any exception is swallowed below, which leaves the status at
-                        // Compressing.
+                        // Any exception is caught below, which marks the status as
+                        // Failed.
                         bResult = CompressPDFUtils.ComputePDFSize(item.SourcePath, (int)item.CompressionLevel, path, null, default).Result;
                         item.CompressedStatus = bResult ? CompressionStatus.Succeed : CompressionStatus.Failed;
 
@@ -652,6 +652,7 @@ namespace RaldaLor.ViewModels
                     }
                     catch
                     {
+                        item.CompressedStatus = CompressionStatus.Failed;
                     }
                 }));
 
@@ -669,7 +670,7 @@ namespace RaldaLor.ViewModels
                 }
             });
             // The failure prompt relies on the statuses set by the finished tasks. Files that
-            // threw stay at Compressing and are not offered to support.
+            // threw are marked Failed and are offered to support too.
             if (selectedCompressFileList.Count(x => x.CompressedStatus == CompressionStatus.Failed) > 0)
             {
                 if (MessageBox.Show(Resources.WinCompressFailConnectSupportMsg, UtilManager.GetProductName(), MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
