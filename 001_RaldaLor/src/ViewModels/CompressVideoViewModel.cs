@@ -572,7 +572,9 @@ namespace RaldaLor.ViewModels
 
                     }
                     catch
-                    { }
+                    {
+                        item.CompressedStatus = CompressionStatus.Failed;
+                    }
                 }));
 
                 tasks.Add(task);
