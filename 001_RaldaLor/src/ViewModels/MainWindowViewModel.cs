@@ -281,10 +281,9 @@ namespace RaldaLor.ViewModels
         }
 
         /// <summary>
-        /// Builds one item per drive from DriveInfo.GetDrives. TotalSize throws for drives that are
-        /// not ready, such as an empty optical drive, which makes the whole list null. The display
-        /// name shows the label and the first two characters of the drive name. Example: "Data (D:)
-        /// ".
+        /// Builds one item per ready drive from DriveInfo.GetDrives. Drives that are not ready,
+        /// such as an empty optical drive, are skipped. The display name shows the label and the
+        /// first two characters of the drive name. Example: "Data (D:) ".
         /// </summary>
         private static List<FileItemModel> FileItemDrives
         {
@@ -296,6 +295,7 @@ namespace RaldaLor.ViewModels
                     DriveInfo[] allDrives = DriveInfo.GetDrives();
                     foreach (DriveInfo drive in allDrives)
                     {
+                        if (!drive.IsReady) continue;
                         driveItems?.Add(new FileItemModel
                         {
                             FilePath = drive.RootDirectory.FullName,
@@ -314,7 +314,7 @@ namespace RaldaLor.ViewModels
 
         /// <summary>
         /// Drive entries for the navigation list. FilePath stays empty, so FullName depends on
-        /// FileName alone. Any drive that throws makes the result null.
+        /// FileName alone. Drives that are not ready, such as an empty optical drive, are skipped.
         /// </summary>
         private static List<LinkItemModel> LinkItemDrives
         {
@@ -326,6 +326,7 @@ namespace RaldaLor.ViewModels
                     DriveInfo[] allDrives = DriveInfo.GetDrives();
                     foreach (DriveInfo drive in allDrives)
                     {
+                        if (!drive.IsReady) continue;
                         driveItems?.Add(new LinkItemModel
                         {
                             FilePath = "",
@@ -3089,10 +3090,8 @@ namespace RaldaLor.ViewModels
                             bret = false;
                             break;
                         }
-                        // The old extractor is kept so it can be put back if the new one fails to
-                        // list. The setter has already disposed it, so the restored value is a
-                        // disposed instance.
-                        var oldExtractor = this.Extractor;
+                        // The setter disposes the previous extractor, so the new one stays in
+                        // place even when listing with it fails.
                         this.Extractor = newExtractor;
 
                         // During a drag job, getting a new extractor counts as success, and the
@@ -3111,12 +3110,10 @@ namespace RaldaLor.ViewModels
                         }
                         else if (nRet == ArchiveOperateionResult.FailedAfterAutoFillPassword)
                         {
-                            this.Extractor = oldExtractor;
                             continue;
                         }
                         else
                         {
-                            this.Extractor = oldExtractor;
                             bret = false;
                             break;
                         }
@@ -3312,8 +3309,8 @@ namespace RaldaLor.ViewModels
 
         /// <summary>
         /// Sets the folder being viewed inside the archive and fills the list. When a cached
-        /// password fails, one retry is made with a new extractor. If that retry also fails, the
-        /// previous extractor object is put back.
+        /// password fails, one retry is made with a new extractor, which stays in place even when
+        /// that retry fails, because the setter has disposed the previous one.
         /// </summary>
         private async Task<bool> gotoFolderInViewingArchiveFile(string file)
         {
@@ -3333,17 +3330,12 @@ namespace RaldaLor.ViewModels
                     var newExtractor = GetNewExtractorOfCurrentArchiveFile();
                     if (newExtractor != null)
                     {
-                        var oldExtractor = this.Extractor;
                         this.Extractor = newExtractor;
 
                         var nRet2 = await getFilesInArchiveFolder(this.ViewingFileInfo.ArchiveFileViewPath).ConfigureAwait(false);
                         if (nRet2 == ArchiveOperateionResult.Success)
                         {
                             return true;
-                        }
-                        else
-                        {
-                            this.Extractor = oldExtractor;
                         }
                     }
                     return false;
