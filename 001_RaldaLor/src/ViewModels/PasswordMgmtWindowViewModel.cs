@@ -525,12 +525,22 @@ namespace RaldaLor.ViewModels
 
         /// <summary>
         /// Cancel writes nothing back; edits stay only in the temporary copies, which
-        /// LoadPasswordLists does not rebuild here.
+        /// LoadPasswordLists rebuilds when returning to select mode.
         /// </summary>
         private void Cancel()
         {
             GAManager.SendEvent("PasswordMgmtWin", "CancelBtn", "Times", 1);
 
+            if (CurPasswordMgmtState != RequriedPasswordMgmtState && CurPasswordMgmtState == PasswordMgmtWindowState.EditPassword)
+            {
+                LoadPasswordLists();
+                SelectedSavedPasswordItem = null;
+                SelectedCachedPasswordItem = null;
+                OnPropertyChanged("TempSavedPasswordList");
+                OnPropertyChanged("TempCachedPasswordList");
+                OnPropertyChanged("SavedPasswordListTitle");
+                OnPropertyChanged("CachedPasswordListTitle");
+            }
             CloseWindowOrSwitchMgmtState();
             this.DialogResult = false;
         }
