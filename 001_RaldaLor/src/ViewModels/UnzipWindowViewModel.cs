@@ -355,6 +355,7 @@ namespace RaldaLor.ViewModels
                 // so extract will always need no password, but will throw no password exception
 
                 ExtractStatus = ArchiveExtractStatus.Extracting;
+                bool extractError = false;
                 // This runs once in the normal case. The only path back to the top is the catch
                 // below, when a cached password was filled in automatically and failed. The
                 // password is cleared and a fresh extractor is made, so the user is asked instead.
@@ -363,7 +364,8 @@ namespace RaldaLor.ViewModels
                     SevenZipExtractor extractor = ArchiveManager.GetFileExtractor(ArchiveFileFullPath);
                     if (extractor == null)
                     {
-                        return;
+                        extractError = true;
+                        break;
                     }
 
                     try
@@ -441,7 +443,8 @@ namespace RaldaLor.ViewModels
                     }
                     catch (Exception)
                     {
-                        // Exceptions here are not shown to the user. The outcome is decided
+                        // Exceptions here are not shown to the user directly. A failure with no
+                        // password asked is reported as failed; otherwise the outcome is decided
                         // afterwards by CheckExtractResult, from the password flags, the finished
                         // flag and the files on disk.
                         if (IsPasswordAsked)
@@ -462,6 +465,10 @@ namespace RaldaLor.ViewModels
                                 //so no action here. just continue
                             }
                         }
+                        else if (!ArchiveManager.IsPasswordAsked)
+                        {
+                            extractError = true;
+                        }
                     }
                     finally
                     {
@@ -478,7 +485,14 @@ namespace RaldaLor.ViewModels
                     break;
                 }
 
-                CheckExtractResult();
+                if (extractError)
+                {
+                    ExtractFailed();
+                }
+                else
+                {
+                    CheckExtractResult();
+                }
 
                 Application.Current.Dispatcher.Invoke(() => // for progress unzip win close
                 {
@@ -812,7 +826,7 @@ namespace RaldaLor.ViewModels
                 }
 
                 // refresh 
-                await MainWindowVM.refreshCurrentFileView().ConfigureAwait(false);
+                await MainWindowVM.refreshCurrentFileView();
                 if (IsDragFileJob)
                 {
                     MainWindowVM.IsDragJobDoing = false;
