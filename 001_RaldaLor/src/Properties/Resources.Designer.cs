@@ -70,6 +70,7 @@ namespace RaldaLor.Properties {
         public static string AMSIInitFailLabDesc4 { get { return ResourceManager.GetString("AMSIInitFailLabDesc4", resourceCulture); } }
         public static string AMSIInitFailLabDesc5 { get { return ResourceManager.GetString("AMSIInitFailLabDesc5", resourceCulture); } }
         public static string ApkWindow_ButtonExtract { get { return ResourceManager.GetString("ApkWindow_ButtonExtract", resourceCulture); } }
+        public static string ApkWindow_Content_Button_Installed { get { return ResourceManager.GetString("ApkWindow_Content_Button_Installed", resourceCulture); } }
         public static string ApkWindow_Content_Button_NotInstalled { get { return ResourceManager.GetString("ApkWindow_Content_Button_NotInstalled", resourceCulture); } }
         public static string ApkWindow_Content_Installed { get { return ResourceManager.GetString("ApkWindow_Content_Installed", resourceCulture); } }
         public static string ApkWindow_Content_NotInstalled { get { return ResourceManager.GetString("ApkWindow_Content_NotInstalled", resourceCulture); } }

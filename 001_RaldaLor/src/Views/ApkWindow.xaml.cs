@@ -31,7 +31,7 @@ namespace RaldaLor.Views
                 GAManager.SendEvent("ApkWindow", "Show", "Installed", 1);
                 ApkWindow_Content.Text = ResourceUtil.GetString("ApkWindow_Content_Installed") + " ";
                 ApkWindow_Content1.Text = ResourceUtil.GetString("ApkWindow_Content1_Installed");
-                ApkWindow_Content_Button.Content = ResourceUtil.GetString("ApkWindow_Content_Installed");
+                ApkWindow_Content_Button.Content = ResourceUtil.GetString("ApkWindow_Content_Button_Installed");
 
             }
 
