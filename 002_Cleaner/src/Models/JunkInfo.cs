@@ -281,8 +281,8 @@ namespace Cleaner.Models
                 {
                     var dirInfo = new DirectoryInfo(fullName);
                     Name = dirInfo.Name;
-                    // The Parent of a drive root is null, so this line throws for a root path.
-                    ParentName = dirInfo.Parent.FullName;
+                    // The Parent of a drive root is null, so ParentName is null for a root path.
+                    ParentName = dirInfo.Parent?.FullName;
                 }
                 else if (File.Exists(fullName))
                 {
