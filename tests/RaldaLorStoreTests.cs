@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -150,7 +151,8 @@ namespace Tests
 
         // Feedback attachment (Cleaner's Log, which RaldaLor uses): without the log folder
         // (%AppData%\RaldaLor\log) nothing is packed (""); with it, the folder and the sample file
-        // go into an AES-encrypted debug.zip, the sample under "archive".
+        // go into an AES-encrypted debug.zip, the sample under "archive"; samples of one name from
+        // two folders are both packed.
         [Fact]
         public void LogPacksLogFolderAndSampleForFeedback()
         {
@@ -175,6 +177,15 @@ namespace Tests
                     Assert.Contains("RaldaLor.log", names);
                     Assert.Contains("archive/broken.zip", names);
                     Assert.All(z.Entries, e => Assert.Equal(Ionic.Zip.EncryptionAlgorithm.WinZipAes256, e.Encryption));
+                }
+
+                string sameName = Path.Combine(_dir, "other", "broken.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(sameName));
+                File.WriteAllText(sameName, "also not a zip");
+                zip = Log.GetLogFiles(new List<string> { sample, sameName });
+                using (var z = Ionic.Zip.ZipFile.Read(zip))
+                {
+                    Assert.Equal(2, z.Entries.Count(e => e.FileName.EndsWith("/broken.zip")));
                 }
             }
             finally

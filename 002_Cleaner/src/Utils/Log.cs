@@ -122,7 +122,13 @@ namespace Cleaner.Utils
                             {
                                 if (System.IO.File.Exists(item))
                                 {
-                                    zip.AddFile(item, "archive");
+                                    string entryDir = "archive";
+                                    int n = 1;
+                                    while (zip.ContainsEntry(entryDir + "/" + System.IO.Path.GetFileName(item)))
+                                    {
+                                        entryDir = "archive/" + n++;
+                                    }
+                                    zip.AddFile(item, entryDir);
                                 }
                             }
                         }
