@@ -35,7 +35,7 @@ namespace pdfconverter.ConvertPanels
         /// and whether images can be merged.
         /// </summary>
         public static readonly DependencyProperty FunctionTypeProperty = DependencyProperty.Register("FunctionType",
-            typeof(ConvertFunctionType), typeof(FilesToPdfPanel), new PropertyMetadata(null));
+            typeof(ConvertFunctionType), typeof(FilesToPdfPanel), new PropertyMetadata(default(ConvertFunctionType)));
         public ConvertFunctionType FunctionType
         {
             set { SetValue(FunctionTypeProperty, value); }
