@@ -518,8 +518,9 @@ namespace pdfconverter.ConvertPanels
             }
 
             // The ranges come from the mode, the page count and the user's text. An empty result
-            // writes nothing. The outcome then rests only on whatever OutputFiles already held.
+            // writes nothing, and the item is then left with no output files.
             List<SplitRange> ranges = SplitRangeCalculate.GetRanges(item.SplitMode, item.PageCount, item.SplitRangeText);
+            item.OutputFiles.Clear();
             if (ranges.Count > 0)
             {
                 // The output names are built from the source file name plus a fixed " split"
@@ -527,9 +528,6 @@ namespace pdfconverter.ConvertPanels
                 List<string> resultFiles = SyncfusionPDFConverter.SplitPDFFile(item.ConvertFile, ranges, destDir, fileName + " split" );
                 if (resultFiles.Count > 0)
                 {
-                    // Earlier results are replaced only when the new split produced at least one
-                    // file. A split that returns nothing leaves the previous list in place.
-                    item.OutputFiles.Clear();
                     foreach (string file in resultFiles)
                     {
                         item.OutputFiles.Add(file);
