@@ -16,7 +16,7 @@ namespace pdfconverter.ConvertPanels
     {
 
         public static readonly DependencyProperty ParentWindowOfPDFMergeProperty = DependencyProperty.Register("ParentWindowOfPDFMerge", typeof(MainWindow), typeof(PDFMergePanel), new PropertyMetadata(null));
-        public static readonly DependencyProperty FunctionTypeProperty = DependencyProperty.Register("FunctionType", typeof(ConvertFunctionType), typeof(PDFMergePanel), new PropertyMetadata(null));
+        public static readonly DependencyProperty FunctionTypeProperty = DependencyProperty.Register("FunctionType", typeof(ConvertFunctionType), typeof(PDFMergePanel), new PropertyMetadata(default(ConvertFunctionType)));
 
         public MainWindow ParentWindowOfPDFMerge
         {
