@@ -618,27 +618,27 @@ namespace RaldaLor.ViewModels
             foreach (CompressPDFModel item in selectedCompressFileList)
             {
                 // Each file runs on its own thread-pool task, so all selected files compress in
-                // parallel. Model properties are set off the UI thread, and their change handlers
-                // run there too.
+                // parallel. Status and selection, whose change handlers walk the list, are set on
+                // the UI thread; the other model properties are set off it.
                 var task = Task.Run(TaskExceptionHelper.ExceptionBoundary(() =>
                 {
                     var bResult = false;
                     try
                     {
-                        item.CompressedStatus = CompressionStatus.Compressing;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = CompressionStatus.Compressing);
                         item.CompressedDir = CompressOutputPath;
                         var path = FileUtils.getPDFFileName(CompressOutputPath, item.FileName);
                         // .Result blocks this worker thread until the async compression finishes.
                         // Any exception is caught below, which marks the status as
                         // Failed.
                         bResult = CompressPDFUtils.ComputePDFSize(item.SourcePath, (int)item.CompressionLevel, path, null, default).Result;
-                        item.CompressedStatus = bResult ? CompressionStatus.Succeed : CompressionStatus.Failed;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = bResult ? CompressionStatus.Succeed : CompressionStatus.Failed);
 
                         if (bResult == true)
                         {
                             // Clearing the selection on success means that running again only
                             // reprocesses files that failed or were not attempted.
-                            item.IsFileSelected = false;
+                            Application.Current.Dispatcher.Invoke(() => item.IsFileSelected = false);
                             item.CompressedFilePath = path;
                             // Several tasks append to this list at the same time, so the add is
                             // serialized.
@@ -652,7 +652,7 @@ namespace RaldaLor.ViewModels
                     }
                     catch
                     {
-                        item.CompressedStatus = CompressionStatus.Failed;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = CompressionStatus.Failed);
                     }
                 }));
 

@@ -532,8 +532,8 @@ namespace RaldaLor.ViewModels
             foreach (CompressVideoModel item in selectedCompressFileList)
             {
                 // Each selected file is compressed on its own thread-pool task, so several files
-                // run in parallel. Status and size updates on the item therefore happen off the UI
-                // thread.
+                // run in parallel. Status and selection, whose change handlers walk the list, are
+                // set on the UI thread; the other updates on the item happen off it.
                 Task task = Task.Run(TaskExceptionHelper.ExceptionBoundary(() =>
                 {
                     bool bSuccess = false;
@@ -542,7 +542,7 @@ namespace RaldaLor.ViewModels
                         // Compressing is excluded from the selection filter above, so a file
                         // already being processed is not picked up by a second press of the start
                         // button.
-                        item.CompressedStatus = CompressionStatus.Compressing;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = CompressionStatus.Compressing);
 
                         OutputPackage outputPackage = CompressVideoUtils.CompressVideoCore(CompressOutputPath, "",
                             item.SourceFormat, item.CompressFormat, item.TargetFormat,
@@ -552,10 +552,10 @@ namespace RaldaLor.ViewModels
                             bSuccess = outputPackage.Success;
                         }
 
-                        item.CompressedStatus = bSuccess ? CompressionStatus.Succeed : CompressionStatus.Failed;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = bSuccess ? CompressionStatus.Succeed : CompressionStatus.Failed);
                         // Clearing the selection after a run means pressing start again skips this
                         // file until the user reselects it.
-                        item.IsFileSelected = false;
+                        Application.Current.Dispatcher.Invoke(() => item.IsFileSelected = false);
 
                         if (bSuccess)
                         {
@@ -573,7 +573,7 @@ namespace RaldaLor.ViewModels
                     }
                     catch
                     {
-                        item.CompressedStatus = CompressionStatus.Failed;
+                        Application.Current.Dispatcher.Invoke(() => item.CompressedStatus = CompressionStatus.Failed);
                     }
                 }));
 
