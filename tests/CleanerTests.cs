@@ -66,7 +66,7 @@ namespace Tests
             return node;
         }
 
-        // Job 1: the LCID argument RaldaLor passes (CultureInfoUtils.Initialize hands the command
+        // The LCID argument RaldaLor passes (CultureInfoUtils.Initialize hands the command
         // line after the program name to GlobalUtils.InitCultureUInfo): a number sets the cultures;
         // a blank one, and a missing one (the thrown error is caught), leave them unchanged.
         [Theory]
@@ -101,7 +101,7 @@ namespace Tests
             }
         }
 
-        // Job 2: a junk location is sized on disk; hidden files are left out of the sum, and the
+        // A junk location is sized on disk; hidden files are left out of the sum, and the
         // live total grows with it.
         [Fact]
         public void ScanSizeWalk_SumsVisibleFilesAndLiveTotal()
@@ -124,7 +124,7 @@ namespace Tests
             Assert.Equal(new[] { single }, fileEntries);
         }
 
-        // Job 2 and job 6 rest on this: every file below the scanned folder collapses to its first
+        // The scan and the clean rest on this: every file below the scanned folder collapses to its first
         // entry there, which is what the clean later deletes; a file right below it stays itself.
         // "a\a" is the case where a segment repeats its parent's name.
         [Theory]
@@ -135,7 +135,7 @@ namespace Tests
             Assert.Equal(expected, Call(new MainViewModel(), "GetTopPath", parent, child));
         }
 
-        // Jobs 2 and 7: large files are the visible files strictly larger than the size limit the
+        // Large files are the visible files strictly larger than the size limit the
         // settings window sets.
         [Fact]
         public void BigFileWalk_KeepsVisibleFilesAboveSetLimit()
@@ -164,7 +164,7 @@ namespace Tests
             }
         }
 
-        // Job 3: a stopped scan sizes and collects nothing more.
+        // A stopped scan sizes and collects nothing more.
         [Fact]
         public void StoppedScan_ReturnsNothing()
         {
@@ -185,7 +185,7 @@ namespace Tests
             Assert.Equal(0L, (long)args[1]);
         }
 
-        // Job 4: a tick goes down to the children and back up as a mixed state, and the selected
+        // A tick goes down to the children and back up as a mixed state, and the selected
         // size follows it.
         [Fact]
         public void TriStateSelection_PushesDownAndUpWithSelectedSize()
@@ -214,7 +214,7 @@ namespace Tests
             Assert.Equal(30, root.SelectedTotalSize);
         }
 
-        // Job 4: the report drops empty entries and sums what is left.
+        // The report drops empty entries and sums what is left.
         [Fact]
         public void ReportTree_DropsZeroByteChildrenAndResums()
         {
@@ -230,7 +230,7 @@ namespace Tests
             Assert.Equal(20, root.TotalSize);
         }
 
-        // Job 5: a size range keeps its lower bound and leaves out its upper one, so every size
+        // A size range keeps its lower bound and leaves out its upper one, so every size
         // falls in exactly one range.
         [Fact]
         public void BigFileSizeFilter_KeepsFilesInRange()
@@ -245,7 +245,7 @@ namespace Tests
             Assert.Equal(new long[] { 524288000, 1048575999 }, reporter.BigFiles.Select(j => j.TotalSize));
         }
 
-        // Job 5: each sort order of the large-file list.
+        // Each sort order of the large-file list.
         [Theory]
         [InlineData(LastSortType.AscendingByName, "a,b,c")]
         [InlineData(LastSortType.DescendingByName, "c,b,a")]
@@ -263,7 +263,7 @@ namespace Tests
             Assert.Equal(expected, string.Join(",", reporter.BigFiles.Select(j => j.Name)));
         }
 
-        // Job 6: the clean's progress counts one step per path it will delete: each listed path of
+        // The clean's progress counts one step per path it will delete: each listed path of
         // an ordinary leaf, one per ticked entry of a recycle-bin group (Downloads), none for an
         // unticked branch.
         [Fact]

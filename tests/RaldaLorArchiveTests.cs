@@ -74,7 +74,7 @@ namespace Tests
             return extractor.ArchiveFileData.Where(f => !f.IsDirectory).Select(f => f.FileName.TrimStart('\\')).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
 
-        // J2: an archive opened by double-click, dialog, drop or argument is read through
+        // An archive opened by double-click, dialog, drop or argument is read through
         // ArchiveManager.GetFileExtractor, which makes it the current archive; the list splits
         // entry names on '\'. The tar is PAX: its header records are not entries.
         [Fact]
@@ -96,7 +96,7 @@ namespace Tests
             }
         }
 
-        // J2, failures: a file that is not an archive by its extension, and an unreadable ".zip",
+        // A file that is not an archive by its extension, and an unreadable ".zip",
         // give no extractor, and the failed file is not kept as the current one.
         [Theory]
         [InlineData("notes.txt")]
@@ -110,7 +110,7 @@ namespace Tests
             Assert.Equal("", ArchiveManager.ArchiveFile);
         }
 
-        // J3 / J14: what the double-click does with a name: archives by extension in any case
+        // What the double-click does with a name: archives by extension in any case
         // (an APK among them), programs that need the whole archive, images that get a preview.
         [Theory]
         [InlineData("x.ZIP", true, false, false)]
@@ -125,7 +125,7 @@ namespace Tests
             Assert.Equal(isImage, ImageUtils.IsImageFile(name));
         }
 
-        // J3 / J5: an entry opened from the list, like the entries chosen in the extract window,
+        // An entry opened from the list, like the entries chosen in the extract window,
         // is extracted alone by its path in the archive; an opened entry goes to the archive's
         // temporary folder (LocalApplicationData\Temp\RaldaLor\Temp1|2\RaldaLor0-9).
         [Fact]
@@ -151,7 +151,7 @@ namespace Tests
             }
         }
 
-        // J4: extract all writes every entry, and nothing else, into the folder named after the
+        // Extract all writes every entry, and nothing else, into the folder named after the
         // archive, and reports its progress up to 100 to the handler the unzip window sets.
         [Fact]
         public void ExtractAllWritesEveryEntry()
@@ -180,7 +180,7 @@ namespace Tests
             Assert.Equal(3, Directory.GetFiles(dest, "*", SearchOption.AllDirectories).Length);
         }
 
-        // J3 / J5 / J12: an entry whose stored bytes were overwritten fails its extraction and
+        // An entry whose stored bytes were overwritten fails its extraction and
         // leaves no file (the callers then delete, offer support or the repair); undamaged, the
         // same entry extracts byte for byte.
         [Fact]
@@ -211,7 +211,7 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(dest, "a.txt")));
         }
 
-        // J4 / J8: the extract folder and the new zip are named after the archive or folder and
+        // The extract folder and the new zip are named after the archive or folder and
         // count up past folders and files already there; a long name in a long path is cut to 32
         // characters; no folder or no base name gives "".
         [Fact]
@@ -231,7 +231,7 @@ namespace Tests
             Assert.Equal("tree 2.zip", DirUtils.getValidFileNameInFolder(_dir, "tree"));
         }
 
-        // J6: "breezipowcm:?…" from the Explorer menu, as App.OnStartup hands it on (the '?'
+        // "breezipowcm:?…" from the Explorer menu, as App.OnStartup hands it on (the '?'
         // kept): the action in any case, the URL-decoded paths, and Compress's target name.
         [Theory]
         [InlineData("?action=ExtractHere&path=C%3A%5Cd%5Ca.zip", CMAction.ExtractHere, "C:\\d\\a.zip", null)]
@@ -245,7 +245,7 @@ namespace Tests
             Assert.Equal(target, parameters.TargetName);
         }
 
-        // J6: input the start-up code must refuse (it then exits): no action, an unknown action
+        // Input the start-up code must refuse (it then exits): no action, an unknown action
         // name, a number outside the actions, no usable path, Compress without its target.
         [Theory]
         [InlineData("?path=C%3A%5Ca.zip")]
@@ -258,7 +258,7 @@ namespace Tests
             Assert.Null(WindowsContextMenuParameters.ParseParameters(query));
         }
 
-        // J7: a password zip opens with the password the user gave (ArchiveManager keeps it for
+        // A password zip opens with the password the user gave (ArchiveManager keeps it for
         // the same archive only) and fails with a wrong one.
         [Fact]
         public void PasswordZipExtractsOnlyWithTheRightPassword()
@@ -284,7 +284,7 @@ namespace Tests
             }
         }
 
-        // J7: remembered passwords are found by the archive's size, replaced in place, and removed
+        // Remembered passwords are found by the archive's size, replaced in place, and removed
         // by path; the drop-down offers the three newest distinct recent ones, then the saved ones.
         [Fact]
         public void CachedPasswordsAreMatchedBySizeAndOffered()
@@ -328,7 +328,7 @@ namespace Tests
         }
 
 
-        // J9: files added to the open zip join its entries through the compressor
+        // Files added to the open zip join its entries through the compressor
         // ArchiveManager.CreateCompressor makes for it (it appends); a name already there is
         // refused, and only zip can be written back (no compressor for a 7z or a missing file).
         [Fact]
@@ -358,7 +358,7 @@ namespace Tests
             Assert.Null(ArchiveManager.CreateCompressor(Path.Combine(_dir, "missing.zip"), OutArchiveFormat.Zip));
         }
 
-        // J10: an entry deleted from the open zip is removed by the index its list item carries,
+        // An entry deleted from the open zip is removed by the index its list item carries,
         // through the compressor ArchiveManager.CreateCompressor makes; the other entries stay.
         [Fact]
         public void DeleteAnEntryFromTheOpenZip()
@@ -378,7 +378,7 @@ namespace Tests
             }
         }
 
-        // J10 on disk: read-only files (archive entries are opened read-only) and folders holding
+        // Read-only files (archive entries are opened read-only) and folders holding
         // them are deleted; a missing one throws, which the main window reports.
         [Fact]
         public void DeleteFilesOnDisk()
@@ -394,7 +394,7 @@ namespace Tests
             Assert.ThrowsAny<IOException>(() => FileUtils.DeleteFile(Path.Combine(_tree, "sub"), FileType.Directory));
         }
 
-        // J12: after a failed extraction a zip is repaired from its local headers; a zip that lost
+        // After a failed extraction a zip is repaired from its local headers; a zip that lost
         // its central directory gives back its entries, a file with none gives nothing.
         [Fact]
         public void RepairRecoversEntriesOfADamagedZip()
@@ -432,7 +432,7 @@ namespace Tests
             }
         }
 
-        // J13: the password manager edits copies of the saved and recent lists; adding needs a
+        // The password manager edits copies of the saved and recent lists; adding needs a
         // password, and nothing reaches the stored lists before Save.
         [Fact]
         public void PasswordManagerEditsCopiesOfTheLists()
@@ -463,7 +463,7 @@ namespace Tests
             saved.SavedPasswordList.Clear();
         }
 
-        // J1: the quick links and the default folder come from the special-folder lookup; a
+        // The quick links and the default folder come from the special-folder lookup; a
         // folder that is not there gives "" (the shell lookup behind it does not run here), and
         // a type with no special folder gives "".
         [Fact]

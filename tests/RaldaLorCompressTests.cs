@@ -246,7 +246,7 @@ namespace Tests
             Assert.Equal(string.Empty, imageOut);
 
             string pdfOut = FileUtils.getPDFFileName(outDir, "fake.pdf");
-            Assert.False(await pdfconverter.Utils.CompressPDFUtils.ComputePDFSize(fakePdf, 1, pdfOut, null, default));
+            Assert.False(await pdfconverter.Utils.CompressPDFUtils.ComputePDFSize(fakePdf, (int)CompressionCustomLevel.Medium, pdfOut, null, default));
 
             PrepareVideo();
             Assert.False((await new FFConverter().GetVideoInfo(fakeVideo)).isValid);
