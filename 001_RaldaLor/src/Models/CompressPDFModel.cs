@@ -173,8 +173,8 @@ namespace RaldaLor.Models
         /// </summary>
         public string CompressedMaxSize
         {
-            get { return compressedMidSize; }
-            set { Set(ref compressedMidSize, value); }
+            get { return compressedMaxSize; }
+            set { Set(ref compressedMaxSize, value); }
         }
 
         /// <summary>
@@ -182,8 +182,8 @@ namespace RaldaLor.Models
         /// </summary>
         public string CompressedMidSize
         {
-            get { return compressedMaxSize; }
-            set { Set(ref compressedMaxSize, value); }
+            get { return compressedMidSize; }
+            set { Set(ref compressedMidSize, value); }
         }
 
 

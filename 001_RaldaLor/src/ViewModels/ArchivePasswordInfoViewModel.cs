@@ -113,10 +113,10 @@ namespace RaldaLor.ViewModels
                 // Grouping after sorting keeps groups in order of first appearance, so each
                 // password ranks by its newest use; e.g. uses a(9), b(8), a(5), c(3), d(1) give a,
                 // b, c.
-                var hisCachedPst = (ArchiveCachedPasswordVM.CachedPasswordList.OrderByDescending((t) => { return t.LastUpdateTime; }).GroupBy(t => t.Password).Select(t => t.Key).ToList()).Take(3);
-                foreach (var pst in hisCachedPst)
+                var recentPasswords = (ArchiveCachedPasswordVM.CachedPasswordList.OrderByDescending((t) => { return t.LastUpdateTime; }).GroupBy(t => t.Password).Select(t => t.Key).ToList()).Take(3);
+                foreach (var password in recentPasswords)
                 {
-                    this.ArchivePasswordInfoList.Add(new ArchivePasswordInfo(pst, MgmtPasswordType.CachedPassword, ""));
+                    this.ArchivePasswordInfoList.Add(new ArchivePasswordInfo(password, MgmtPasswordType.CachedPassword, ""));
                 }
 
                 foreach (var item in ArchiveSavedPasswordVM.SavedPasswordList)

@@ -421,22 +421,22 @@ namespace RaldaLor.ViewModels
                     .GroupBy(f => f.CompressionLevel, (key, g) => new { mode = key }).Count();
                 if (selectedModeTypeCount == 1)
                 {
-                    var dt = (int)CompressImageList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel;
+                    var level = CompressImageList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel;
                     // Treats level values 0, 1 and 2 as Low, Medium and High. Any other value
                     // leaves the flags unchanged.
-                    if (dt == 0)
+                    if (level == CompressionCustomLevel.Low)
                     {
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = false;
                         IsSetAllLowCompress = true;
                     }
-                    else if (dt == 1)
+                    else if (level == CompressionCustomLevel.Medium)
                     {
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = true;
                         IsSetAllLowCompress = false;
                     }
-                    else if (dt == 2)
+                    else if (level == CompressionCustomLevel.High)
                     {
                         IsSetAllHighCompress = true;
                         IsSetAllMidCompress = false;

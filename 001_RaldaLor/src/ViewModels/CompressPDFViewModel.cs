@@ -165,9 +165,9 @@ namespace RaldaLor.ViewModels
                                       {
                                           // Returns null or an empty array when the dialog is
                                           // cancelled, and nothing is added then.
-                                          var folders = UtilManager.selectMultiFiles("Portable Document Format", ".pdf;*.pdf;");
-                                          if (folders == null || folders.Length <= 0) return;
-                                          foreach (string file in folders)
+                                          var files = UtilManager.selectMultiFiles("Portable Document Format", ".pdf;*.pdf;");
+                                          if (files == null || files.Length <= 0) return;
+                                          foreach (string file in files)
                                           {
                                               AddOneFileToFileList(file);
                                           }
@@ -365,22 +365,21 @@ namespace RaldaLor.ViewModels
             // levels, or no selected rows (a group count of 0), clear all three flags.
             if (CompressPDFList.Where(f => f.IsFileSelected == true).GroupBy(f => f.CompressionLevel).Count() == 1)
             {
-                // The cases assume Low = 0, Medium = 1 and High = 2. Any other value leaves the
-                // flags as they were.
-                int Level = (int)CompressPDFList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel;
+                // Any other value leaves the flags as they were.
+                CompressionCustomLevel Level = CompressPDFList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel;
                 switch (Level)
                 {
-                    case 0:
+                    case CompressionCustomLevel.Low:
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = false;
                         IsSetAllLowCompress = true;
                         break;
-                    case 1:
+                    case CompressionCustomLevel.Medium:
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = true;
                         IsSetAllLowCompress = false;
                         break;
-                    case 2:
+                    case CompressionCustomLevel.High:
                         IsSetAllHighCompress = true;
                         IsSetAllMidCompress = false;
                         IsSetAllLowCompress = false;
@@ -418,7 +417,7 @@ namespace RaldaLor.ViewModels
 
                 // New rows come in selected, with their level taken from whichever IsSetAll flag
                 // is on, in the order high, medium, low; if none is on they get medium.
-                var ImageFileItem = new CompressPDFModel()
+                var pdfFileItem = new CompressPDFModel()
                 {
                     FileName = fi.Name,
                     SourcePath = fi.FullName,
@@ -429,25 +428,25 @@ namespace RaldaLor.ViewModels
                     IsFileSelected=true
                 };
                 if (IsSetAllHighCompress) {
-                    ImageFileItem.CompressionLevel = CompressionCustomLevel.High;
+                    pdfFileItem.CompressionLevel = CompressionCustomLevel.High;
                 }else if (IsSetAllMidCompress) {
-                    ImageFileItem.CompressionLevel = CompressionCustomLevel.Medium;
+                    pdfFileItem.CompressionLevel = CompressionCustomLevel.Medium;
                 }
                 else if (isSetAllLowCompress) {
-                    ImageFileItem.CompressionLevel = CompressionCustomLevel.Low;
+                    pdfFileItem.CompressionLevel = CompressionCustomLevel.Low;
 
                 }
                 else {
-                    ImageFileItem.CompressionLevel = CompressionCustomLevel.Medium;
+                    pdfFileItem.CompressionLevel = CompressionCustomLevel.Medium;
                 }
 
-                ImageFileItem.CompressedStatus = CompressionStatus.Loaded;
+                pdfFileItem.CompressedStatus = CompressionStatus.Loaded;
 
-                if (ImageFileItem != null)
+                if (pdfFileItem != null)
                 {
                     // Adding raises CollectionChanged, which hooks this item's PropertyChanged and
                     // refreshes the selection and level state.
-                    CompressPDFList.Add(ImageFileItem);
+                    CompressPDFList.Add(pdfFileItem);
                 }
 
 

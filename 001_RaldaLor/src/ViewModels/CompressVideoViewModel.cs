@@ -287,7 +287,6 @@ namespace RaldaLor.ViewModels
                 // This is an estimated output size, not a measured one. For example, with
                 // CompressRate 40 and a 100 MB input, it estimates (1 − 0.40) × 100 MB = 60 MB.
                 long totalSize = (long)((1.00 - (compressSetting.CompressRate / 100.0)) * fileinfo.Length);
-                var analysisResult = fileItem.VideoFile;
                 fileItem.CompressedFileSize = UtilManager.GetFileSizeString(totalSize);
 
                 fileItem.CompressFormat = SupportedFormats.GetCompressFormat(extName);
@@ -474,20 +473,20 @@ namespace RaldaLor.ViewModels
                 }
                 else if (CompressVideosList.Where(f => f.IsFileSelected == true).GroupBy(f => f.CompressionLevel).Count() == 1)
                 {
-                    int maxLevel = (int)(CompressVideosList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel);
-                    if (maxLevel == (int)CompressionCustomLevel.Low)//低
+                    int level = (int)(CompressVideosList.Where(f => f.IsFileSelected == true).FirstOrDefault().CompressionLevel);
+                    if (level == (int)CompressionCustomLevel.Low)//低
                     {
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = false;
                         IsSetAllLowCompress = true;
                     }
-                    else if (maxLevel == (int)CompressionCustomLevel.Medium)//中
+                    else if (level == (int)CompressionCustomLevel.Medium)//中
                     {
                         IsSetAllHighCompress = false;
                         IsSetAllMidCompress = true;
                         IsSetAllLowCompress = false;
                     }
-                    else if (maxLevel == (int)CompressionCustomLevel.High)//高
+                    else if (level == (int)CompressionCustomLevel.High)//高
                     {
                         IsSetAllHighCompress = true;
                         IsSetAllMidCompress = false;

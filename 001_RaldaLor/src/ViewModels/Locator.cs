@@ -27,24 +27,24 @@ namespace RaldaLor.ViewModels
         /// </summary>
         public static void RegisterInstance()
         {
-            bool bIsValid = false;
+            bool skipRegistration = false;
             try
             {
                 var mainVM = SimpleIoc.Default.GetInstance<MainWindowViewModel>();
-                // A resolved, non-null instance leaves bIsValid false, so registration below still
-                // runs.
+                // A resolved, non-null instance leaves skipRegistration false, so registration
+                // below still runs.
                 if (mainVM == null)
                 {
-                    bIsValid = true;
+                    skipRegistration = true;
                 }
             }
             catch
             {
-                bIsValid = false;
+                skipRegistration = false;
             }
 
             // Reached after an exception or a non-null instance; only a null instance skips it.
-            if (!bIsValid)
+            if (!skipRegistration)
             {
                 SimpleIoc.Default.Register<MainWindowViewModel>();
                 SimpleIoc.Default.Register<ArchiveCachedPasswordViewModel>();

@@ -1527,10 +1527,10 @@ namespace RaldaLor.ViewModels
                 FileSizeOfFilesInSubFolder = 0;
                 return extFiles;
             }
-            string ccc = "";
+            string folderPrefix = "";
             if (!string.IsNullOrWhiteSpace(folder))
             {
-                ccc = folder + "\\";
+                folderPrefix = folder + "\\";
             }
             FileSizeOfFilesInSubFolder = 0;
             foreach (var item in this.Extractor.ArchiveFileData)
@@ -1539,7 +1539,7 @@ namespace RaldaLor.ViewModels
                 {
                     // The trailing backslash in the prefix keeps "ab\x" from matching the folder
                     // "a". Names are trimmed first, so a leading slash does not matter.
-                    if (item.FileName.Trim('\\').StartsWith(ccc))
+                    if (item.FileName.Trim('\\').StartsWith(folderPrefix))
                     {
                         extFiles.Add(new ExtractFileInfo(item.FileName, item.Size));
                         if (item.Size > 0)
@@ -1579,20 +1579,20 @@ namespace RaldaLor.ViewModels
                 }
                 else
                 {
-                    string ccc = "";
+                    string folderPrefix = "";
                     if (!string.IsNullOrWhiteSpace(folder))
                     {
-                        ccc = folder + "\\" + item.FileName + "\\";
+                        folderPrefix = folder + "\\" + item.FileName + "\\";
                     }
                     else
                     {
-                        ccc = item.FileName + "\\";
+                        folderPrefix = item.FileName + "\\";
                     }
                     foreach (var temp in this.Extractor.ArchiveFileData)
                     {
                         if (!temp.IsDirectory)
                         {
-                            if (temp.FileName.Trim('\\').StartsWith(ccc))
+                            if (temp.FileName.Trim('\\').StartsWith(folderPrefix))
                             {
                                 extFiles.Add(new ExtractFileInfo(temp.FileName, temp.Size));
                                 if (temp.Size > 0)
@@ -1937,10 +1937,10 @@ namespace RaldaLor.ViewModels
                 return;
             }
 
-            CompressImageWindow passwordMgmtWin = new CompressImageWindow();
-            passwordMgmtWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            passwordMgmtWin.Owner = Application.Current.MainWindow;
-            passwordMgmtWin.ShowDialog();
+            CompressImageWindow compressImageWin = new CompressImageWindow();
+            compressImageWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            compressImageWin.Owner = Application.Current.MainWindow;
+            compressImageWin.ShowDialog();
         }
 
         private bool CanShowCompressImage
@@ -1976,10 +1976,10 @@ namespace RaldaLor.ViewModels
                 return;
             }
 
-            CompressVideoWindow passwordMgmtWin = new CompressVideoWindow();
-            passwordMgmtWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            passwordMgmtWin.Owner = Application.Current.MainWindow;
-            passwordMgmtWin.ShowDialog();
+            CompressVideoWindow compressVideoWin = new CompressVideoWindow();
+            compressVideoWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            compressVideoWin.Owner = Application.Current.MainWindow;
+            compressVideoWin.ShowDialog();
         }
 
         private bool CanShowCompressVideo
@@ -2052,7 +2052,7 @@ namespace RaldaLor.ViewModels
 
             // Hands off to whatever the system has registered for this URI scheme. The flag is set
             // only when the launch succeeds.
-            bool bLaunchSucc = await Windows.System.Launcher.LaunchUriAsync(new Uri(String.Format(@"breezipopenpdf://showwelcome")));
+            bool bLaunchSucc = await Windows.System.Launcher.LaunchUriAsync(new Uri(@"breezipopenpdf://showwelcome"));
             if (bLaunchSucc)
             {
                 ConfigManager.SetIsOpenPdfReaderFlag(true); //Indicate that already lanuch PDFReader once
@@ -2146,20 +2146,20 @@ namespace RaldaLor.ViewModels
             return !this.IsBusyingNow;
         }
 
-        private RelayCommand<object> _fvKeyDownCmd;
+        private RelayCommand<object> _fvKeyUpCmd;
         public RelayCommand<object> FVKeyUpCmd
         {
             get
             {
-                if (this._fvKeyDownCmd == null)
+                if (this._fvKeyUpCmd == null)
                 {
-                    this._fvKeyDownCmd = new RelayCommand<object>(obj => this.FVKeyUp(obj), obj => this.CanFVKeyUp(obj), false);
+                    this._fvKeyUpCmd = new RelayCommand<object>(obj => this.FVKeyUp(obj), obj => this.CanFVKeyUp(obj), false);
                 }
-                return this._fvKeyDownCmd;
+                return this._fvKeyUpCmd;
             }
             set
             {
-                this._fvKeyDownCmd = value;
+                this._fvKeyUpCmd = value;
             }
         }
 
@@ -2178,12 +2178,12 @@ namespace RaldaLor.ViewModels
                 {
                     return;
                 }
-                var newPath = this.GetKeyCode(e.Key);
+                var keyChar = this.GetKeyCode(e.Key);
                 if (this.KeyCur != e.Key || this.IndexCur == -1)
                 {
                     // FileName.ToUpper()[0] throws on an empty name. Items are expected to have
                     // non-empty names.
-                    var item = list.FirstOrDefault(c => c.FileName.ToUpper()[0] == newPath);
+                    var item = list.FirstOrDefault(c => c.FileName.ToUpper()[0] == keyChar);
                     if (item == null)
                     {
                         this.KeyCur = Key.Return;
@@ -2196,7 +2196,7 @@ namespace RaldaLor.ViewModels
                 }
                 else
                 {
-                    var item = list.FirstOrDefault(t => t.FileName.ToUpper()[0] == newPath && list.IndexOf(t) > list.IndexOf(this.SelectedFileItem));
+                    var item = list.FirstOrDefault(t => t.FileName.ToUpper()[0] == keyChar && list.IndexOf(t) > list.IndexOf(this.SelectedFileItem));
                     if (item == null)
                     {
                         this.IndexCur = -1;
@@ -2224,9 +2224,9 @@ namespace RaldaLor.ViewModels
             // Key.D0 to Key.D9 map to '0' to '9', and Key.A to Key.Z map to 'A' to 'Z'. Example:
             // Key.D3 gives '3' and Key.C gives 'C'.
             return key < Key.A          // If key is less that 'A'
-                ? (char)(((int)'0')      // then covert it into number
+                ? (char)('0'      // then covert it into number
                     + (key - Key.D0))
-                : (char)(((int)'A')      // otherwise into 'A'..'Z'
+                : (char)('A'      // otherwise into 'A'..'Z'
                     + (key - Key.A));
         }
 
@@ -2463,12 +2463,12 @@ namespace RaldaLor.ViewModels
 
         private void ShowAbout()
         {
-            var setwin = new RaldaLor.Views.AboutWindow();
-            if (setwin != null)
+            var aboutWin = new RaldaLor.Views.AboutWindow();
+            if (aboutWin != null)
             {
-                setwin.Owner = Application.Current.MainWindow;
-                setwin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                setwin.ShowDialog();
+                aboutWin.Owner = Application.Current.MainWindow;
+                aboutWin.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                aboutWin.ShowDialog();
             }
         }
 
@@ -3184,8 +3184,7 @@ namespace RaldaLor.ViewModels
             // block the UI.
             await Task.Run(() =>
             {
-                SevenZipExtractor _newExtractor = ArchiveManager.GetFileExtractor(archiveFile);
-                newExtractor = _newExtractor;
+                newExtractor = ArchiveManager.GetFileExtractor(archiveFile);
             }).ConfigureAwait(false);
             if (newExtractor != null)
             {
@@ -3412,7 +3411,6 @@ namespace RaldaLor.ViewModels
                     {
                         if ((fi.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
                         {
-                            string s = fi.FullName;
                             list?.Add(new FileItemModel(fi.DirectoryName, fi.Name, (ulong)fi.Length, fi.LastWriteTime, FileType.File, false, -1, ""));
                         }
 
@@ -3488,7 +3486,6 @@ namespace RaldaLor.ViewModels
                     {
                         if ((fi.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
                         {
-                            string s = fi.FullName;
                             curList?.Add(new FileItemModel(fi.DirectoryName, fi.Name, (ulong)fi.Length, fi.LastWriteTime, FileType.File, false, -1, ""));
                         }
                     }
@@ -3532,7 +3529,7 @@ namespace RaldaLor.ViewModels
             Console.Write("List Compressed File View: " + dirPath);
             int depth = 0;
             HashSet<string> dirsInCurDepth = new HashSet<string>();
-            string tmpstr = "";
+            string folderPrefix = "";
             if (this.Extractor == null)
             {
                 return ArchiveOperateionResult.FailedWithOtherError;
@@ -3543,14 +3540,14 @@ namespace RaldaLor.ViewModels
             }));
             
 
-            // depth is the number of path segments in dirPath, and tmpstr is the prefix an entry
+            // depth is the number of path segments in dirPath, and folderPrefix is the prefix an entry
             // must start with. Example: "a\b" gives depth 2 and prefix "a\b\". The entry
             // "a\b\c.txt" splits into 3 parts, so delta = 3 − 2 − 1 = 0 and it is listed as file
             // "c". The entry "a\b\d\e.txt" has delta 1 and adds directory "d".
             if (dirPath?.Length > 0)
             {
                 depth = dirPath.Split('\\').Count();
-                tmpstr = dirPath + "\\";
+                folderPrefix = dirPath + "\\";
             }
 
             try
@@ -3562,31 +3559,31 @@ namespace RaldaLor.ViewModels
                     {
                         // Leading and trailing backslashes are trimmed, so archives with and
                         // without a leading slash split into the same segments.
-                        var tt = fileInfo.FileName.Trim('\\');
-                        var tts = tt.Split('\\');
+                        var entryName = fileInfo.FileName.Trim('\\');
+                        var segments = entryName.Split('\\');
                         //may be equal to 0 if dir
-                        int delta = tts.Count() - depth - 1;
+                        int delta = segments.Count() - depth - 1;
                         if (delta >= 0)
                         {
-                            if (tt.StartsWith(tmpstr))
+                            if (entryName.StartsWith(folderPrefix))
                             {
                                 if (delta == 0)
                                 {
                                     if (!fileInfo.IsDirectory)
                                     {
-                                        curList.Add(new FileItemModel(dirPath, tts[depth], fileInfo.Size, fileInfo.LastWriteTime, FileType.File, true, fileInfo.Index, fileInfo.FileName));
+                                        curList.Add(new FileItemModel(dirPath, segments[depth], fileInfo.Size, fileInfo.LastWriteTime, FileType.File, true, fileInfo.Index, fileInfo.FileName));
                                     }
                                     else
                                     {
                                         // Directory names go into a HashSet. A folder that has its
                                         // own entry and also appears as the parent of other
                                         // entries is shown only once.
-                                        dirsInCurDepth.Add(tts[depth]);
+                                        dirsInCurDepth.Add(segments[depth]);
                                     }
                                 }
                                 else if (delta > 0)
                                 {
-                                    dirsInCurDepth.Add(tts[depth]);
+                                    dirsInCurDepth.Add(segments[depth]);
                                 }
                             }
                         }

@@ -251,7 +251,7 @@ namespace RaldaLor.ViewModels
 
 
         //
-        //command -- ChangeCompressPathCmd
+        //command -- ChangeExtractPathCmd
         public RelayCommand ChangeExtractPathCmd
         {
             get => _changeExtractPathCmd ?? (_changeExtractPathCmd = new RelayCommand(() =>
@@ -567,7 +567,7 @@ namespace RaldaLor.ViewModels
 
         private bool CanOpenInExploreCmd => true;
 
-        private void OnCompressCompleted()
+        private void OnExtractCompleted()
         {
             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {

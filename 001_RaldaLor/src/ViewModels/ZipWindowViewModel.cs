@@ -235,7 +235,7 @@ namespace RaldaLor.ViewModels
             if (userClickedOK == true)
             {
                 Console.Write("get the saving file name");
-                String newFileFullName = d.FileName.ToString();
+                String newFileFullName = d.FileName;
                 // The chosen full path is split back into folder and name. Each setter refreshes
                 // the derived names.
                 CompressedFilePath = Path.GetDirectoryName(newFileFullName);
@@ -267,8 +267,7 @@ namespace RaldaLor.ViewModels
             GAManager.SendEvent("ZipWin", "AddPasswd", "Times", 1, true);
             ZipPasswordWindow win = new ZipPasswordWindow();
 
-            Window activeWindow = Application.Current.MainWindow;
-            win.Owner = activeWindow;
+            win.Owner = Application.Current.MainWindow;
             win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             bool? userClickedOK = win.ShowDialog();
             if (userClickedOK == true)
