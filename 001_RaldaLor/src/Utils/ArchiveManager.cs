@@ -55,12 +55,12 @@ namespace RaldaLor.Utils
             }
             set
             {
-                string tmpArchiveFile = _archiveFile;
+                string previousArchiveFile = _archiveFile;
                 _archiveFile = value;
                 // A new temporary directory is made only for a non-blank path that differs from
                 // the previous one. Setting the same path, or a blank one, keeps the old
                 // directory.
-                if (!string.IsNullOrWhiteSpace(_archiveFile) && !_archiveFile.Equals(tmpArchiveFile))
+                if (!string.IsNullOrWhiteSpace(_archiveFile) && !_archiveFile.Equals(previousArchiveFile))
                 {
                     _temporaryDirectory = DirUtils.GetTemporaryDirectoryRaldaLor();
                 }
@@ -506,7 +506,7 @@ namespace RaldaLor.Utils
             {
                 if (e != null && _updatePercentHandle != null)
                 {
-                    _updatePercentHandle(((PercentDoneEventArgs)e).PercentDone);
+                    _updatePercentHandle(e.PercentDone);
                 }
             }
             catch (Exception ex)
@@ -526,7 +526,7 @@ namespace RaldaLor.Utils
         {
             try
             {
-                int per = ((PercentDoneEventArgs)e).PercentDone;
+                int per = e.PercentDone;
                 if (per == 100)
                 {
                     per = 95;
@@ -547,7 +547,7 @@ namespace RaldaLor.Utils
         {
             try
             {
-                int per = ((PercentDoneEventArgs)e).PercentDone;
+                int per = e.PercentDone;
 
                 if (_updateModifyPercentHandle != null)
                 {

@@ -187,7 +187,7 @@ namespace RaldaLor.Utils
                     string id = "0";
                     try
                     {
-                        var value = (IntPtr)new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
+                        var value = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle;
                         id = string.Format("{0}", (long)value);
                     }
                     catch

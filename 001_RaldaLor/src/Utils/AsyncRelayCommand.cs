@@ -52,13 +52,12 @@ namespace RaldaLor.Utils
             {
                 return;
             }
-            // oldValue holds the incoming task, so the branch depends on whether the new task has
+            // value holds the incoming task, so the branch depends on whether the new task has
             // already finished. Null counts as finished.
-            var oldValue=value;
             task = value;
             OnPropertyChanged(propName);
 
-            if (oldValue?.IsCompleted ?? true)
+            if (value?.IsCompleted ?? true)
             {
                 callback(value);
             }
@@ -66,7 +65,7 @@ namespace RaldaLor.Utils
             {
                 // Awaits the task and swallows its exception. It then raises the change only if
                 // this task is still current, and runs callback a second time.
-                async void _()
+                async void AwaitCompletionAndNotify()
                 {
                     try
                     {
@@ -84,7 +83,7 @@ namespace RaldaLor.Utils
                     callback(value);
                 }
 
-                _();
+                AwaitCompletionAndNotify();
                 // For a pending task, callback runs now and again when the task ends.
                 callback(value);
             }

@@ -122,15 +122,15 @@ namespace RaldaLor.Utils
                 {
                     // PDFX must be at least 1.3.13 to be launched.
                     var minVersion = new PackageVersion() { Major = 1, Minor = 3, Build = 13 };
-                    var minVerInt = IsAppInstalled(PDFXAppPackageFamilyName, minVersion);
-                    if (minVerInt == 1)
+                    var installState = GetAppInstallState(PDFXAppPackageFamilyName, minVersion);
+                    if (installState == 1)
                     {
                         var ga = fileExt + app.ToString();
                         GAManager.SendEvent("PromoteWindow", "ShowPromoteApp", ga, 1, true);
                         ShowPromoteApp(app, file);
                         return true;
                     }
-                    else if (minVerInt == 2)
+                    else if (installState == 2)
                     {
                         // An older PDFX returns true with nothing launched and no store jump.
                         return true;
@@ -141,14 +141,14 @@ namespace RaldaLor.Utils
                 else if (app == PromoteApp.APKInstaller)
                 {
                     var minVersion = new PackageVersion() { Major = 0, Minor = 1, Build = 0 };
-                    var minVerInt = IsAppInstalled(APKAppPackageFamilyName, minVersion);
-                    if (minVerInt == 1)
+                    var installState = GetAppInstallState(APKAppPackageFamilyName, minVersion);
+                    if (installState == 1)
                     {
                         GAManager.SendEvent("ApkWindow", "ShowPromoteApp", "Count", 1, true);
                         ShowPromoteApp(app, file);
                         return true;
                     }
-                    else if (minVerInt == 0)
+                    else if (installState == 0)
                     {
                         GAManager.SendEvent("ApkWindow", "JumpToStore", "NotInstalled", 1, true);
                         JumpToStore(app);
@@ -196,7 +196,7 @@ namespace RaldaLor.Utils
             catch { }
         }
         
-        private static int IsAppInstalled(string packageFaimilyName, PackageVersion minVer)
+        private static int GetAppInstallState(string packageFaimilyName, PackageVersion minVer)
         {
             try
             {

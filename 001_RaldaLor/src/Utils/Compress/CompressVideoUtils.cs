@@ -49,7 +49,7 @@ namespace RaldaLor.Utils.Compress
                 }
                 else
                 {
-                    var bitrateKBTarget = VideoEncoding.CalculateBitrateKB(targetFormat.VideoType,
+                    VideoEncoding.CalculateBitrateKB(targetFormat.VideoType,
                         targetFormat.Framerate, sourceFormat.Resolution.Width, sourceFormat.Resolution.Height);
 
                     paraString = string.Format(" -crf {0} ", VideoEncoding.CRF) + paraString;
@@ -71,9 +71,7 @@ namespace RaldaLor.Utils.Compress
 
                 // .Result blocks until the conversion finishes. Failures arrive wrapped in an
                 // AggregateException and are handled by the catch below.
-                var temp = _fFConverter.ConvertVideoFile(sourceFormat.FilePath, taskId, shortName, paraString, outputExt).Result;
-
-                result = temp;
+                result = _fFConverter.ConvertVideoFile(sourceFormat.FilePath, taskId, shortName, paraString, outputExt).Result;
             }
             catch (Exception ex)
             {

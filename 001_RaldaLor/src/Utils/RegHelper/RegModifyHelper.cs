@@ -300,8 +300,8 @@ namespace RaldaLor.Utils.RegHelper
                         }
                         else
                         {
-                            var (x, y) = ConvertValueToParameter(value);
-                            stringBuilder.Append(" /v " + _valueName + " /t " + x + " /d " + y);
+                            var (regType, data) = ConvertValueToParameter(value);
+                            stringBuilder.Append(" /v " + _valueName + " /t " + regType + " /d " + data);
                         }
                     }
                     // "&" keeps running later commands even if one fails, so a failing item does
@@ -416,7 +416,7 @@ namespace RaldaLor.Utils.RegHelper
             return collection.Select((c, i) => (c, i)).GroupBy(c => c.i / count).Select(c => c.Select(x => x.c).ToArray()).ToArray();
         }
 
-        private static (string x, string y) ConvertValueToParameter(object value)
+        private static (string regType, string data) ConvertValueToParameter(object value)
         {
             string x = "", y = "";
             if (value is int)

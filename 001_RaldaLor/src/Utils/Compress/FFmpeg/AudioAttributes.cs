@@ -76,12 +76,12 @@ namespace RaldaLor.Utils.Compress.FFmpeg
 
             //Audio Bitrate field, for example: Audio: mp3, 44100 Hz, stereo, s16p, 33 kb/s, 0.49 dB
             regexpattern = @"Audio.+?\s*([0-9\.]+)\s*kb/s";
-            var bittlrate = Regex.Match(ffmpeginfo, regexpattern);
-            if (bittlrate.Success)
+            var audioBitrateMatch = Regex.Match(ffmpeginfo, regexpattern);
+            if (audioBitrateMatch.Success)
             {
                 try
                 {
-                    BitRate = double.Parse(bittlrate.Groups[1].Value);
+                    BitRate = double.Parse(audioBitrateMatch.Groups[1].Value);
                 }
                 catch (Exception)
                 {
@@ -97,12 +97,12 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             if (BitRate == 0)
             {
                 regexpattern = @"bitrate:\s*([0-9\.]+)\s*kb/s";
-                var bittlrate2 = Regex.Match(ffmpeginfo, regexpattern);
-                if (bittlrate2.Success)
+                var overallBitrateMatch = Regex.Match(ffmpeginfo, regexpattern);
+                if (overallBitrateMatch.Success)
                 {
                     try
                     {
-                        BitRate = double.Parse(bittlrate2.Groups[1].Value);
+                        BitRate = double.Parse(overallBitrateMatch.Groups[1].Value);
                     }
                     catch (Exception)
                     {
@@ -118,12 +118,12 @@ namespace RaldaLor.Utils.Compress.FFmpeg
 
             //Sample Rate
             regexpattern = @"([0-9]+)\s*Hz";
-            var ign = Regex.Match(ffmpeginfo, regexpattern);
-            if (ign.Success)
+            var sampleRateMatch = Regex.Match(ffmpeginfo, regexpattern);
+            if (sampleRateMatch.Success)
             {
                 try
                 {
-                    SampleRate = int.Parse(ign.Groups[1].Value);
+                    SampleRate = int.Parse(sampleRateMatch.Groups[1].Value);
                 }
                 catch (Exception)
                 {
@@ -146,8 +146,8 @@ namespace RaldaLor.Utils.Compress.FFmpeg
 
             // Only stereo is detected. Otherwise Channels keeps its previous value.
             regexpattern = @"[A|a]udio:.*stereo.*";
-            var mychRoutine = Regex.Match(ffmpeginfo, regexpattern);
-            if (mychRoutine.Success)
+            var stereoMatch = Regex.Match(ffmpeginfo, regexpattern);
+            if (stereoMatch.Success)
             {
                 Channels = 2;
             }

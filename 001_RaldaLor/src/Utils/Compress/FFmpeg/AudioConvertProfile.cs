@@ -106,44 +106,44 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             {
                 return SampleProfile;
             }
-            var myNode = node as XmlElement;
+            var element = node as XmlElement;
 
             var result = new AudioConvertProfile();
 
 
-            var name = myNode.GetAttribute("name");
+            var name = element.GetAttribute("name");
             if (!string.IsNullOrEmpty(name))
             {
                 result.ProfileName = name;
             }
 
-            var codec = myNode.GetAttribute("codec");
+            var codec = element.GetAttribute("codec");
             if (!string.IsNullOrEmpty(codec))
             {
                 result.EncoderName = codec;
             }
 
-            var additional = myNode.GetAttribute("additional");
+            var additional = element.GetAttribute("additional");
             if (!string.IsNullOrEmpty(additional))
             {
                 result.AdditionalParamters = additional;
             }
 
 
-            var targettype = myNode.GetAttribute("targettype");
+            var targettype = element.GetAttribute("targettype");
             if (!string.IsNullOrEmpty(targettype))
             {
                 result.TargetType = targettype;
             }
 
-            var channels = myNode.GetAttribute("channels");
+            var channels = element.GetAttribute("channels");
             if (!string.IsNullOrEmpty(channels))
             {
                 // int.Parse throws on malformed numbers; no attribute falls back to a default.
                 result.Channels = int.Parse(channels);
             }
 
-            var format = myNode.GetAttribute("format");
+            var format = element.GetAttribute("format");
             if (!string.IsNullOrEmpty(format))
             {
                 result.FormatName = format;
@@ -155,13 +155,13 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 result.FormatName = targettype;
             }
 
-            var samplerate = myNode.GetAttribute("samplerate");
+            var samplerate = element.GetAttribute("samplerate");
             if (!string.IsNullOrEmpty(samplerate))
             {
                 result.Samplerate = int.Parse(samplerate);
             }
 
-            var bitrate = myNode.GetAttribute("bitrate");
+            var bitrate = element.GetAttribute("bitrate");
             if (!string.IsNullOrEmpty(bitrate))
             {
                 // Parsed as int although BitrateKB is double, so a stored fractional value such as
@@ -169,19 +169,19 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 result.BitrateKB = int.Parse(bitrate);
             }
 
-            var index1 = myNode.GetAttribute("Index1");
+            var index1 = element.GetAttribute("Index1");
             if (!string.IsNullOrEmpty(index1))
             {
                 result.Index1 = int.Parse(index1);
             }
 
-            var index2 = myNode.GetAttribute("Index2");
+            var index2 = element.GetAttribute("Index2");
             if (!string.IsNullOrEmpty(index2))
             {
                 result.Index2 = int.Parse(index2);
             }
 
-            var predefined = myNode.GetAttribute("Predefined"); /*should be false by default, to indicate this profile can be removed*/
+            var predefined = element.GetAttribute("Predefined"); /*should be false by default, to indicate this profile can be removed*/
             // Any non-empty value counts as predefined, including "False".
             if (!string.IsNullOrEmpty(predefined))
             {

@@ -279,14 +279,14 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         private async Task<string> RunProcess(string Parameters, string taskID, bool needScreenOutput = true, ScreenOutputCallback realtimeParseLine = null)
         {
             string ffExe = _ffExe;
-            ProcessStartInfo psiPreview = new ProcessStartInfo(ffExe, Parameters);
+            ProcessStartInfo startInfo = new ProcessStartInfo(ffExe, Parameters);
             Logger.Debug("[command line] \"" + ffExe + "\" " + Parameters);
-            psiPreview.UseShellExecute = false;
-            psiPreview.CreateNoWindow = true;
+            startInfo.UseShellExecute = false;
+            startInfo.CreateNoWindow = true;
             // Only stderr is redirected, since ffmpeg writes its banner, stream details and
             // progress lines there.
-            psiPreview.RedirectStandardOutput = false;
-            psiPreview.RedirectStandardError = needScreenOutput;
+            startInfo.RedirectStandardOutput = false;
+            startInfo.RedirectStandardError = needScreenOutput;
 
 
             string rawAllOutput = null;
@@ -294,22 +294,22 @@ namespace RaldaLor.Utils.Compress.FFmpeg
 
             try
             {
-                Task output = null;
-                Process pPreview = System.Diagnostics.Process.Start(psiPreview);
+                Task stderrReader = null;
+                Process process = System.Diagnostics.Process.Start(startInfo);
                 if (!string.IsNullOrEmpty(taskID))
                 {
                     // The task ID must not already be running. If it is, Add throws, and the catch
                     // below turns the whole call into an empty result.
-                    ConvertingWorkerDict.Add(taskID, pPreview);
+                    ConvertingWorkerDict.Add(taskID, process);
                 }
 
                 var sbOutputInfo = new StringBuilder();
-                srOutput = pPreview.StandardError;
+                srOutput = process.StandardError;
 
                 // Stderr is read line by line on a separate task so that progress lines reach
                 // realtimeParseLine while ffmpeg is still running. The callback therefore runs on
                 // a thread-pool thread, not on the caller's thread.
-                output = Task.Factory.StartNew(() =>
+                stderrReader = Task.Factory.StartNew(() =>
                 {
                     while (true)
                     {
@@ -328,15 +328,15 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 });
 
                 
-                if (output != null)
+                if (stderrReader != null)
                 {
-                    output.Wait();
+                    stderrReader.Wait();
                 }
 
                 // Stderr is drained to its end before WaitForExit, because waiting first could
                 // stall ffmpeg once the unread pipe buffer fills up.
                 rawAllOutput = sbOutputInfo.ToString();
-                pPreview.WaitForExit();
+                process.WaitForExit();
 
                 if (!string.IsNullOrEmpty(taskID))
                 {
@@ -344,13 +344,13 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                     // A process found in WorkersKilled returns KilledTag instead of its output,
                     // and its entry is removed by taskID. Callers compare against KilledTag to
                     // tell a stopped run from a finished one.
-                    if (FFConverter.WorkersKilled.ContainsValue(pPreview))
+                    if (FFConverter.WorkersKilled.ContainsValue(process))
                     {
                         FFConverter.WorkersKilled.Remove(taskID);
                         return KilledTag;
                     }
                 }
-                pPreview.Close();
+                process.Close();
             }
             catch (Exception ex)
             {
@@ -645,7 +645,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             TimeSpan time = input.Duration;
             // The seek point is one third of the duration, rounded and capped at 3 s. A 6:55 clip
             // gives 138 s, which is capped to 3. A 6 s clip gives 2.
-            time = TimeSpan.FromTicks(time.Ticks / (long)3);
+            time = TimeSpan.FromTicks(time.Ticks / 3);
             int ss = (int)Math.Round(time.TotalSeconds, 0);
             if (ss > 3)
             {
@@ -821,7 +821,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
 
             //00:06:55.88
             TimeSpan time = input.Duration;
-            time = TimeSpan.FromTicks(time.Ticks / (long)3);
+            time = TimeSpan.FromTicks(time.Ticks / 3);
             int ss = (int)Math.Round(time.TotalSeconds, 0);
             string previewImagePath = System.IO.Path.Combine(WorkingPath, previewName);
             if (System.IO.File.Exists(previewImagePath))

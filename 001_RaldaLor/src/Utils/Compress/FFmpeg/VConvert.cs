@@ -371,11 +371,11 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             // The profiles share the static PredefinedResolution instances, so editing one
             // profile's Resolution in place changes the list for every later call. Predefined is
             // left false here.
-            foreach (var re in VideoResolution.PredefinedResolution)
+            foreach (var resolution in VideoResolution.PredefinedResolution)
             {
-                var que = new ConvertProfile();
-                que.Resolution = re;
-                resultlist.Add(que);
+                var profile = new ConvertProfile();
+                profile.Resolution = resolution;
+                resultlist.Add(profile);
             }
 
             return resultlist;

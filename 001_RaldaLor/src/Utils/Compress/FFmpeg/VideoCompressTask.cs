@@ -58,16 +58,16 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             set;
         }
 
-        private VideoFormat videoFormat;
+        private VideoFormat _target;
         public VideoFormat Target
         {
             get
             {
-                return videoFormat;
+                return _target;
             }
             set
             {
-                videoFormat = value;
+                _target = value;
                 NotifyPropertyChanged("Target");
                 NotifyPropertyChanged("TargetResolutionStr");
                 NotifyPropertyChanged("EstimationSize");

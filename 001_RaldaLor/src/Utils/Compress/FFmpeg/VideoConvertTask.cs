@@ -65,17 +65,17 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             get;
             set;
         }
-        private VideoFormat videoFormat;
+        private VideoFormat _target;
 
         public VideoFormat Target
         {
             get
             {
-                return videoFormat;
+                return _target;
             }
             set
             {
-                videoFormat = value;
+                _target = value;
                 NotifyPropertyChanged("Target");
                 NotifyPropertyChanged("TargetResolutionStr");
                 NotifyPropertyChanged("EstimationSize");

@@ -29,8 +29,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 coef = 1.00;
             else
                 coef = 0.90;
-            int n = (int)(SupportedFormats.GetBPPByFormatName(strVideoType) * framerate * width * height * coef / 1024);
-            return n;
+            return (int)(SupportedFormats.GetBPPByFormatName(strVideoType) * framerate * width * height * coef / 1024);
         }
 
     }

@@ -48,8 +48,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             Predefined.Clear();
             foreach (XmlNode predefined in xnlPredefined)
             {
-                ConvertProfile tmp = GetConvertProfileFromXmlNode(predefined, true);
-                Predefined.Add(tmp);
+                Predefined.Add(GetConvertProfileFromXmlNode(predefined, true));
             }
         }
 
@@ -62,7 +61,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             LimitedResolutions = new List<VCResolution>();
             if (nl != null) {
                 foreach (XmlNode item in nl) {
-                    XmlElement ele = (XmlNode)item as XmlElement;
+                    XmlElement ele = item as XmlElement;
                     if (ele != null) {
                         // A resolution whose width or height fails to parse is skipped silently
                         // and the rest are still loaded.
@@ -91,8 +90,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             Customized.Clear();
             foreach (XmlNode predefined in xnlPredefined)
             {
-                ConvertProfile tmp = GetConvertProfileFromXmlNode(predefined, false);
-                Customized.Add(tmp);
+                Customized.Add(GetConvertProfileFromXmlNode(predefined, false));
             };
         }
         /// <summary>
@@ -120,23 +118,23 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         /// int.Parse throws and the whole load fails.
         /// </summary>
         public static ConvertProfile GetConvertProfileFromXmlNode(XmlNode node, bool ispredefined) {
-            XmlElement att = (node as XmlElement);
+            XmlElement element = (node as XmlElement);
             ConvertProfile profile = new ConvertProfile();
-            profile.ProfileName = att.GetAttribute("name");
+            profile.ProfileName = element.GetAttribute("name");
             int nbitrate = 0;
-            if (int.TryParse(att.GetAttribute("bitrate"), out nbitrate))
+            if (int.TryParse(element.GetAttribute("bitrate"), out nbitrate))
                 profile.Bitrate = new VideoBitrate(nbitrate);
-            int width = int.Parse(att.GetAttribute("width"));
-            int height = int.Parse(att.GetAttribute("height"));
+            int width = int.Parse(element.GetAttribute("width"));
+            int height = int.Parse(element.GetAttribute("height"));
             // The profile name serves as both names of the resolution, and the direction is always
             // horizontal.
             profile.Resolution = new VideoResolution(profile.ProfileName, profile.ProfileName, width, height, ScreenDirection.Horizontal);
-            string strEncoder = att.GetAttribute("encoder");
+            string strEncoder = element.GetAttribute("encoder");
             if (string.IsNullOrEmpty(strEncoder))
-                strEncoder = att.GetAttribute("codec");
+                strEncoder = element.GetAttribute("codec");
             profile.Encoder = new VideoCodec(strEncoder, strEncoder);
 
-            string strFramerate = att.GetAttribute("framerate");
+            string strFramerate = element.GetAttribute("framerate");
             if (!string.IsNullOrEmpty(strFramerate))
             {
                 double dfps = 0.0;

@@ -164,8 +164,7 @@ namespace RaldaLor.Utils.Compress.TaskManager
             {
                 while (true)
                 {
-                    var task = default(IConvertTask);
-                    task = GetTaskFromQueue();
+                    var task = GetTaskFromQueue();
                     if (task == null) break;
                     task.CancelConvert();
                 }

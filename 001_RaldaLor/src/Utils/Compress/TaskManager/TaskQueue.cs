@@ -159,8 +159,7 @@ namespace RaldaLor.Utils.Compress.TaskManager
             {
                 while (true)
                 {
-                    var task = default(VideoConvertTask);
-                    task = GetTaskFromQueue();
+                    var task = GetTaskFromQueue();
                     if (task == null) break;
                     task.CancelConvert();
                 }
