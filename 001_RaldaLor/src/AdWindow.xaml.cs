@@ -25,10 +25,10 @@ namespace RaldaLor
             }
         }
         //窗口最大化
-        int i = 0;
+        int titleBarClickCount = 0;
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            i++;
+            titleBarClickCount++;
             //启动定时器，准备计数个数
             DispatcherTimer doubleClickTimer = new DispatcherTimer();
             doubleClickTimer.Interval = new TimeSpan(0, 0, 0, 0, 300);//双击按钮的时间间隔
@@ -36,15 +36,15 @@ namespace RaldaLor
             {
                 //300毫秒内没有双击按钮则将定时器关掉，将计数设为0
                 doubleClickTimer.IsEnabled = false;
-                i = 0;
+                titleBarClickCount = 0;
             };
             doubleClickTimer.IsEnabled = true;
 
-            if (i % 2 == 0)//如果300毫秒内双击按钮
+            if (titleBarClickCount % 2 == 0)//如果300毫秒内双击按钮
             {
                 //判断当前窗口状态
                 doubleClickTimer.IsEnabled = false;
-                i = 0;
+                titleBarClickCount = 0;
                 WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
             }
         }

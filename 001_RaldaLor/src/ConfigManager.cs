@@ -175,21 +175,21 @@ namespace RaldaLor
         }
 
         /// <summary>
-        /// The source string itself is used as the settings key, so callers must pick names that do
+        /// The key string itself is used as the settings key, so callers must pick names that do
         /// not collide with other keys in this class.
         /// </summary>
-        public static string GetLayOutStatus(string source)
+        public static string GetLayOutStatus(string key)
         {
-            if (settings.Values.ContainsKey(source))
+            if (settings.Values.ContainsKey(key))
             {
-                return settings.Values[source].ToString();
+                return settings.Values[key].ToString();
             }
             else return string.Empty;
         }
 
-        public static void SetLayOutStatus(string lenth, string source)
+        public static void SetLayOutStatus(string value, string key)
         {
-            settings.Values[source] = lenth;
+            settings.Values[key] = value;
         }
 
         #endregion
@@ -918,7 +918,7 @@ namespace RaldaLor
             }
         }
 
-        public static void setAdPrio(string subtype, uint id)
+        public static void setAdPrio(string subtype, uint priority)
         {
             string subkey = "SOFTWARE\\RaldaLor\\Settings";
             string regtag = "AdPrio" + subtype;
@@ -930,7 +930,7 @@ namespace RaldaLor
                     Subrk = rk.CreateSubKey(subkey, true);
                 }
 
-                Subrk.SetValue(regtag, id, RegistryValueKind.DWord);
+                Subrk.SetValue(regtag, priority, RegistryValueKind.DWord);
                 Subrk.Close();
             }
         }
@@ -959,7 +959,7 @@ namespace RaldaLor
             }
         }
 
-        public static void setRBCount(string subtype, uint id)
+        public static void setRBCount(string subtype, uint count)
         {
             string subkey = "SOFTWARE\\RaldaLor\\Settings";
             string regtag = "AdRBCount" + subtype;
@@ -971,7 +971,7 @@ namespace RaldaLor
                     Subrk = rk.CreateSubKey(subkey, true);
                 }
 
-                Subrk.SetValue(regtag, id, RegistryValueKind.DWord);
+                Subrk.SetValue(regtag, count, RegistryValueKind.DWord);
                 Subrk.Close();
             }
         }
@@ -1000,7 +1000,7 @@ namespace RaldaLor
             }
         }
 
-        public static void setAdShowCount(string subtype, uint id)
+        public static void setAdShowCount(string subtype, uint count)
         {
             string subkey = "SOFTWARE\\RaldaLor\\Settings";
             string regtag = "AdShowCount" + subtype;
@@ -1012,7 +1012,7 @@ namespace RaldaLor
                     Subrk = rk.CreateSubKey(subkey, true);
                 }
 
-                Subrk.SetValue(regtag, id, RegistryValueKind.DWord);
+                Subrk.SetValue(regtag, count, RegistryValueKind.DWord);
                 Subrk.Close();
             }
         }
@@ -1099,7 +1099,7 @@ namespace RaldaLor
             }
         }
 
-        public static void setBannerAdShowCount(uint id)
+        public static void setBannerAdShowCount(uint count)
         {
             string subkey = "SOFTWARE\\RaldaLor\\Settings";
             string regtag = "BannerAdShowCount";
@@ -1111,7 +1111,7 @@ namespace RaldaLor
                     Subrk = rk.CreateSubKey(subkey, true);
                 }
 
-                Subrk.SetValue(regtag, id, RegistryValueKind.DWord);
+                Subrk.SetValue(regtag, count, RegistryValueKind.DWord);
                 Subrk.Close();
             }
         }

@@ -31,7 +31,7 @@ namespace RaldaLor
         /// <summary>
         /// Click counter for the title bar double-click test; a 300 ms timer resets it to zero.
         /// </summary>
-        int i;
+        int titleBarClickCount;
         public static Dictionary<string, ImageSource> fileIconDict = new Dictionary<string, ImageSource>();
         /// <summary>
         /// Static flag read in fileView_QueryContinueDrag after ExtractFilesForDrag; when true the
@@ -124,8 +124,8 @@ namespace RaldaLor
                 foreach (var af in fileViewInfo.curExtractor.ArchiveFileData)
                 {
                     string item = af.FileName.ToString().Trim('\\');
-                    var pp = item.Split('\\');
-                    int childLevel = pp.Count() - basepathLength - 1;
+                    var pathParts = item.Split('\\');
+                    int childLevel = pathParts.Count() - basepathLength - 1;
                     // childLevel below zero means the entry is dirPath itself or one of its
                     // ancestors.
                     if (childLevel >= 0 && item.StartsWith(compressedfilePath))
@@ -138,13 +138,13 @@ namespace RaldaLor
                                 // hasDirSet gathers each distinct folder name directly under
                                 // dirPath, whether the archive stores the folder as its own entry
                                 // or only as a prefix of deeper files.
-                                hasDirSet.Add(pp[basepathLength]);
+                                hasDirSet.Add(pathParts[basepathLength]);
                             }
                         }
                         else if (childLevel > 0)
                         {
                             //deeper entries count for their top directory under dirPath
-                            hasDirSet.Add(pp[basepathLength]);
+                            hasDirSet.Add(pathParts[basepathLength]);
                         }
                     }
                 }
@@ -469,7 +469,7 @@ namespace RaldaLor
                                  "LaunchArchive",
                                     "Count",
                                      1);
-                                DirectoryInfo file = new DirectoryInfo(Path.GetDirectoryName(ConfigManager.initFileName));
+                                DirectoryInfo folder = new DirectoryInfo(Path.GetDirectoryName(ConfigManager.initFileName));
                                 bool isOK = await VM.gotoFile(ConfigManager.initFileName);
                                 if (isOK)
                                 {
@@ -522,12 +522,12 @@ namespace RaldaLor
             GridViewColumnHeader headerClicked = e.OriginalSource as GridViewColumnHeader;
             if (headerClicked == null)
                 return;
-            GridViewColumn gridViewColumnHeaderClicked = headerClicked?.Column;
+            GridViewColumn clickedColumn = headerClicked?.Column;
 
-            if (gridViewColumnHeaderClicked == null)
+            if (clickedColumn == null)
                 return;
 
-            FileViewHeaderModel headerModel = gridViewColumnHeaderClicked.Header as FileViewHeaderModel;
+            FileViewHeaderModel headerModel = clickedColumn.Header as FileViewHeaderModel;
             if (headerModel == null)
                 return;
 
@@ -589,8 +589,8 @@ namespace RaldaLor
                     foreach (var item in this.fileView.SelectedItems)
                     {
                         // Containers can be null for rows that are virtualized out of view.
-                        var listView = this.fileView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
-                        if (listView != null && listView.IsMouseOver)
+                        var itemContainer = this.fileView.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
+                        if (itemContainer != null && itemContainer.IsMouseOver)
                         {
                             isMouseInSelectedArea = true;
                             break;
@@ -625,19 +625,19 @@ namespace RaldaLor
         /// </summary>
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            i++;
+            titleBarClickCount++;
             System.Windows.Threading.DispatcherTimer dt = new System.Windows.Threading.DispatcherTimer();
             dt.Interval = new TimeSpan(0, 0, 0, 0, 300);//300m s
             dt.Tick += (s, e1) =>
             {
                 dt.IsEnabled = false;
-                i = 0;
+                titleBarClickCount = 0;
             };
             dt.IsEnabled = true;
-            if ((i % 2) == 0)
+            if ((titleBarClickCount % 2) == 0)
             {
                 dt.IsEnabled = false;
-                i = 0;
+                titleBarClickCount = 0;
                 WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
             }
             if (VM.IsPopupOpen)
@@ -927,7 +927,7 @@ namespace RaldaLor
             try
             {
                 System.Drawing.Point p;
-                bool rr = User32.GetCursorPos(out p);
+                User32.GetCursorPos(out p);
                 double pX = p.X / User32.DpiValue;
                 double pY = p.Y / User32.DpiValue;
                 if ((pX >= this.Left && pX <= this.Left + this.Width))

@@ -204,7 +204,7 @@ namespace RaldaLor
             // not the earlier ticks.
             var deSelectExts = Exts.Where(c => c.IsChecked == false).Select(c => c.ExtName).ToArray();
 
-            var selectExts = Exts.Where(p => p.IsChecked == true).Select(lang => lang.ExtName).ToArray();
+            var selectExts = Exts.Where(p => p.IsChecked == true).Select(p => p.ExtName).ToArray();
             // The reset and set calls run at the same time. Their two arrays never overlap,
             // because each extension is either checked or unchecked.
             await Task.WhenAll(new[]

@@ -120,21 +120,21 @@ namespace RaldaLor
         private void PasswordMgmtBtn_Click(object sender, RoutedEventArgs e)
         {
             GAManager.SendEvent("UnzipPasswdWin", "PasswordManager", "Times", 1);
-            var vm = new PasswordMgmtWindow();
+            var passwordMgmtWindow = new PasswordMgmtWindow();
             if (Application.Current.MainWindow != null &&
                 Application.Current.MainWindow.IsVisible)
             {
-                vm.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                vm.Owner = Application.Current.MainWindow;
+                passwordMgmtWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                passwordMgmtWindow.Owner = Application.Current.MainWindow;
             }
             else
             {
-                vm.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                passwordMgmtWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
-            vm.VM.RequriedPasswordMgmtState = PasswordMgmtWindowState.EditPassword;
-            vm.from = "UnzipWin";
+            passwordMgmtWindow.VM.RequriedPasswordMgmtState = PasswordMgmtWindowState.EditPassword;
+            passwordMgmtWindow.from = "UnzipWin";
             // Show is not modal, so this window stays usable while the manager is open.
-            vm.Show();
+            passwordMgmtWindow.Show();
         }
 
         private void checkBoxDropDown_Checked(object sender, RoutedEventArgs e)
@@ -146,13 +146,13 @@ namespace RaldaLor
         private void Password_ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // A null selection, for example after the list is cleared, is ignored.
-            var password = (ArchivePasswordInfoViewModel.ArchivePasswordInfo)Password_ComboBox.SelectedItem;
-            if (password != null)
+            var passwordInfo = (ArchivePasswordInfoViewModel.ArchivePasswordInfo)Password_ComboBox.SelectedItem;
+            if (passwordInfo != null)
             {
-                GAManager.SendEvent("PasswordMgmt", "UnzipChooseFromPasswordMgmt", password.PasswordType.ToString(), 1);
-                Password = password.Password;
-                text_box.Text = password.Password;
-                pwd_box.Password = password.Password;
+                GAManager.SendEvent("PasswordMgmt", "UnzipChooseFromPasswordMgmt", passwordInfo.PasswordType.ToString(), 1);
+                Password = passwordInfo.Password;
+                text_box.Text = passwordInfo.Password;
+                pwd_box.Password = passwordInfo.Password;
             }
         }
 

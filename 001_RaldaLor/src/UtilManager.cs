@@ -34,13 +34,11 @@ namespace RaldaLor
         //获取应用程序名字
         public static string GetProductName()
         {
-            string strInfo = RaldaLor.Properties.Resources.ZipAppDisplayName;
-            return strInfo;
+            return RaldaLor.Properties.Resources.ZipAppDisplayName;
         }
         public static string GetAssemblyName()
         {
-            string name = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
-            return name;
+            return System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
         }
 
         public static string GetProductID()
@@ -53,28 +51,24 @@ namespace RaldaLor
         public static string GetAppVersion()
         {
             PackageVersion vsn = Windows.ApplicationModel.Package.Current.Id.Version;
-            string strInfo = string.Format("{0}.{1}.{2}", vsn.Major, vsn.Minor, vsn.Build);
-            return strInfo;
+            return string.Format("{0}.{1}.{2}", vsn.Major, vsn.Minor, vsn.Build);
         }
 
         //获取应用程序构建号
         public static string GetAppBuildNumber()
         {
             Version vsn = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            string strInfo = string.Format("{0}", vsn.Revision);
-            return strInfo;
+            return string.Format("{0}", vsn.Revision);
         }
 
         public static string GetRegion()
         {
-            string region = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
-            return region;
+            return System.Threading.Thread.CurrentThread.CurrentCulture.Name;
         }
 
         public static string GetLang()
         {
-            string lang = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
-            return lang;
+            return System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
         }
 
         /// <summary>

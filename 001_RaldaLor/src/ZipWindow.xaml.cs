@@ -49,7 +49,7 @@ namespace RaldaLor
             this.DataContext = new ZipWindowViewModel();
 
             isZip = iszip;
-            this.archiveBtn.Click += archiveBtn_Click2;
+            this.archiveBtn.Click += archiveBtn_Click;
 
             GAManager.SendEvent("ZipWin", "Show", "Times", 1);
         }
@@ -58,7 +58,7 @@ namespace RaldaLor
         {
         }
 
-        private void archiveBtn_Click2(object sender, RoutedEventArgs e)
+        private void archiveBtn_Click(object sender, RoutedEventArgs e)
         {
             // The constructor flag (false by default) is copied to the view model on each
             // archiveBtn click, reading VM at that moment.
