@@ -30,8 +30,7 @@ namespace Cleaner.Models
         {
             try
             {
-                FileItem item = new FileItem(path);
-                return item;
+                return new FileItem(path);
             }
             catch (Exception)
             {

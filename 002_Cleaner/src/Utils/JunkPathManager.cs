@@ -297,10 +297,10 @@ namespace Cleaner.Utils
                         // GetDirectories returns full paths, and Path.Combine drops everything
                         // before a rooted argument, so this yields path\cache2. For example,
                         // Profiles\ab.default gives Profiles\ab.default\cache2.
-                        string hPath = Path.Combine(appData, @"Mozilla\Firefox\Profiles", path, "cache2");
-                        if (Directory.Exists(hPath))
+                        string firefoxCachePath = Path.Combine(appData, @"Mozilla\Firefox\Profiles", path, "cache2");
+                        if (Directory.Exists(firefoxCachePath))
                         {
-                            fireFox.Children.Add(new ScanTaskPara() { Path = hPath, DisplayName = Resources.JunkTypeGeneralCache });
+                            fireFox.Children.Add(new ScanTaskPara() { Path = firefoxCachePath, DisplayName = Resources.JunkTypeGeneralCache });
                         }
                     }
 
@@ -308,45 +308,44 @@ namespace Cleaner.Utils
                 }
 
                 ScanTaskPara chrome = new ScanTaskPara() { Icon = UtilsManager.GetBitmapImage("c.png"), DisplayName = Resources.JunkTypeBrowserChromeCache, Tag = "ChromeCache", IsSendGA = true };
-                // The variable is reused for the Chrome root despite its name.
-                firefoxProfilesPath = Path.Combine(appData, @"Google\Chrome\User Data");
-                if (Directory.Exists(firefoxProfilesPath))
+                string chromeUserDataPath = Path.Combine(appData, @"Google\Chrome\User Data");
+                if (Directory.Exists(chromeUserDataPath))
                 {
-                    string[] dirs = Directory.GetDirectories(firefoxProfilesPath);
+                    string[] dirs = Directory.GetDirectories(chromeUserDataPath);
                     foreach (var path in dirs)
                     {
                         // Every folder under User Data is probed for both cache locations, and
                         // only the ones that exist are added. The same applies to Edge below.
-                        string cPath = Path.Combine(appData, @"Google\Chrome\User Data", path, @"Service Worker\CacheStorage");
-                        if (Directory.Exists(cPath))
+                        string chromeCachePath = Path.Combine(appData, @"Google\Chrome\User Data", path, @"Service Worker\CacheStorage");
+                        if (Directory.Exists(chromeCachePath))
                         {
-                            chrome.Children.Add(new ScanTaskPara() { Path = cPath, DisplayName = Resources.JunkTypeGeneralCache });
+                            chrome.Children.Add(new ScanTaskPara() { Path = chromeCachePath, DisplayName = Resources.JunkTypeGeneralCache });
                         }
-                        cPath = Path.Combine(appData, @"Google\Chrome\User Data", path, @"Cache\Cache_Data");
-                        if (Directory.Exists(cPath))
+                        chromeCachePath = Path.Combine(appData, @"Google\Chrome\User Data", path, @"Cache\Cache_Data");
+                        if (Directory.Exists(chromeCachePath))
                         {
-                            chrome.Children.Add(new ScanTaskPara() { Path = cPath, DisplayName = Resources.JunkTypeGeneralCache });
+                            chrome.Children.Add(new ScanTaskPara() { Path = chromeCachePath, DisplayName = Resources.JunkTypeGeneralCache });
                         }
                     }
                     if (chrome.Children.Count > 0) rootTask.Children.Add(chrome);
                 }
 
                 ScanTaskPara edge = new ScanTaskPara() { Icon = UtilsManager.GetBitmapImage("e.png"), DisplayName = Resources.JunkTypeBrowserEdgeCache, Tag = "EdgeCache", IsSendGA = true };
-                firefoxProfilesPath = Path.Combine(appData, @"Microsoft\Edge\User Data");
-                if (Directory.Exists(firefoxProfilesPath))
+                string edgeUserDataPath = Path.Combine(appData, @"Microsoft\Edge\User Data");
+                if (Directory.Exists(edgeUserDataPath))
                 {
-                    string[] dirs = Directory.GetDirectories(firefoxProfilesPath);
+                    string[] dirs = Directory.GetDirectories(edgeUserDataPath);
                     foreach (var path in dirs)
                     {
-                        string ePath = Path.Combine(appData, @"Microsoft\Edge\User Data", path, @"Service Worker\CacheStorage");
-                        if (Directory.Exists(ePath))
+                        string edgeCachePath = Path.Combine(appData, @"Microsoft\Edge\User Data", path, @"Service Worker\CacheStorage");
+                        if (Directory.Exists(edgeCachePath))
                         {
-                            edge.Children.Add(new ScanTaskPara() { Path = ePath, DisplayName = Resources.JunkTypeGeneralCache });
+                            edge.Children.Add(new ScanTaskPara() { Path = edgeCachePath, DisplayName = Resources.JunkTypeGeneralCache });
                         }
-                        ePath = Path.Combine(appData, @"Microsoft\Edge\User Data", path, @"Cache\Cache_Data");
-                        if (Directory.Exists(ePath))
+                        edgeCachePath = Path.Combine(appData, @"Microsoft\Edge\User Data", path, @"Cache\Cache_Data");
+                        if (Directory.Exists(edgeCachePath))
                         {
-                            edge.Children.Add(new ScanTaskPara() { Path = ePath, DisplayName = Resources.JunkTypeGeneralCache });
+                            edge.Children.Add(new ScanTaskPara() { Path = edgeCachePath, DisplayName = Resources.JunkTypeGeneralCache });
                         }
                     }
                     if (edge.Children.Count > 0) rootTask.Children.Add(edge);

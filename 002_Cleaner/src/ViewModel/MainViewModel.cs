@@ -294,16 +294,16 @@ namespace Cleaner.ViewModel
             }
 
             // Big files are grouped by Tag, so each tag sends one size event and one count event.
-            var dic = BigFiles.Where(f => f.IsSelected == true && f.IsSendGA).GroupBy(p => p.Tag);
-            foreach (var kp in dic)
+            var groupsByTag = BigFiles.Where(f => f.IsSelected == true && f.IsSendGA).GroupBy(p => p.Tag);
+            foreach (var group in groupsByTag)
             {
-                var totalSize = kp.Select(f => f.TotalSize).Sum();
-                var key = kp.Key;
+                var totalSize = group.Select(f => f.TotalSize).Sum();
+                var key = group.Key;
                 // The size is reported in units of 100 MiB with integer division. For example,
                 // 2,097,152,000 bytes gives 20. Any group under 100 MiB reports 0.
                 GAManager2.SendEvent("LargeFilesDeleteSizeReport", key, (totalSize / 100 / 1024 / 1024).ToString());
                 // The count is reported in tens. For example, 37 files gives 3.
-                GAManager2.SendEvent("LargeFilesDeleteCountReport", key, (kp.Count() / 10).ToString());
+                GAManager2.SendEvent("LargeFilesDeleteCountReport", key, (group.Count() / 10).ToString());
             }
         }
 
@@ -403,7 +403,7 @@ namespace Cleaner.ViewModel
                                         }
                                         // Progress is the share of counted units handled so far.
                                         // For example, 30 of 120 gives 25.
-                                        CleanProgress = (hadDeleteFileCount / (double)allSelectedFileCount) * 100;
+                                        CleanProgress = (hadDeleteFileCount / allSelectedFileCount) * 100;
                                     }), DispatcherPriority.Background);
                                 }
                             }
@@ -449,7 +449,7 @@ namespace Cleaner.ViewModel
                                             {
                                                 TotalSize += lenth;
                                             }
-                                            CleanProgress = (hadDeleteFileCount / (double)allSelectedFileCount) * 100;
+                                            CleanProgress = (hadDeleteFileCount / allSelectedFileCount) * 100;
                                         }), DispatcherPriority.Background);
                                     }
                                 }
@@ -514,7 +514,7 @@ namespace Cleaner.ViewModel
                                 await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
                                     if (token.IsCancellationRequested == false)
-                                        CleanProgress = (hadDeleteFileCount / (double)allSelectedFileCount) * 100;
+                                        CleanProgress = (hadDeleteFileCount / allSelectedFileCount) * 100;
                                 }));
                             }
                         }
@@ -790,7 +790,6 @@ namespace Cleaner.ViewModel
                     return (lenth, lst);
                 }
                 var files = Directory.GetFiles(path, "*.*", SearchOption.AllDirectories);
-                var a = files.ToList();
                 var fileitems = files.Select(file =>
                 {
                     var fileItem = FileItem.GetFileItem(file);

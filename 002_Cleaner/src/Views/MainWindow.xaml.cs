@@ -44,11 +44,11 @@ namespace Cleaner.Views
             model.Status = ScanStatus.Idle; 
             
 
-            Binding idlebindingvisible = new Binding();
-            idlebindingvisible.Source = model;
-            idlebindingvisible.Path = new PropertyPath("Status");
-            idlebindingvisible.Converter = new Converter.ScanSuccToVisibleConverter();
-            this.report.SetBinding(UIElement.VisibilityProperty, idlebindingvisible);
+            Binding reportVisibilityBinding = new Binding();
+            reportVisibilityBinding.Source = model;
+            reportVisibilityBinding.Path = new PropertyPath("Status");
+            reportVisibilityBinding.Converter = new Converter.ScanSuccToVisibleConverter();
+            this.report.SetBinding(UIElement.VisibilityProperty, reportVisibilityBinding);
 
 
             // The scan starts automatically once the window has loaded.

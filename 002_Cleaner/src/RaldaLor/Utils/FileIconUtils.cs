@@ -16,8 +16,8 @@ namespace RaldaLor.Utils
     public static class FileIconUtils
     {
         /// <summary>
-        /// Win32 file attribute bits. The literals below use them: 128 is NORMAL, 16 is DIRECTORY,
-        /// 256 is TEMPORARY.
+        /// Win32 file attribute bits. The code below uses NORMAL (128), DIRECTORY (16) and
+        /// TEMPORARY (256).
         /// </summary>
         private const uint FILE_ATTRIBUTE_READONLY = 1u;
         private const uint FILE_ATTRIBUTE_HIDDEN = 2u;
@@ -62,9 +62,9 @@ namespace RaldaLor.Utils
             FileIconUtils.SHGFI shgfi = FileIconUtils.SHGFI.SYSICONINDEX | FileIconUtils.SHGFI.ICON | FileIconUtils.SHGFI.USEFILEATTRIBUTES;
             if (smallIcon)
                 shgfi |= FileIconUtils.SHGFI.SMALLICON;
-            uint dwFileAttributes = 128;
+            uint dwFileAttributes = FILE_ATTRIBUTE_NORMAL;
             if (isDirectory)
-                dwFileAttributes |= 16U;
+                dwFileAttributes |= FILE_ATTRIBUTE_DIRECTORY;
             IntPtr phicon = IntPtr.Zero;
             try
             {
@@ -72,7 +72,7 @@ namespace RaldaLor.Utils
                 // A zero return means the shell found nothing; no handle was handed over, so none
                 // is destroyed.
                 if (FileIconUtils.SHGetFileInfo(path, dwFileAttributes, out psfi, (uint)Marshal.SizeOf(typeof(FileIconUtils.SHFILEINFO)), shgfi).Equals((object)IntPtr.Zero))
-                    return (ImageSource)null;
+                    return null;
                 // Set only after success, so the finally block destroys just the handle this call
                 // received.
                 phicon = psfi.hIcon;
@@ -111,7 +111,7 @@ namespace RaldaLor.Utils
                 {
                     // An empty name returns null before anything is cached.
                     if (fileName.Length <= 0)
-                        return (ImageSource)null;
+                        return null;
                     string lower = "";
                     try
                     {
@@ -168,7 +168,7 @@ namespace RaldaLor.Utils
                     // A zero return gives null directly; the fallback below runs only when an
                     // exception is thrown.
                     if (FileIconUtils.SHGetFileInfo(dirName, 0U, out psfi, (uint)cbFileInfo, flags).Equals((object)IntPtr.Zero))
-                        return (ImageSource)null;
+                        return null;
                     phicon = psfi.hIcon;
                     return Imaging.CreateBitmapSourceFromHIcon(psfi.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
@@ -193,7 +193,7 @@ namespace RaldaLor.Utils
                 {
                 }
             }
-            return (ImageSource)null;
+            return null;
         }
 
         /// <summary>
@@ -218,8 +218,8 @@ namespace RaldaLor.Utils
                 IntPtr phicon = IntPtr.Zero;
                 try
                 {
-                    if (FileIconUtils.SHGetFileInfo(fileName, 256U, out psfi, (uint)cbFileInfo, flags).Equals((object)IntPtr.Zero))
-                        return (ImageSource)null;
+                    if (FileIconUtils.SHGetFileInfo(fileName, FILE_ATTRIBUTE_TEMPORARY, out psfi, (uint)cbFileInfo, flags).Equals((object)IntPtr.Zero))
+                        return null;
                     phicon = psfi.hIcon;
                     return Imaging.CreateBitmapSourceFromHIcon(psfi.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
@@ -243,12 +243,12 @@ namespace RaldaLor.Utils
                 {
                 }
             }
-            return (ImageSource)null;
+            return null;
         }
 
         public static ImageSource GetAppIcon()
         {
-            return (ImageSource)new BitmapImage(new Uri("pack://Application:,,,/res/images/zip.png", UriKind.RelativeOrAbsolute));
+            return new BitmapImage(new Uri("pack://Application:,,,/res/images/zip.png", UriKind.RelativeOrAbsolute));
         }
 
         /// <summary>
