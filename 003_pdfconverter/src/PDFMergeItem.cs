@@ -48,10 +48,9 @@ namespace pdfconverter
             }
             set
             {
-                int inputVal = value;
                 // Accepts only 1..PageCount and never past PageTo. A rejected value leaves
                 // pageFrom unchanged.
-                if (inputVal <= 0 || inputVal > _pagecount || inputVal > pageTo)
+                if (value <= 0 || value > _pagecount || value > pageTo)
                 {
                     MessageBox.Show(Properties.Resources.FileConvertMsgInvaildPageNum);
                     // Raising with the old value makes a bound control re-read the getter and show
@@ -59,7 +58,7 @@ namespace pdfconverter
                     RaisePropertyChanged("PageFrom");
                     return;
                 }
-                pageFrom = inputVal;
+                pageFrom = value;
             }
 
         }
@@ -72,16 +71,14 @@ namespace pdfconverter
             }
             set
             {
-                int inputVal = value;
-
                 // Mirror of PageFrom: accepts only 1..PageCount and never below PageFrom.
-                if (inputVal <= 0 || inputVal > _pagecount || inputVal < pageFrom)
+                if (value <= 0 || value > _pagecount || value < pageFrom)
                 {
                     MessageBox.Show(Properties.Resources.FileConvertMsgInvaildPageNum);
                     RaisePropertyChanged("PageTo");
                     return;
                 }
-                pageTo = inputVal;
+                pageTo = value;
             }
         }
 

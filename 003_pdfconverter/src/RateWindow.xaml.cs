@@ -24,7 +24,7 @@ namespace pdfconverter
         {
             GAManager.SendEvent("ConvertRateWin", "Like", "Count", 1);
             // The Store dialog's result is ignored; this window closes after that dialog returns.
-            var result = await UtilsManager.ShowRatingReviewDialog();
+            await UtilsManager.ShowRatingReviewDialog();
             this.Close();
         }
         private void DislikeBtn_Click(object sender, RoutedEventArgs e)

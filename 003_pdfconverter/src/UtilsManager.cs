@@ -71,11 +71,10 @@ namespace pdfconverter
                 return;
             try
             {
-                var args = "";
                 // Trailing slashes and spaces are trimmed so /select targets the item itself. For
                 // example, "C:\out\" becomes "C:\out", which is selected inside C:\.
                 var trimmed = file.TrimEnd(new char[] { '\\', '/', ' ' });
-                args = "/select, \"" + trimmed + "\"";
+                var args = "/select, \"" + trimmed + "\"";
                 System.Diagnostics.Process.Start("explorer.exe", args);
             }
             catch

@@ -178,8 +178,8 @@ namespace pdfconverter.ConvertPanels
                     }
 
                     //跳过隐藏的文件
-                    System.IO.FileInfo f_fi = new System.IO.FileInfo(fpath);
-                    if (f_fi.Attributes.HasFlag(System.IO.FileAttributes.Hidden))
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(fpath);
+                    if (fileInfo.Attributes.HasFlag(System.IO.FileAttributes.Hidden))
                     {
                         continue;
                     }
@@ -606,13 +606,13 @@ namespace pdfconverter.ConvertPanels
             });
         }
         
-        private static bool doConvert_MultipleFiles(List<string> srcFiles, SourceFileType format, string outputFile)
+        private static bool doConvert_MultipleFiles(List<string> srcFiles, SourceFileType sourceFileType, string outputFile)
         {
             bool convertSucc = false;
 
             // Only the Image case produces output here. The Word, Excel and PPT cases leave
             // convertSucc false, so they report a failure and log it.
-            switch (format)
+            switch (sourceFileType)
             {
                 case SourceFileType.Image:
                     {
@@ -637,7 +637,7 @@ namespace pdfconverter.ConvertPanels
 
             if (!convertSucc)
             {
-                GAManager.SendEvent("ConvertApi", "Fail", format.ToString());
+                GAManager.SendEvent("ConvertApi", "Fail", sourceFileType.ToString());
             }
 
             return convertSucc;
@@ -648,13 +648,13 @@ namespace pdfconverter.ConvertPanels
         /// type. Any type not listed leaves the result false, which is logged as a failure.
         /// </summary>
         private static bool doConvert_OutputSingleFile(string srcFile, 
-                                                       SourceFileType format, 
+                                                       SourceFileType sourceFileType, 
                                                        string outputFile,
                                                        bool SheetPerDoc)
         {
             bool convertSucc = false;
 
-            switch (format)
+            switch (sourceFileType)
             {
                 case SourceFileType.Word:
                     {
@@ -690,7 +690,7 @@ namespace pdfconverter.ConvertPanels
 
             if (!convertSucc)
             {
-                GAManager.SendEvent("ConvertApi", "Fail", format.ToString());
+                GAManager.SendEvent("ConvertApi", "Fail", sourceFileType.ToString());
             }
 
             return convertSucc;
@@ -706,9 +706,9 @@ namespace pdfconverter.ConvertPanels
 
             // The first item supplies both the base name of the merged PDF and the source type
             // used to pick the converter.
-            FileToPDFItem f1 = items[0];
+            FileToPDFItem firstItem = items[0];
 
-            string fname = System.IO.Path.GetFileNameWithoutExtension(f1.ConvertFile);
+            string fname = System.IO.Path.GetFileNameWithoutExtension(firstItem.ConvertFile);
             if (string.IsNullOrWhiteSpace(fname))
             {
                 return false;
@@ -729,7 +729,7 @@ namespace pdfconverter.ConvertPanels
                 srcFiles.Add(item.ConvertFile);
             }
 
-            bool convertSucc = doConvert_MultipleFiles(srcFiles, f1.FileType, outputFile);
+            bool convertSucc = doConvert_MultipleFiles(srcFiles, firstItem.FileType, outputFile);
 
             if (convertSucc)
             {

@@ -510,13 +510,13 @@ namespace pdfconverter.ConvertPanels
 
             return false;
         }
-        private static bool doMerge_MultipleFiles(List<PDFMergeInfo> srcFiles, SourceFileType format, string outputFile)
+        private static bool doMerge_MultipleFiles(List<PDFMergeInfo> srcFiles, SourceFileType sourceFileType, string outputFile)
         {
             bool convertSucc = SyncfusionPDFConverter.MergePDFFiles(srcFiles, outputFile);
 
             if (convertSucc == false)
             {
-                GAManager.SendEvent("MergePDFFiles", "Fail", format.ToString(), 1);
+                GAManager.SendEvent("MergePDFFiles", "Fail", sourceFileType.ToString(), 1);
             }
             return convertSucc;
         }

@@ -349,30 +349,30 @@ namespace pdfconverter.SyncfusionFunc
                     // Uniform uses the smaller of the two ratios so the whole image fits on the
                     // page. An image of 1000x500 on a 500x800 page gives ratios 0.5 and 1.6, so
                     // the bounds are 500x250.
-                    float horizontalDiff = pageWidth / imageWidth;
-                    float verticalDiff = pageHeight / imageHeight;
+                    float horizontalScale = pageWidth / imageWidth;
+                    float verticalScale = pageHeight / imageHeight;
 
-                    if (horizontalDiff >= verticalDiff)
+                    if (horizontalScale >= verticalScale)
                     {
-                        return new System.Drawing.RectangleF(0, 0, (imageWidth * verticalDiff), pageHeight);
+                        return new System.Drawing.RectangleF(0, 0, (imageWidth * verticalScale), pageHeight);
                     }
                     else
                     {
-                        return new System.Drawing.RectangleF(0, 0, pageWidth, (imageHeight * horizontalDiff));
+                        return new System.Drawing.RectangleF(0, 0, pageWidth, (imageHeight * horizontalScale));
                     }
                 case ImageToPDFStretchMode.UniformToFill:
                     // UniformToFill uses the larger ratio, so one side matches the page and the
                     // other may run past it.
-                    float diffW = pageWidth / imageWidth;
-                    float diffH = pageHeight / imageHeight;
+                    float scaleW = pageWidth / imageWidth;
+                    float scaleH = pageHeight / imageHeight;
 
-                    if (diffW >= diffH)
+                    if (scaleW >= scaleH)
                     {
-                        return new System.Drawing.RectangleF(0, 0, pageWidth, (imageHeight * diffW));
+                        return new System.Drawing.RectangleF(0, 0, pageWidth, (imageHeight * scaleW));
                     }
                     else
                     {
-                        return new System.Drawing.RectangleF(0, 0, (imageWidth * diffH), pageHeight);
+                        return new System.Drawing.RectangleF(0, 0, (imageWidth * scaleH), pageHeight);
                     }
                 case ImageToPDFStretchMode.None:
                     return new System.Drawing.RectangleF(0, 0, imageWidth, imageHeight);
