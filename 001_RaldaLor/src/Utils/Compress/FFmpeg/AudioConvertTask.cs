@@ -213,10 +213,10 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             }
             if (this.ConvertStatus == ConvertStatusEnum.Converting)
             {
-                FFConverter.KillConvertProcess(TaskID);
-                // Set before the event is signalled, so the worker takes the cancelled branch when
+                // Set before the process is killed, so the worker takes the cancelled branch when
                 // the converter task returns.
                 IsCancelled = true;
+                FFConverter.KillConvertProcess(TaskID);
                 this.ConvertStatus = ConvertStatusEnum.Ready;
                 ConvertFinishEvent.Set();
                 Progress = 0;

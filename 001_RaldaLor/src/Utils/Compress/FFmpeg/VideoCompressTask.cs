@@ -149,8 +149,8 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             }
             else if (this.ConvertStatus == ConvertStatusEnum.Converting)
             {
-                FFConverter.KillConvertProcess(TaskID);
                 IsCancelled = true;
+                FFConverter.KillConvertProcess(TaskID);
                 this.ConvertStatus = ConvertStatusEnum.Ready;
                 this.ConvertFinishEvent.Set();
                 Progress = 0;

@@ -490,7 +490,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             string sourceFileName = Path.GetFileNameWithoutExtension(Source.FilePath);
 
             // Runs on the worker thread and waits synchronously for the encoder. IsCancelled is
-            // checked only afterwards, because CancelConvert kills the process and sets the flag
+            // checked only afterwards, because CancelConvert sets the flag and kills the process
             // while this wait is in progress.
             Action<string, string, string> exec = (file, param, ext) =>
             {
@@ -604,8 +604,8 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             }
             else if (this.ConvertStatus == ConvertStatusEnum.Converting)
             {
-                FFConverter.KillConvertProcess(TaskID);
                 IsCancelled = true;
+                FFConverter.KillConvertProcess(TaskID);
                 this.ConvertStatus = ConvertStatusEnum.Ready;
                 this.ConvertFinishEvent.Set();
                 Progress = 0;
