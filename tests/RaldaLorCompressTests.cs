@@ -6,9 +6,12 @@ using RaldaLor.Utils;
 using RaldaLor.Utils.Compress;
 using RaldaLor.Utils.Compress.FFmpeg;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
+using System.Xml;
 using Xunit;
 
 namespace Tests
@@ -213,6 +216,65 @@ namespace Tests
             VideoFile compressed = await new FFConverter().GetVideoInfo(result.OutputFile);
             Assert.Equal(TimeSpan.FromSeconds(3), compressed.Duration);
             Assert.Equal(320, compressed.Width);
+        }
+
+        // Video conversion: a run stopped through KillConvertProcess is reported as killed, not as a
+        // success with its partial file; a run that fails on its own is a failure, not a kill.
+        [Fact]
+        public async Task VideoConversion_StoppedRunIsKilled_FailedRunIsNot()
+        {
+            PrepareVideo();
+            string outDir = Path.Combine(_dir, "out");
+            FFConverter.SaveFolderPath = outDir;
+            string input = Path.Combine(_dir, "long.mkv");
+            RunFFmpeg("-v error -y -f lavfi -i testsrc=size=1280x720:rate=25 -t 10 -c:v libx264 -preset ultrafast \"" + input + "\"");
+            string output = Path.Combine(outDir, "long.mkv");
+            // RunProcess blocks the calling thread, so the conversion runs on its own.
+            Task<OutputPackage> run = Task.Run(() => new FFConverter().ConvertVideoFile(input, "stop-test", "long", "-c:v libx264 -preset veryslow", "mkv"));
+            var waited = Stopwatch.StartNew();
+            while (!(FFConverter.ConvertingWorkerDict.ContainsKey("stop-test") && File.Exists(output)))
+            {
+                Assert.True(waited.Elapsed < TimeSpan.FromSeconds(60), "the conversion did not start");
+                await Task.Delay(20);
+            }
+            FFConverter.KillConvertProcess("stop-test");
+            OutputPackage stopped = await run;
+            Assert.False(stopped.Success);
+            Assert.True(stopped.IsKilled);
+
+            OutputPackage failed = await Task.Run(() => new FFConverter().ConvertToMP4(new VideoFile(Path.Combine(_dir, "missing.mkv")) { infoGathered = true }, ""));
+            Assert.False(failed.Success);
+            Assert.False(failed.IsKilled);
+        }
+
+        // The format tables read back their numbers: a saved video format keeps its frame rate, and
+        // decimal encoder bitrates read the same under a culture whose group separator is the dot.
+        [Fact]
+        public void VideoFormatAndEncoderXml_ReadBackTheirNumbers()
+        {
+            var doc = new XmlDocument();
+            var format = new VideoFormat
+            {
+                VideoType = "h264", Duration = TimeSpan.FromSeconds(3), FileSize = 1000, Framerate = 29.97, FormatName = "mp4",
+                FilePath = "a.mp4", PreviewImagePath = "", Resolution = new VideoResolution { Width = 320, Height = 240 },
+            };
+            Assert.Equal(29.97, VideoFormat.FromXmlElement(format.ToXmlElement(doc, "Target")).Framerate);
+
+            XmlElement encoder = doc.CreateElement("Encoder");
+            encoder.SetAttribute("name", "aac");
+            encoder.SetAttribute("channels", "1,2");
+            encoder.SetAttribute("samplerates", "44100");
+            encoder.SetAttribute("bitrates", "96,127.5");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new List<double> { 96, 127.5 }, AudioEncoder.FromXmlNode(encoder).SupportedBitratesKB);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         // Open from a list: a PDF goes to the PDF reader and a Word or Excel file (.csv too) to its

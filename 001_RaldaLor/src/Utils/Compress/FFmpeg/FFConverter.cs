@@ -73,6 +73,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
         {
             if (ConvertingWorkerDict.ContainsKey(taskID))
             {
+                WorkersKilled[taskID] = ConvertingWorkerDict[taskID];
                 ConvertingWorkerDict[taskID].Kill();
             }
         }
@@ -850,9 +851,15 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             command = "-i \"" + input.Path + "\" -hide_banner -vcodec h264 -acodec aac \"" + outVideoPath + "\"";
             previewOutput = await RunProcess(command, taskid, true, ShowConvertStatus);
 
-            // An empty string is what RunProcess returns after an exception, so this check covers
-            // a failed start as well as a missing output file.
-            if (previewOutput != string.Empty && System.IO.File.Exists(outVideoPath))
+            // KilledTag is checked first, as in ConvertVideoFile. An empty string is what
+            // RunProcess returns after an exception, so the next check covers a failed start as
+            // well as a missing output file.
+            if (previewOutput == KilledTag)
+            {
+                ou.Success = false;
+                ou.IsKilled = true;
+            }
+            else if (previewOutput != string.Empty && System.IO.File.Exists(outVideoPath))
             {
                 ou.OutputFile = outVideoPath;
                 ou.Success = true;
@@ -860,7 +867,6 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             else
             {
                 ou.Success = false;
-                ou.IsKilled = true;
             }
 
 
@@ -1072,13 +1078,13 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                     double br = 0;
                     try
                     {
-                        // Parses with the current culture first and retries with the invariant
-                        // culture only if that throws.
-                        br = double.Parse(bit);
+                        // Parses with the invariant culture first, as the format file writes, and
+                        // retries with the current culture only if that throws.
+                        br = double.Parse(bit, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch(Exception ex)
                     {
-                        br = double.Parse(bit, System.Globalization.CultureInfo.InvariantCulture);
+                        br = double.Parse(bit);
                     }
                     item.SupportedBitratesKB.Add(br);
                 }

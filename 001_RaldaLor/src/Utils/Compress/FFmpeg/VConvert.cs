@@ -861,6 +861,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             root.SetAttribute("VideoType", this.VideoType.ToString());
             root.SetAttribute("Duration", this.Duration.ToString());
             root.SetAttribute("FileSize", this.FileSize.ToString());
+            root.SetAttribute("Framerate", this.Framerate.ToString());
             root.SetAttribute("FormatName", this.FormatName);
             root.SetAttribute("FilePath", this.FilePath);
             root.SetAttribute("PreviewImagePath", this.PreviewImagePath);
@@ -884,6 +885,7 @@ namespace RaldaLor.Utils.Compress.FFmpeg
             result.Duration = System.TimeSpan.Parse(element.GetAttribute("Duration"));
             result.FilePath = element.GetAttribute("FilePath");
             result.FileSize = Formats.GetLong(element.GetAttribute("FileSize"));
+            result.Framerate = Formats.GetDouble(element.GetAttribute("Framerate"));
             result.VideoType = element.GetAttribute("VideoType");
             var parameter = element.GetAttribute("Parameter");
             result.Parameter = ConvertParameter.FromString(parameter);

@@ -403,11 +403,11 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                 {
                     try
                     {
-                        this.def_bitrate = double.Parse(bitrate_str);
+                        this.def_bitrate = double.Parse(bitrate_str, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
                     }
                     catch (Exception)
                     {
-                        this.def_bitrate = double.Parse(bitrate_str, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                        this.def_bitrate = double.Parse(bitrate_str);
                     }
                 }
 
@@ -420,10 +420,10 @@ namespace RaldaLor.Utils.Compress.FFmpeg
                     foreach (string item in bitrates_str.Split(new char[] { ',' }))
                     {
                         try {
-                            this.bitrates.Add(double.Parse(item));
+                            this.bitrates.Add(double.Parse(item, System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
                         }catch(Exception)
                         {
-                            this.bitrates.Add(double.Parse(item, System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
+                            this.bitrates.Add(double.Parse(item));
                         }
                     }
                 }
