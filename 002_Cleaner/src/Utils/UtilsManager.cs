@@ -129,7 +129,7 @@ public static class UtilsManager
     {
         try
         {
-            if (Path.GetExtension(dirpath) != ".ini" && FileSystem.DirectoryExists(dirpath) && !IsNoAccess(dirpath))
+            if (Path.GetExtension(dirpath) != ".ini" && FileSystem.DirectoryExists(dirpath))
             {
                 FileSystem.DeleteDirectory(dirpath, UIOption.AllDialogs, RecycleOption.SendToRecycleBin);
             }
@@ -216,7 +216,7 @@ public static class UtilsManager
                 {
                     break;
                 }
-                size += GetDirSizeByPath(directory.FullName);
+                size += GetDirSizeByPath(directory.FullName, token);
             }
             FileInfo[] array2 = files;
             foreach (FileInfo file in array2)

@@ -176,8 +176,8 @@ namespace Cleaner.ViewModel
             get => reScanCMD ??= new AsyncRelayCommand(async () =>
             {
                 GAManager2.SendEvent("Cleaner", "ReScanCMD", "Count", 1);
-                // Results are cleared before the previous scan is cancelled, so its still-queued
-                // inserts can land in the new lists.
+                // Results are cleared before the previous scan is cancelled; its still-queued
+                // smart-scan inserts see the cancellation and add nothing.
                 SmartResults.Clear();
                 BigFiles.Clear();
                 cancelToken?.Cancel();
@@ -542,6 +542,8 @@ namespace Cleaner.ViewModel
             JunkPathManager.Instance.ResetAndInitScanPaths();
             foreach (var para in JunkPathManager.Instance.SmartScanTaskParas)
             {
+                if (token.IsCancellationRequested)
+                    break;
                 {
                     await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -556,6 +558,10 @@ namespace Cleaner.ViewModel
 
                         await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            // A stopped or replaced scan adds nothing, so its node can't land in
+                            // the results a rescan has cleared.
+                            if (token.IsCancellationRequested)
+                                return;
                             junkinfo.IsDefaultPath = true;
                             // A DisplayIndex of -1 means append. Any other value is an insert
                             // position, so it must not exceed the current count.
