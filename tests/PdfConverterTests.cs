@@ -299,6 +299,16 @@ namespace Tests
             Assert.False(File.Exists(output));
         }
 
+        // Delete pages: a source that cannot be read fails and writes no file.
+        [Fact]
+        public void DeletePages_FailsWithoutFileWhenTheSourceCannotBeRead()
+        {
+            string output = Path.Combine(_dir, "out.pdf");
+
+            Assert.False(SyncfusionPDFConverter.DeletePagesFromPDF(Path.Combine(_dir, "missing.pdf"), new List<int> { 1 }, output));
+            Assert.False(File.Exists(output));
+        }
+
         // Merge and split rows: a missing file and a file that is no PDF count -1 pages, so no row
         // is made.
         [Fact]

@@ -482,7 +482,7 @@ namespace pdfconverter.SyncfusionFunc
             }
             catch (Exception ex)
             {
-
+                return false;
             }
             return true;
         }
